@@ -1,0 +1,369 @@
+using System;
+using Avalonia.Media.Imaging;
+using Avalonia.Platform;
+using Obrinex.GtkExtensions;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Obrinex.ApoIdentCore.Enums;
+using Obrinex.ApoIdentCore.GuiControl;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
+using CommunityToolkit.Mvvm.Input;
+using Obrinex.ApoIdent.Services;
+using Avalonia.Threading;
+
+namespace Obrinex.ApoIdent.ViewModels
+{
+    public partial class InfoViewModel
+        : ObservableRecipient
+    {
+        /// <summary>
+        /// Replaced by every SetState call that maps to a message, because GetAnimationString
+        /// reloads it from a PNG named after the animation state.
+        /// </summary>
+        [ObservableProperty] private Bitmap imageSource;
+        [ObservableProperty] private ProgramState state;
+        [ObservableProperty] private bool useAnimation;
+
+        private NotificationManager notification_manager;
+        /// <summary>
+        /// Also false before AttachNotificationManager runs, so the command stays disabled until a
+        /// manager is attached.
+        /// </summary>
+        public bool HasLastError => notification_manager?.LastErrorArgs != null;
+
+        /// <summary>
+        /// The generated ShowLastErrorCommand asks HasLastError only when notified, so every change
+        /// of LastErrorArgs has to raise NotifyCanExecuteChanged.
+        /// </summary>
+        [RelayCommand(CanExecute = nameof(HasLastError))]
+        private void ShowLastError()
+        {
+            notification_manager?.ShowLastError();
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the InfoViewModel class.
+        /// </summary>
+        public InfoViewModel()
+        {
+            // Every ValueChangedMessage<string> sent on the default messenger replaces Message,
+            // whatever its sender. The registration is weak, so it does not keep this view model
+            // alive.
+            WeakReferenceMessenger.Default.Register<ValueChangedMessage<string>>(this, (_, m) =>
+            {
+                HandleStatusMessage(m.Value);
+            });
+        }
+        /// <summary>
+        /// Meant to be called once per manager; each call adds another PropertyChanged handler, and
+        /// a replaced manager keeps its old handler.
+        /// </summary>
+        public void AttachNotificationManager(NotificationManager nm)
+        {
+            notification_manager = nm;
+
+            notification_manager.PropertyChanged += (_, e) =>
+            {
+                // An empty or null property name means all properties changed, so LastErrorArgs
+                // may have changed as well.
+                if (e.PropertyName == nameof(NotificationManager.LastErrorArgs) || string.IsNullOrEmpty(e.PropertyName))
+                {
+                    // The manager may raise PropertyChanged off the UI thread; posting keeps
+                    // binding updates and CanExecute changes on the Avalonia dispatcher.
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        this.OnPropertyChanged(nameof(this.HasLastError));
+                        this.ShowLastErrorCommand.NotifyCanExecuteChanged();
+                    });
+                }
+            };
+
+            // Raised at once so a binding that read false before the attach picks up an error that
+            // is already present.
+            OnPropertyChanged(nameof(HasLastError));
+        }
+
+        /// <summary>
+        /// Sets only ImageSourceString. SetState never calls it; that path sets ImageSource through
+        /// LoadFromResource instead.
+        /// </summary>
+        private void SetImagePath(IconHelper.AnimationState state)
+        {
+            switch (state)
+            {
+                // animations that indicate that the system is working
+                case IconHelper.AnimationState.ReadyForCannabisMeasurement:
+                case IconHelper.AnimationState.ReadyForTransfMeasurement:
+                case IconHelper.AnimationState.ReadyForLiquidMeasurement:
+                case IconHelper.AnimationState.ReadyForSmearMeasurement:
+                case IconHelper.AnimationState.ReadyForSolidMeasurement:
+                case IconHelper.AnimationState.ReadyForInvasiveMeasurement:
+                case IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement:
+                case IconHelper.AnimationState.ReadyForWhiteReferenceWhiteCardboardMeasurement:
+                case IconHelper.AnimationState.ReadyForBlackReferenceMeasurement:
+                    // Every ready-for-measurement state shares one progress image.
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/Progress.svg";
+                    break;
+                case IconHelper.AnimationState.Measuring:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/Measuring.svg";
+                    break;
+
+                // Both white reference states show the black reference image.
+                case IconHelper.AnimationState.ReadyForWhiteReference:
+                case IconHelper.AnimationState.ReadyForUploadWhiteRef:
+                case IconHelper.AnimationState.ReadyForBlackReference:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForBlackReference.svg";
+                    break;
+                
+                // animations that indicate data input
+                case IconHelper.AnimationState.ReadyForCannabis:
+                case IconHelper.AnimationState.ReadyForTransf:
+                case IconHelper.AnimationState.ReadyForLiquid:
+                case IconHelper.AnimationState.ReadyForSmear:
+                case IconHelper.AnimationState.ReadyForSolid:
+                case IconHelper.AnimationState.ReadyForInvasive:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/InputSubstance.svg";
+                    break;
+                case IconHelper.AnimationState.ReadyForId:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForProtocolCreation.svg";
+                    break;
+                case IconHelper.AnimationState.PositiveIdentification:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/PositiveIdentification.svg";
+                    break;
+                case IconHelper.AnimationState.Init:
+                case IconHelper.AnimationState.ReadyForManualIdentification:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForSubstanceInput.svg";
+                    break;
+                case IconHelper.AnimationState.Failure:
+                case IconHelper.AnimationState.NoSubstances:
+                case IconHelper.AnimationState.SaveError:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/NegativeIdentification.svg";
+                    break;
+                case IconHelper.AnimationState.ReadyForInternalRecalibration:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/InternalRecalibration.svg";
+                    break;
+                // States with no case of their own, such as Unknown or the manual isolate states,
+                // show the measuring image.
+                default:
+                    ImageSourceString = $"avares://ApoIdent/Assets/Animation/Measuring.svg";
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Receives text from the messenger; a later SetState call replaces it with its own
+        /// translated text.
+        /// </summary>
+        private void HandleStatusMessage(string value)
+        {
+            Message = value;
+        }
+
+        [ObservableProperty] private string message = string.Empty;
+
+        [ObservableProperty] private Uri imageSourceUri = new Uri("avares://ApoIdent/Assets/Animation/test.svg");
+
+        /// <summary>
+        /// Starting value, used until SetImagePath replaces it.
+        /// </summary>
+        [ObservableProperty] private string imageSourceString = "avares://ApoIdent/Assets/Animation/ReadyForBlackReference.svg";
+
+        [ObservableProperty] private bool useLegacyHelp = true;
+
+        private DateTime last_update = DateTime.MinValue;
+        /// <summary>
+        /// Expects a PNG asset whose file name equals the enum member name, for example Failure.png
+        /// for AnimationState.Failure. AssetLoader.Open throws when that asset is missing.
+        /// </summary>
+        public Bitmap LoadFromResource(IconHelper.AnimationState state)
+        {
+            return new Bitmap(AssetLoader.Open(new Uri($"avares://ApoIdent/Assets/Animation/{state.ToString()}.png")));
+        }
+
+        /// <summary>
+        /// Sets State before anything else, so State changes even for program states that have no
+        /// case below. Those leave Message and ImageSource as they were.
+        /// </summary>
+        public void SetState(UpdateArgs arg)
+        {
+            State = arg.AnimationType;
+
+            switch (arg.AnimationType)
+            {
+                // Init shows the measuring state, not the AnimationState.Init text. That text is
+                // used by ReadyForRecalibration.
+                case ProgramState.Init:
+                    Message = GetAnimationString(IconHelper.AnimationState.Measuring);
+                    break;
+                case ProgramState.ErrorInitDevice:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorInitPeak:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorNoSubstances:
+                    Message = GetAnimationString(IconHelper.AnimationState.NoSubstances);
+                    break;
+                case ProgramState.ErrorInitialAD:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorDark:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorInitSpec:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorNonClosableCartridge:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorClosableCartridge:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                case ProgramState.ErrorCannabisCartridge:
+                    Message = GetAnimationString(IconHelper.AnimationState.Failure);
+                    break;
+                // A white reference error does not show Failure. It shows the cardboard
+                // measurement state while measuring and the upload state otherwise, so the step
+                // can be repeated.
+                case ProgramState.ErrorWhiteReference:
+                    // For program states that come in pairs, IsMeasuring chooses between the
+                    // acquiring variant and the ready variant.
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState
+                            .ReadyForWhiteReferenceWhiteCardboardMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForUploadWhiteRef);
+
+                    break;
+                case ProgramState.ErrorSaveHistoryFailed:
+                    Message = GetAnimationString(IconHelper.AnimationState.SaveError);
+                    break;
+                
+                case ProgramState.ReadyForRecalibration:
+                    Message = GetAnimationString(IconHelper.AnimationState.Init);
+                    break;
+                case ProgramState.ReadyForTransfMeasurementFluid:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransfMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransf);
+                    break;
+
+                case ProgramState.ReadyForExtendedSearch:
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForId);
+                    break;
+                case ProgramState.ReadyForOK:
+                    Message = GetAnimationString(IconHelper.AnimationState.PositiveIdentification);
+                    break;
+                case ProgramState.ReadyForSubstanceInput:
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIdentification);
+                    break;
+                case ProgramState.ReadyForRecalibrationAndExtendedSearch:
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForInternalRecalibration);
+                    break;
+                
+                case ProgramState.ReadyForUploadWhiteRef:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteReference);
+                    break;
+                case ProgramState.ReadyForUploadBlackRef:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForBlackReferenceMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForBlackReference);
+                    break;
+                case ProgramState.ReadyForInvasive:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForInvasiveMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForInvasive);
+                    break;
+                case ProgramState.ReadyForCannabis:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForCannabisMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForCannabis);
+                    break;
+                case ProgramState.ReadyForSmear:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSmearMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSmear);
+                    break;
+                // Transflectance maps to the liquid animation states. They share text with the
+                // Transf states but have their own PNG files.
+                case ProgramState.ReadyForTransflectance:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForLiquidMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForLiquid);
+                    break;
+
+                case ProgramState.ReadyForManualInputAutoClosing:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSolidMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSolid);
+                    break;
+                
+                // PeakSelected uses the manual isolate states, whose text matches the solid
+                // substance text.
+                case ProgramState.PeakSelected:
+                    if (arg.IsMeasuring)
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIsolateMeasurement);
+                    else
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIsolate);
+                    break;
+
+                case ProgramState.Unknown:
+                    Message = GetAnimationString(IconHelper.AnimationState.Unknown);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Loads ImageSource as a side effect before returning the text, so the image and the
+        /// message always come from the same state. An unlisted state still needs its PNG and gets
+        /// an empty message.
+        /// </summary>
+        private string GetAnimationString(IconHelper.AnimationState state)
+        {
+            this.ImageSource = this.LoadFromResource(state);
+
+            return state switch
+            {
+                IconHelper.AnimationState.Measuring => Obrinex.Unix.Catalog.GetString("System is\nworking"),
+                IconHelper.AnimationState.Failure => Obrinex.Unix.Catalog.GetString("Failure"),
+                IconHelper.AnimationState.NoSubstances => Obrinex.Unix.Catalog.GetString("No substances\navailable"),
+                IconHelper.AnimationState.Init => Obrinex.Unix.Catalog.GetString("Ready for\nsubstance input"),
+                IconHelper.AnimationState.ReadyForManualIdentification => Obrinex.Unix.Catalog.GetString("Ready for\ntest report input"),
+                IconHelper.AnimationState.ReadyForId => Obrinex.Unix.Catalog.GetString("Ready for\ntest report generation"),
+                IconHelper.AnimationState.PositiveIdentification => Obrinex.Unix.Catalog.GetString("Report\nsaved"),
+                IconHelper.AnimationState.SaveError => Obrinex.Unix.Catalog.GetString("Saving failed"),
+                IconHelper.AnimationState.ReadyForInternalRecalibration => Obrinex.Unix.Catalog.GetString("Measurement of the\ninternal references"),
+                IconHelper.AnimationState.ReadyForTransf or IconHelper.AnimationState.ReadyForLiquid => Obrinex.Unix.Catalog.GetString("Ready for\ntransflectance"),
+                IconHelper.AnimationState.ReadyForTransfMeasurement or IconHelper.AnimationState.ReadyForLiquidMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\ntransflectance"),
+                IconHelper.AnimationState.ReadyForSmear => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nfluid substance"),
+                IconHelper.AnimationState.ReadyForSmearMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nfluid substance"),
+                IconHelper.AnimationState.ReadyForSolid => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForManualIsolate => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForSolidMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForCannabis => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nCannabis flower"),
+                IconHelper.AnimationState.ReadyForCannabisMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nCannabis flower"),
+                IconHelper.AnimationState.ReadyForManualIsolateMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForInvasive => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert Substance"),
+                IconHelper.AnimationState.ReadyForInvasiveMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nInsert Substance"),
+                IconHelper.AnimationState.ReadyForWhiteReference => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nWhite Reference"),
+                IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nWhite Reference"),
+                IconHelper.AnimationState.ReadyForUploadWhiteRef => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert White Reference"),
+                IconHelper.AnimationState.ReadyForWhiteReferenceWhiteCardboardMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring White\nInsert Reference"),
+                IconHelper.AnimationState.ReadyForBlackReference => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nBlack Reference"),
+                IconHelper.AnimationState.ReadyForBlackReferenceMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nBlack Reference"),
+                IconHelper.AnimationState.Unknown => Obrinex.Unix.Catalog.GetString("Substance\nis not measurable"),
+                _ => string.Empty
+            };
+        }
+    }
+}
