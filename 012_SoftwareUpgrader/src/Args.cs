@@ -118,10 +118,10 @@ namespace SoftwareUpgrader
 			{
 				if (!CultureInfo.CurrentUICulture.ToString().StartsWith("de", StringComparison.InvariantCulture))
 				{
-					return Obrinex.Common.I18n.CatalogLocale.LocaleType.EN;
+					return Obrinex.Common.I18n.CatalogLocale.LocaleType.EnglishUS;
 				}
 
-				return Obrinex.Common.I18n.CatalogLocale.LocaleType.DE;
+				return Obrinex.Common.I18n.CatalogLocale.LocaleType.DE_DE;
 			}
 		}
 

@@ -63,15 +63,15 @@ namespace SoftwareUpgrader
 				QuantifierModuleLinks.Add(value, "NO_LINK");
 			}
 
-			ApoIdentLinks[LocaleType.DE] = "https://downloads.example/software/apo-ident/nextstep_apoident_de.php";
-			IdentModuleLinks[LocaleType.DE] = "http://download-link.example/uwzoqy1j-8b1we807-xfqj1eva-h86";
-			QuantifierModuleLinks[LocaleType.DE] = "https://downloads.example/software/apo-ident/quantifiermodul.php";
+			ApoIdentLinks[LocaleType.DE_DE] = "https://downloads.example/software/apo-ident/nextstep_apoident_de.php";
+			IdentModuleLinks[LocaleType.DE_DE] = "http://download-link.example/uwzoqy1j-8b1we807-xfqj1eva-h86";
+			QuantifierModuleLinks[LocaleType.DE_DE] = "https://downloads.example/software/apo-ident/quantifiermodul.php";
 
-			ApoIdentLinks[LocaleType.EN] = "https://downloads.example/software/apo-ident/nextstep_apoident_en.php";
-			IdentModuleLinks[LocaleType.EN] = "https://downloads.example/software/apo-ident/identmodule_en.php";
+			ApoIdentLinks[LocaleType.EnglishUS] = "https://downloads.example/software/apo-ident/nextstep_apoident_en.php";
+			IdentModuleLinks[LocaleType.EnglishUS] = "https://downloads.example/software/apo-ident/identmodule_en.php";
 
-			ApoIdentLinks[LocaleType.BR] = "https://downloads.example/software/apo-ident/nextstep_apoident_br.php";
-			IdentModuleLinks[LocaleType.BR] = "https://downloads.example/software/apo-ident/identmodule_br.php";
+			ApoIdentLinks[LocaleType.PT_BR] = "https://downloads.example/software/apo-ident/nextstep_apoident_br.php";
+			IdentModuleLinks[LocaleType.PT_BR] = "https://downloads.example/software/apo-ident/identmodule_br.php";
 		}
 
 		private void InitTestLinks()
@@ -91,15 +91,15 @@ namespace SoftwareUpgrader
 				QuantifierModuleLinks.Add(value, "NO_LINK");
 			}
 
-			ApoIdentLinks[LocaleType.DE] = "https://cid-testing.example/cidtool/apoident.php";
-			IdentModuleLinks[LocaleType.DE] = "https://cid-testing.example/cidtool/identmodul.php";
-			QuantifierModuleLinks[LocaleType.DE] = "https:cid-testing.example/cidtool/quantifiermodul.php";
+			ApoIdentLinks[LocaleType.DE_DE] = "https://cid-testing.example/cidtool/apoident.php";
+			IdentModuleLinks[LocaleType.DE_DE] = "https://cid-testing.example/cidtool/identmodul.php";
+			QuantifierModuleLinks[LocaleType.DE_DE] = "https:cid-testing.example/cidtool/quantifiermodul.php";
 
-			ApoIdentLinks[LocaleType.EN] = "cid-testing.example/cidtool/apoident_en.php";
-			IdentModuleLinks[LocaleType.EN] = "cid-testing.example/cidtool/identmodule_en.php";
+			ApoIdentLinks[LocaleType.EnglishUS] = "cid-testing.example/cidtool/apoident_en.php";
+			IdentModuleLinks[LocaleType.EnglishUS] = "cid-testing.example/cidtool/identmodule_en.php";
 
-			ApoIdentLinks[LocaleType.BR] = "cid-testing.example/cidtool/apoident_br.php";
-			IdentModuleLinks[LocaleType.BR] = "cid-testing.example/cidtool/identmodule_br.php";
+			ApoIdentLinks[LocaleType.PT_BR] = "cid-testing.example/cidtool/apoident_br.php";
+			IdentModuleLinks[LocaleType.PT_BR] = "cid-testing.example/cidtool/identmodule_br.php";
 
 		}
 

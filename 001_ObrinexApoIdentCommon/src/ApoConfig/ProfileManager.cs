@@ -76,15 +76,15 @@ namespace Obrinex.ApoIdentCommon.ApoConfig
             // checks can be true at once.
             switch (CatalogLocale.GetLocaleType())
             {
-                case CatalogLocale.LocaleType.German:
+                case CatalogLocale.LocaleType.DE_DE:
                     return ReportCountryType.Austria == country ||
                            ReportCountryType.Germany == country ||
                            ReportCountryType.Switzerland == country;
 
-                case CatalogLocale.LocaleType.English:
+                case CatalogLocale.LocaleType.EnglishUS:
                     return ReportCountryType.Usa == country;
 
-                case CatalogLocale.LocaleType.Portuguese:
+                case CatalogLocale.LocaleType.PT_BR:
                     return ReportCountryType.Brazil == country;
 
                 default:

@@ -68,7 +68,7 @@ namespace Obrinex.ApoIdentCommon.ApoConfig
             TcpPort = -1;
             ModuleVersion = string.Empty;
             ServerSuffix = string.Empty;
-            Locale = CatalogLocale.LocaleType.LOCALE_EN;
+            Locale = CatalogLocale.LocaleType.EnglishUS;
 
             ReleaseExpirationTime = DateTime.MaxValue;
 

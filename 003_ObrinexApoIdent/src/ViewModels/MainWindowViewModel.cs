@@ -774,7 +774,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             IsOnlineHelpAvailable = control.DocumentManager.UriManager.IsOnlineHelpAvailable(country);
         }
 
-        var test = control.Locale == CatalogLocale.LocaleType.de_DE;
+        var test = control.Locale == CatalogLocale.LocaleType.DE_DE;
 
         var is_es20 = control.MeasurementManager.Finder.IsES20;
 

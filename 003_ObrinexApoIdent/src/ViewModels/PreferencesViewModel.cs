@@ -646,7 +646,7 @@ namespace Obrinex.ApoIdent.ViewModels
             // Enable and visible are decided separately. Enable depends on the profile, visibility
             // on the German locale; both need more than a quantifier-only module set.
             IsBakDesignationEnable = control.ProfileManager.CurrentProfile.IsBakMarkingUsable && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
-            IsBakDesignationIsVisible = control.Locale == LocaleType.German && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
+            IsBakDesignationIsVisible = control.Locale == LocaleType.DE_DE && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
             IsBakResignationChecked = control.ProfileManager.CurrentProfile.BakMarking.IsActive;
         }
 
@@ -694,7 +694,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
         private void UpdateIsAdditionalTestMandatoryCheckBox()
         {
-            bool is_visible = control.Locale == LocaleType.German;
+            bool is_visible = control.Locale == LocaleType.DE_DE;
             is_visible = is_visible && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
             IsAdditionalTestMandatoryIsVisible = is_visible;
             IsAdditionalTestMandatoryChecked = control.ProfileManager.CurrentProfile.AdditionalTest.IsMandatoryForComplementaryTest;
@@ -720,7 +720,7 @@ namespace Obrinex.ApoIdent.ViewModels
         {
             // Printing validation is disabled for the Sweden report country but stays visible.
             IsPrintValidationInProtocolEnable = control.ProfileManager.CurrentProfile.ReportCountry != ReportCountryType.Sweden;
-            IsPrintValidationInProtocolVisible = control.Locale == LocaleType.German && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
+            IsPrintValidationInProtocolVisible = control.Locale == LocaleType.DE_DE && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
             IsPrintValidationInProtocolChecked = control.ProfileManager.CurrentProfile.PrintValidationWhitinProtocol;
         }
 
@@ -765,7 +765,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
         private void UpdateProtocolTypes()
         {
-            bool is_visible = control.Locale == LocaleType.German;
+            bool is_visible = control.Locale == LocaleType.DE_DE;
             IsProtocolTypeVisible = is_visible;
             ProfileSettings profile = control.ProfileManager.CurrentProfile;
             SelectedProtocolType = profile.ExchangeData.ProtocolType;
@@ -830,7 +830,7 @@ namespace Obrinex.ApoIdent.ViewModels
             bool is_visible = control.ProfileManager.CurrentProfile.ReportCountry == ReportCountryType.Germany
                               && control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType == ProtocolType.None;
             IsCertificationControlEnable = is_visible;
-            is_visible = control.Locale == LocaleType.German;
+            is_visible = control.Locale == LocaleType.DE_DE;
             IsCertificationControlVisible = is_visible;
             IsCertificationControlChecked = control.ProfileManager.CurrentProfile.CertificationControl;
         }

@@ -43,7 +43,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
             using (var stream1 = new MemoryStream())
             {
-                details_plot.GetAbsorbancePlot(600, 600).Save(stream1, Common.ImageFileType.Png);
+                details_plot.GetAbsorbancePlot(600, 600).Save(stream1, Common.ImageFileType.PNG);
                 // The stream is rewound after saving so Bitmap reads the PNG from its start.
                 stream1.Position = 0;
                 Plot1 = new Bitmap(stream1);
@@ -59,7 +59,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
             using (var stream2 = new MemoryStream())
             {
-                plot2.Save(stream2, Common.ImageFileType.Png);
+                plot2.Save(stream2, Common.ImageFileType.PNG);
                 stream2.Position = 0;
                 Plot2 = new Bitmap(stream2);
             }

@@ -35,7 +35,7 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
 
             DateTime random_date = DateTime.Now.AddDays(offset_days);
 
-            if (CatalogLocale.GetLocaleType() == CatalogLocale.LocaleType.en)
+            if (CatalogLocale.GetLocaleType() == CatalogLocale.LocaleType.EnglishUS)
             {
                 return random_date.ToString("MM.dd.yyyy");
             }

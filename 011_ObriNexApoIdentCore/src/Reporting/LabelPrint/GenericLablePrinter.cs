@@ -64,7 +64,7 @@ public class GenericLablePrinter : LabelPrinter {
           .GetManifestResourceStream(imageResource)!
       ) {
         var bitmap = new Bitmap(imgStream);
-        bitmap.Save(fileName, Common.ImageFileType.Png);
+        bitmap.Save(fileName, Common.ImageFileType.PNG);
       }
 
       var image = new GraphicsImage();

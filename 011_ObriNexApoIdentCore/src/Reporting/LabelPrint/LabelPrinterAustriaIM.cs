@@ -212,7 +212,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
         using (Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resource_name))
         {
           var image = new Bitmap(stream);
-          image.Save(file, ImageFileType.Png);
+          image.Save(file, ImageFileType.PNG);
         }
         GraphicsImage image_x = new GraphicsImage() { FileName = file };
         image_x.Coordinates.X = x_pos;

@@ -297,7 +297,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                     // GraphicsImage takes a file name, not a stream, hence the round trip through
                     // a temp file.
                     var bitmap = new Bitmap(str);
-                    bitmap.Save(file, ImageFileType.Png);
+                    bitmap.Save(file, ImageFileType.PNG);
                 }
 
                 var logo = new GraphicsImage()

@@ -308,7 +308,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                 using (var str = Assembly.GetExecutingAssembly().GetManifestResourceStream(source))
                 {
                     var bitmap = new Bitmap(str);
-                    bitmap.Save(file, ImageFileType.Png);
+                    bitmap.Save(file, ImageFileType.PNG);
                 }
 
                 var logo = new GraphicsImage();

@@ -297,7 +297,7 @@ public sealed class LabelPrinterGermanyQM : LabelPrinter
                 var image                       = new Bitmap(resource_stream);
                 // The resource is written to disk because the graphics image is referenced by file
                 // name.
-                image.Save(file, ImageFileType.Png);
+                image.Save(file, ImageFileType.PNG);
             }
 
             var logo                            = new GraphicsImage()

@@ -320,7 +320,7 @@ public sealed class LabelPrinterSwitzerlandIM : LabelPrinter
                 var image                       = new Bitmap(resource_stream);
                 // The resource is written to disk because the graphics image is referenced by file
                 // name.
-                image.Save(file, ImageFileType.Png);
+                image.Save(file, ImageFileType.PNG);
             }
 
             var logo                            = new GraphicsImage()

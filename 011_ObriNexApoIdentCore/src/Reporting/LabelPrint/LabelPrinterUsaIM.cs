@@ -245,7 +245,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
             {
                 string logo_resource = "Obrinex.ApoIdentCore.Reporting.LabelPrint.Logo.png";
                 using Stream logo = Assembly.GetExecutingAssembly().GetManifestResourceStream(logo_resource);
-                new Bitmap(logo).Save(temp_file, ImageFileType.Png);
+                new Bitmap(logo).Save(temp_file, ImageFileType.PNG);
                 GraphicsImage image = new()
                 {
                     FileName = temp_file,

@@ -210,7 +210,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                 using Stream logo = Assembly.GetExecutingAssembly().GetManifestResourceStream(logo_resource);
                 // The logo is written to a temp file because the image element takes a file name,
                 // not a stream.
-                new Bitmap(logo).Save(temp_file, ImageFileType.Png);
+                new Bitmap(logo).Save(temp_file, ImageFileType.PNG);
 
                 GraphicsImage image = new GraphicsImage()
                 {

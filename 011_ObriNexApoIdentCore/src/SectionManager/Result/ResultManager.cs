@@ -689,7 +689,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             }
             // The suggestion texts exist only for German locales and red substances with a linked
             // PDF; a quantification model with its own document skips these checks.
-            if (this.Locale != LocaleType.De_De) { return (false); }
+            if (this.Locale != LocaleType.DE_DE) { return (false); }
             if (this.SubstancesCatalog.ClassificationType != ClassificationType.Red) { return (false); }
             if (string.IsNullOrEmpty(this.SubstancesCatalog.Substance?.PdfLinkAdditionalTest)) { return (false); }
             return (true);

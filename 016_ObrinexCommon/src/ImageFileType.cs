@@ -1,0 +1,7 @@
+namespace Obrinex.Common
+{
+	public enum ImageFileType
+	{
+		PNG,
+	}
+}

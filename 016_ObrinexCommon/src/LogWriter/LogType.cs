@@ -1,0 +1,9 @@
+namespace Obrinex.Common.LogWriter
+{
+	public enum LogType
+	{
+		INFO,
+		WARNING,
+		ERROR,
+	}
+}
