@@ -191,7 +191,7 @@ namespace Obrinex.Pdf.MergedSubstances
             new PdfPoint(
                (Document.InnerPageWidth - 105),
                -15),
-           PdfBitmapScales.FIXEDWIDTH,
+           PdfBitmapScales.X,
             105);
 
          Document.SetFont(PdfFontTypes.HELVETICA_BOLD, 10, PdfColors.White);
@@ -214,13 +214,13 @@ namespace Obrinex.Pdf.MergedSubstances
 
          Document.YPosition = yPos + 1;
          Document.XPosition = 0;
-         Document.AddParagraph(firstname, rect.Width, PdfTextAlignments.CENTER);
+         Document.AddParagraph(firstname, rect.Width, PdfTextAlignments.Center);
 
          rect = new PdfRect(NamesEntryColumnWidth - LineWidth, yPos, NamesEntryColumnWidth, 15);
          Document.AddRectangle(rect, LineWidth, TableLineColor, TableHeaderColor);
          Document.XPosition = rect.X;
          Document.YPosition = yPos + 1;
-         Document.AddParagraph(Catalog.GetString("Latin name"), rect.Width, PdfTextAlignments.CENTER);
+         Document.AddParagraph(Catalog.GetString("Latin name"), rect.Width, PdfTextAlignments.Center);
 
          // Page numbers are written only in the real pass, because TotalPageNumber is unknown
          // while simulating.
@@ -234,7 +234,7 @@ namespace Obrinex.Pdf.MergedSubstances
             Document.YPosition = Document.InnerPageHeight + 20; // write page number according x-headline
 
             string text = string.Format(Catalog.GetString("Page {0} of {1}"), CurrentPageNumber, TotalPageNumber);
-            Document.AddFooter(text, PdfTextAlignments.RIGHT);
+            Document.AddFooter(text, PdfTextAlignments.Right);
          }
          // One less than the 15-point header height so the first row overlaps the header's bottom
          // border.

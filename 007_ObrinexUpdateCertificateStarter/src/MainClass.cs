@@ -36,15 +36,15 @@ namespace Obrinex.UpdateCertificateStarter {
 
             // identify most recently installed Obrinex software version
             HSRegistryEntry hsRegEntry = null;
-            AnalysisType    analysisType = AnalysisType.Unknown;
+            AnalysisType    analysisType = AnalysisType.Invalid;
             if (qm.HasRegistryEntry) {
-               analysisType = AnalysisType.Quantifier;
+               analysisType = AnalysisType.Quantification;
                hsRegEntry   = qm;
             }
             // The identifier wins only if strictly newer; on equal install dates the quantifier is
             // kept.
             if (id.HasRegistryEntry && id.InstallDate > qm.InstallDate) {
-               analysisType = AnalysisType.Identifier;
+               analysisType = AnalysisType.Identification;
                hsRegEntry   = id;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Obrinex.Unix;
+using Process = System.Diagnostics.Process;
 
 namespace Obrinex.PdfPrint;
 

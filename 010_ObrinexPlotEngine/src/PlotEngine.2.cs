@@ -1,11 +1,3 @@
-using Obrinex.Common;
-using Cairo;
-using Xwt;
-using Xwt.Drawing;
-using Obrinex.SpectralData;
-using Obrinex.Unix;
-using Obrinex.PlotEngine.Overlay.Annotation;
-
 namespace Obrinex.PlotEngine
 {
     /// <summary>
@@ -16,6 +8,7 @@ namespace Obrinex.PlotEngine
         Normal,
         Synchronous,
         Preview,
+        CPP,
     }
 
 

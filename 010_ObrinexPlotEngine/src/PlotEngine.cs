@@ -3,20 +3,11 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 
 using XwPlot;
-using XwPlot.Gtk;
-using Xwt;
 using Xwt.Drawing;
 using Xwt.GtkBackend;
 
-using Gtk;
-using Gdk;
-using Cairo;
-
-using Obrinex.Common;
 using Obrinex.Spectroscopy;
 using Obrinex.PlotEngine.Overlay;
 using Obrinex.PlotEngine.Overlay.Selection;
@@ -2211,7 +2202,7 @@ namespace Obrinex.PlotEngine
 
 							case BackgroundType.Dashed:
 							{
-								ds.LineStyle = LineStyle.Dashed;
+								ds.LineStyle = LineStyle.DASHED;
 							}
 							break;
 

@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
-using Gdk;
 using Gtk;
 using XwPlot;
-using Xwt.Drawing;
-using Xwt;
-using Obrinex.Common;
 
 namespace Obrinex.PlotEngine
 {

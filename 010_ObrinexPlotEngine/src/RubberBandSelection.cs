@@ -1,6 +1,5 @@
 using System;
 
-using Xwt;
 using Xwt.Drawing;
 
 namespace Obrinex.PlotEngine

@@ -171,7 +171,7 @@ namespace Obrinex.ApoIdentCore
         var atype = SubstanceManager.SubstancesCatalog.AnalysisType;
         string section = string.Empty;
 
-		    if (atype == AnalysisType.IdentModule)
+		    if (atype == AnalysisType.Identification)
 		    {
           // Only ident validation reports jump to the classification's section; other reports open
           // at the start.
@@ -185,7 +185,7 @@ namespace Obrinex.ApoIdentCore
       catch (Exception ex)
       {
         var update_arg                    = new UpdateArgs();
-        update_arg.DialogArgs.StandardDialogType      = GuiExtensions.Dialog.StandardDialogType.Error;
+        update_arg.DialogArgs.StandardDialogType      = GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
         update_arg.DialogArgs.Exception               = ex;
         update_arg.DialogArgs.Message                 = string.Format(Catalog.GetString("Cannot open validation report '{0}': {1}"), SubstanceManager.SubstancesCatalog.SelectedSubstanceName, ex.Message);
         UpdateGuiNeeded?.Invoke(update_arg);
@@ -310,7 +310,7 @@ namespace Obrinex.ApoIdentCore
 	      return;
 	    
 	    var arg = UpdateArgs.GetResetArg();
-      arg.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.MessageWithDoNotShowAgain;
+      arg.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.DontShowAgainInfoDialog;
       	arg.DialogArgs.Message = string.Format(
 		    Catalog.GetString("You have chosen a substance of the Classifier '{0}'. In this mode you can only create a report without measurement. To do so, please fill in the mandatory input fields for this substance."), ((AnalysisModelClass)SubstanceManager.SubstancesCatalog.ModelClass).Name);
       arg.DialogArgs.DontShowAgainMesssage = Catalog.GetString("Do not show this dialog again during the current session");
@@ -332,13 +332,13 @@ namespace Obrinex.ApoIdentCore
 	      return;
 	    
       // The extra moisture hint appears only for BR reports and non-quantifier analyses.
-      if (ProfileManager.IsSupportedCountry(ReportCountryType.BR)
-          && SubstanceManager.SubstancesCatalog.AnalysisType != AnalysisType.QuantifierModule) //ATM ignoring check for quantifieur products
+      if (ProfileManager.IsSupportedCountry(ReportCountryType.Brazil)
+          && SubstanceManager.SubstancesCatalog.AnalysisType != AnalysisType.Quantification) //ATM ignoring check for quantifieur products
       {
         var legal_quantity                        = UpdateArgs.GetResetArg();
         legal_quantity.DialogArgs.Title           = Catalog.GetString("Information");
         legal_quantity.AnimationType              = MeasurementManager.GetMeasuringState();
-        legal_quantity.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.LabelDialogOk;
+        legal_quantity.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.InfoDialog;
         legal_quantity.DialogArgs.Message         = "Importante! Algumas substâncias podem absorver umidade, o que pode afetar a identificação. Caso a substância não seja identificada corretamente, siga as instruções de preparo da amostra no Manual do Usuário e tente novamente. Se o problema persistir, entre em contato com o Suporte Técnico.";
 
         UpdateGuiNeeded?.Invoke(legal_quantity);
@@ -350,7 +350,7 @@ namespace Obrinex.ApoIdentCore
       if (!string.IsNullOrEmpty(SubstanceManager.SubstancesCatalog.Substance.AdditionalSubstanceInfo))
       {
         additional_info_update_arg.DialogArgs.Title = Catalog.GetString("Information");
-        additional_info_update_arg.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.LabelDialogOk;
+        additional_info_update_arg.DialogArgs.StandardDialogType = GuiExtensions.Dialog.StandardDialogType.InfoDialog;
         additional_info_update_arg.DialogArgs.Message = SubstanceManager.SubstancesCatalog.Substance.AdditionalSubstanceInfo;
       }
 
@@ -363,7 +363,7 @@ namespace Obrinex.ApoIdentCore
 	    {
 		    DialogArgs =
 		    {
-			    StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.Error,
+			    StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.ErrorDialog,
 			    Message				= message
 		    }
 	    };
@@ -377,7 +377,7 @@ namespace Obrinex.ApoIdentCore
       {
 	      DialogArgs =
 	      {
-		      StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.Error,
+		      StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.ErrorDialog,
 		      Message				= message
 	      }
       };

@@ -290,11 +290,11 @@ namespace Obrinex.ApoIdentCore
         var analysis_types = new List<AnalysisType>();
         if (GlobalStates.IsIdentModuleAvailable)
         {
-          analysis_types.Add(AnalysisType.IdentModule);
+          analysis_types.Add(AnalysisType.Identification);
         }
         if (GlobalStates.IsQuantifierModuleAvailable)
         {
-          analysis_types.Add(AnalysisType.QuantifierModule);
+          analysis_types.Add(AnalysisType.Quantification);
         }
 
         foreach (var at in analysis_types)

@@ -78,7 +78,7 @@ namespace Obrinex.ApoIdentCore
     private void OnPreShowAdditionalTestRecommendation(object sender, EventArgs e)
     {
       var arg												= new UpdateArgs ();
-      arg.DialogArgs.StandardDialogType					= Obrinex.GuiExtensions.Dialog.StandardDialogType.LabelDialogOk;
+      arg.DialogArgs.StandardDialogType					= Obrinex.GuiExtensions.Dialog.StandardDialogType.InfoDialog;
       arg.DialogArgs.Message							    = "\nHinweis: Diese Prüfvorschriften wurden vom Institut für Pharmazie der Universität Leipzig erstellt und verifiziert. Ziel ist es, eine eindeutige Unterscheidung innerhalb einer Gruppe/Klassifizierung zu gewährleisten. Um dies sicherzustellen, müssen für die betreffende Substanz alle ergänzenden Prüfungen durchgeführt werden. Bei den angegebenen Prüfungen handelt es sich um Abwandlungen und ggf. Ergänzungen bereits etablierter Prüfvorschriften einschlägiger Monographiesammlungen (Ph. Eur., DAC/NRF, apothekengerechte Prüfvorschriften).\n\n<i>Es obliegt dem zuständigen Apotheker zu entscheiden, ob der Vorschlag für diese Substanz angewendet werden soll. Er muss diese Entscheidung dokumentieren und ggf. auch gegenüber der Aufsichtsbehörde verteidigen, falls diese die Validität der Kombination aus NIR-Prüfung und ergänzender Prüfung anzweifelt.</i>\n        ";
       arg.DialogArgs.UseMarkup							= true;
       arg.DialogArgs.ApoDialogType						= ApoDialogType.AdditionalDocumentation;
@@ -89,7 +89,7 @@ namespace Obrinex.ApoIdentCore
     private void OnDocumentOpenErrorOccurred(object sender, EventArgs e)
     {
       var arg											= new UpdateArgs();
-      arg.DialogArgs.StandardDialogType				= Obrinex.GuiExtensions.Dialog.StandardDialogType.Error;  
+      arg.DialogArgs.StandardDialogType				= Obrinex.GuiExtensions.Dialog.StandardDialogType.ErrorDialog;  
       arg.DialogArgs.Message							= (sender as DocumentManager).ErrorMessage;
       arg.DialogArgs.Exception						= (sender as DocumentManager).Exception;
       

@@ -74,7 +74,7 @@ namespace Obrinex.ApoIdentCore
 		    GlobalStates.Busy                 = true;
 		    
 		    var update_arg                    = UpdateArgs.GetResetArg();
-		    update_arg.CursorState            = CursorState.Wait;
+		    update_arg.CursorState            = CursorState.Busy;
 		    
 		    UpdateGuiNeeded?.Invoke(update_arg);
 		    

@@ -56,7 +56,7 @@ namespace Obrinex.ApoIdentCore
 		    {
 			    DialogArgs =
 			    {
-				    StandardDialogType	= StandardDialogType.Error,
+				    StandardDialogType	= StandardDialogType.ErrorDialog,
 				    Message				= ProfileManager.CurrentProfile.ExchangeData.GetReadingErrorMessage(ex)
 			    }
 		    };
@@ -95,7 +95,7 @@ namespace Obrinex.ApoIdentCore
 		    {
 			    DialogArgs =
 			    {
-				    StandardDialogType	= StandardDialogType.Error,
+				    StandardDialogType	= StandardDialogType.ErrorDialog,
 				    Message				= ProfileManager.CurrentProfile.ExchangeData.GetReadingErrorMessage(ex)
 			    }
 		    };

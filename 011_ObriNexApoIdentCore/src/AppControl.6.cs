@@ -29,7 +29,7 @@ namespace Obrinex.ApoIdentCore
 
         if (!ResultManager.IsNirMeasurable)
         {
-          arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.Error;
+          arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
           arg.DialogArgs.Message			= Catalog.GetString("For NIR-inactive substances spectrum details are not available.");
         }
         else
@@ -42,7 +42,7 @@ namespace Obrinex.ApoIdentCore
       catch (Exception ex)
       {
         var arg								= new UpdateArgs();
-        arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
         arg.DialogArgs.Message				= 
           string.Format(Catalog.GetString("Error while calculating the spectra: {0}"), ex.Message);
         arg.DialogArgs.Exception			= ex;
@@ -62,10 +62,10 @@ namespace Obrinex.ApoIdentCore
 
         if (!ResultManager.IsNirMeasurable)
         {
-          arg.DialogArgs.StandardDialogType		= GuiExtensions.Dialog.StandardDialogType.Error;
+          arg.DialogArgs.StandardDialogType		= GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
           arg.DialogArgs.Message				= Catalog.GetString("For NIR-inactive substances spectrum details are not available.");
         }
-		    else if (ResultManager.ResultType == AnalysisResultType.Pca)
+		    else if (ResultManager.ResultType == AnalysisResultType.RoughIdentification)
         {
 	        arg.DialogArgs.ApoDialogType		= GuiControl.ApoDialogType.PcaResultList;
         }
@@ -79,7 +79,7 @@ namespace Obrinex.ApoIdentCore
       catch (Exception ex)
       {
         var arg								= new UpdateArgs();
-        arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType	= GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
         arg.DialogArgs.Message				= 
           string.Format(Catalog.GetString("Cannot show result list: {0}"), ex.Message);
         arg.DialogArgs.Exception			= ex;
@@ -125,7 +125,7 @@ namespace Obrinex.ApoIdentCore
 				Result	= UpdateCategory.Reset,
 				DialogArgs =
 				{
-					ApoDialogType = ResultManager.AnalysisType == AnalysisType.QuantifierModule ?
+					ApoDialogType = ResultManager.AnalysisType == AnalysisType.Quantification ?
 						ApoDialogType.AdditionalDocumentationMeasuring : ApoDialogType.AdditionalDocumentation
 				}
 			};

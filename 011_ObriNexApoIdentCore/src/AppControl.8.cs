@@ -69,7 +69,7 @@ namespace Obrinex.ApoIdentCore
           
           var update_arg = new UpdateArgs
           {
-            CursorState = CursorState.Wait
+            CursorState = CursorState.Busy
           };
 
           UpdateGuiNeeded?.Invoke (update_arg);
@@ -97,7 +97,7 @@ namespace Obrinex.ApoIdentCore
 
               // ... update gui
               var resuult_update_arg         = UpdateArgs.GetResetArg();
-              resuult_update_arg.CursorState = CursorState.Ready;
+              resuult_update_arg.CursorState = CursorState.Default;
 
               UpdateGuiNeeded?.Invoke(resuult_update_arg);
 
@@ -111,7 +111,7 @@ namespace Obrinex.ApoIdentCore
 
               var args = new UpdateArgs
               {
-                CursorState				= CursorState.Ready,
+                CursorState				= CursorState.Default,
                 DialogArgs =
 					      {
 						      ApoDialogType	= ApoDialogType.ErrorWithServiceMessage,
@@ -135,7 +135,7 @@ namespace Obrinex.ApoIdentCore
         
         var update_arg = new UpdateArgs
         {
-          CursorState = CursorState.Wait
+          CursorState = CursorState.Busy
         };
 
         UpdateGuiNeeded?.Invoke (update_arg);
@@ -159,7 +159,7 @@ namespace Obrinex.ApoIdentCore
 
             // ... update gui
             var resuult_update_arg         = UpdateArgs.GetResetArg();
-            resuult_update_arg.CursorState = CursorState.Ready;
+            resuult_update_arg.CursorState = CursorState.Default;
 
             UpdateGuiNeeded?.Invoke(resuult_update_arg);
 
@@ -173,7 +173,7 @@ namespace Obrinex.ApoIdentCore
 
             var args = new UpdateArgs
             {
-                CursorState				= CursorState.Ready,
+                CursorState				= CursorState.Default,
                 DialogArgs =
 						    {
 							    ApoDialogType	= ApoDialogType.ErrorWithServiceMessage,
@@ -195,7 +195,7 @@ namespace Obrinex.ApoIdentCore
 
         var arg = new UpdateArgs
         {
-          CursorState				= CursorState.Ready,
+          CursorState				= CursorState.Default,
           DialogArgs =
           {
             ApoDialogType		= ApoDialogType.ErrorWithServiceMessage,
@@ -219,8 +219,8 @@ namespace Obrinex.ApoIdentCore
     private void OnArchiveMissed(object sender, EventArgs e)
     {
       var arg							= new UpdateArgs ();
-      arg.CursorState                   = CursorState.Ready;
-      arg.DialogArgs.StandardDialogType = Obrinex.GuiExtensions.Dialog.StandardDialogType.Error;
+      arg.CursorState                   = CursorState.Default;
+      arg.DialogArgs.StandardDialogType = Obrinex.GuiExtensions.Dialog.StandardDialogType.ErrorDialog;
       arg.DialogArgs.Title              = Catalog.GetString("Warning");
       arg.DialogArgs.Message            = (sender as PharmacyManager).ArchiveMissingMessage;
       arg.DialogArgs.UseMarkup          = true;

@@ -30,7 +30,7 @@ namespace Obrinex.ApoIdentCore
     private void OnDemoProfileDetected(object sender, EventArgs e)
     {
       var arg											= new UpdateArgs();
-      arg.DialogArgs.StandardDialogType				= StandardDialogType.LabelDialogOk;
+      arg.DialogArgs.StandardDialogType				= StandardDialogType.InfoDialog;
       arg.DialogArgs.Message						  = Obrinex.ApoIdentCommon.ApoConfig.ProfileManager.DEMO_VERSION_NOTE;
       arg.DialogArgs.Title							= Catalog.GetString("Invalid Address Data");
       arg.DialogArgs.UseMarkup						= true;
@@ -61,7 +61,7 @@ namespace Obrinex.ApoIdentCore
       else
       {
         arg.AnimationType							= ProgramState.SavingFailed;
-        arg.DialogArgs.StandardDialogType			= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType			= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Exception					= ProtocolManager.Exception;
         arg.DialogArgs.Message						= ProtocolManager.ErrorMessage;
         arg.DialogArgs.Title						= ProtocolManager.ErrorTitle;
@@ -103,7 +103,7 @@ namespace Obrinex.ApoIdentCore
 
       if (ProtocolManager.DataExchangeSuccess)
       {
-        arg.DialogArgs.StandardDialogType	= StandardDialogType.LabelDialogOk;
+        arg.DialogArgs.StandardDialogType	= StandardDialogType.InfoDialog;
         arg.DialogArgs.Message				= ProtocolManager.DataExchangeMessage;
         
         //Just reset substance selection
@@ -114,7 +114,7 @@ namespace Obrinex.ApoIdentCore
       else
       {
         arg.AnimationType					= ProgramState.SavingFailed;
-        arg.DialogArgs.StandardDialogType	= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Exception			= ProtocolManager.Exception;
         arg.DialogArgs.Message				= ProtocolManager.ErrorMessage;
         arg.DialogArgs.Title				= ProtocolManager.ErrorTitle;
@@ -168,7 +168,7 @@ namespace Obrinex.ApoIdentCore
       if (ProtocolManager.SaveProtocol(this, false) && !ProtocolManager.ShowProtocol())
       {
         var update_arg										= new UpdateArgs();
-        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.Error;
+        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.ErrorDialog;
         update_arg.DialogArgs.Exception				  = ProtocolManager.Exception;
         update_arg.DialogArgs.Message			  	= ProtocolManager.ErrorMessage;
         update_arg.DialogArgs.Title				    = ProtocolManager.ErrorTitle;
@@ -183,7 +183,7 @@ namespace Obrinex.ApoIdentCore
       if (ProtocolManager.SaveProtocol(this, false) && !ProtocolManager.PrintProtocol())
       {
         var update_arg										= new UpdateArgs();
-        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.Error;
+        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.ErrorDialog;
         update_arg.DialogArgs.Exception					  = ProtocolManager.Exception;
         update_arg.DialogArgs.Message						= ProtocolManager.ErrorMessage;
         update_arg.DialogArgs.Title							= ProtocolManager.ErrorTitle;
@@ -197,7 +197,7 @@ namespace Obrinex.ApoIdentCore
       if (ProtocolManager.SaveProtocol(this, false) && !ProtocolManager.LabelPrint())
       {
         var update_arg										= new UpdateArgs();
-        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.Error;
+        update_arg.DialogArgs.StandardDialogType    		= StandardDialogType.ErrorDialog;
         update_arg.DialogArgs.Exception					  = ProtocolManager.Exception;
         update_arg.DialogArgs.Message						= ProtocolManager.ErrorMessage;
         update_arg.DialogArgs.Title							= ProtocolManager.ErrorTitle;
@@ -226,7 +226,7 @@ namespace Obrinex.ApoIdentCore
 		    if (!ProtocolManager.AppendReport())
 		    {
           var update_arg								= new UpdateArgs();
-          update_arg.DialogArgs.StandardDialogType    	= StandardDialogType.Error;
+          update_arg.DialogArgs.StandardDialogType    	= StandardDialogType.ErrorDialog;
           update_arg.DialogArgs.Exception				    = ProtocolManager.Exception;
           update_arg.DialogArgs.Message					  = ProtocolManager.ErrorMessage;
           update_arg.DialogArgs.Title						  = ProtocolManager.ErrorTitle;
@@ -236,7 +236,7 @@ namespace Obrinex.ApoIdentCore
 		    if (!ProtocolManager.ShowProtocol())
 		    {
           var update_arg								= new UpdateArgs();
-          update_arg.DialogArgs.StandardDialogType    	= StandardDialogType.Error;
+          update_arg.DialogArgs.StandardDialogType    	= StandardDialogType.ErrorDialog;
           update_arg.DialogArgs.Exception				    = ProtocolManager.Exception;
           update_arg.DialogArgs.Message						= ProtocolManager.ErrorMessage;
           update_arg.DialogArgs.Title							= ProtocolManager.ErrorTitle;

@@ -258,7 +258,7 @@ namespace Obrinex.ApoIdentCore
         {
           DialogArgs = new DialogArgs
           {
-            StandardDialogType  = StandardDialogType.Warning,
+            StandardDialogType  = StandardDialogType.WarningDialog,
             Message             = string.Format(Catalog.GetString("Cannot open printer settings: {0}"), ex.Message),
             Sender              = sender
           }
@@ -307,12 +307,12 @@ namespace Obrinex.ApoIdentCore
       {
         // The quantifier test label is used only when the quantifier is the only module; otherwise
         // the ident label is used.
-        var analysis_type = AnalysisType.IdentModule;
+        var analysis_type = AnalysisType.Identification;
 
         if (GlobalStates.IsOnlyQuantifierModuleAvailable)
-          analysis_type = AnalysisType.QuantifierModule;
+          analysis_type = AnalysisType.Quantification;
 
-        if (analysis_type == AnalysisType.IdentModule)
+        if (analysis_type == AnalysisType.Identification)
         {
           var report_info = ReportInfo.GetTestReportInfo(analysis_type, ProfileManager.CurrentProfile);
           LabelPrinter.Print(LabelPrinterSettings, report_info);
@@ -330,7 +330,7 @@ namespace Obrinex.ApoIdentCore
         {
           DialogArgs = new DialogArgs
           {
-            StandardDialogType  = StandardDialogType.Warning,
+            StandardDialogType  = StandardDialogType.WarningDialog,
             Title               = Catalog.GetString("Error"),
             Message             = string.Format(Catalog.GetString("Cannot print test label: {0}"), ex.Message),
             Sender              = sender
@@ -356,7 +356,7 @@ namespace Obrinex.ApoIdentCore
         {
           DialogArgs = new DialogArgs
           {
-            StandardDialogType  = StandardDialogType.Warning,
+            StandardDialogType  = StandardDialogType.WarningDialog,
             Title               = Catalog.GetString("Error"),
             Message             = string.Format(Catalog.GetString("Cannot open URI: {0}"), ex.Message),
             Sender              = sender
@@ -376,7 +376,7 @@ namespace Obrinex.ApoIdentCore
       // is not a key of CurrentPaperSizes.
       LabelPrinterSettings.PaperWidthMM   = CurrentPaperSizes[LabelPrinterSettings.PaperSize].Width * 25.4 / 100d;
       LabelPrinterSettings.PaperHeightMM  = CurrentPaperSizes[LabelPrinterSettings.PaperSize].Height * 25.4 / 100d;
-      LabelPrinterSettings.Orientation    = PrinterOrientation.Portrait;
+      LabelPrinterSettings.Orientation    = PrinterOrientation.Degree_0;
       LabelPrinterSettings.Scale          = 1d;
       LabelPrinterSettings.X_IndentMM     = 0d;
       LabelPrinterSettings.Y_IndentMM     = 0d;
@@ -420,8 +420,8 @@ namespace Obrinex.ApoIdentCore
 			  {
 					var arg = UpdateArgs.GetReloadAllArg();
 
-					arg.CursorState                   = CursorState.Ready;
-					arg.DialogArgs.StandardDialogType	= StandardDialogType.Error;
+					arg.CursorState                   = CursorState.Default;
+					arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
 					arg.DialogArgs.Message            = string.Format(Catalog.GetString("Error initializing Apo-Ident: {0}"), ex.Message);
 					arg.DialogArgs.Exception          = ex;
 
@@ -482,8 +482,8 @@ namespace Obrinex.ApoIdentCore
 
 		    // Reminders run only after success, and only for modules that were marked available
 		    // during the connection.
-		    InitConnectionRemindForUpdate(AnalysisType.IdentModule);
-        InitConnectionRemindForUpdate(AnalysisType.QuantifierModule);
+		    InitConnectionRemindForUpdate(AnalysisType.Identification);
+        InitConnectionRemindForUpdate(AnalysisType.Quantification);
       }
 	    catch (Exception ex)
 	    {
@@ -541,7 +541,7 @@ namespace Obrinex.ApoIdentCore
       gui_arg.StatusBarInfo								= new StatusBarInfo { State = string.Empty, DeviceInfoText = string.Empty };
       gui_arg.AnimationType								= ProgramState.Working;
       gui_arg.SplashScreenState						= SplashScreenState.Start;
-      gui_arg.CursorState									= CursorState.Wait;
+      gui_arg.CursorState									= CursorState.Busy;
 
       UpdateGuiNeeded?.Invoke(gui_arg);
 
@@ -562,10 +562,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.DeviceConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= MeasurementManager.Finder.ErrorTitle;
         arg.DialogArgs.Message									= MeasurementManager.Finder.ErrorMessage;
         arg.DialogArgs.Exception								= MeasurementManager.Finder.Exception;
@@ -589,13 +589,13 @@ namespace Obrinex.ApoIdentCore
       string dialog_message = string.Empty;
 
       Console.WriteLine("Start this.SubstanceManager.IsModuleInstalled ....");
-      bool is_ident_module_installed = SubstanceManager.IsModuleInstalled(AnalysisType.IdentModule);
+      bool is_ident_module_installed = SubstanceManager.IsModuleInstalled(AnalysisType.Identification);
       Console.WriteLine("End this.SubstanceManager.IsModuleInstalled ....");
 
       // Falls back to asking the server for its info when no installation is found locally.
       if (!is_ident_module_installed)
       {
-        is_ident_module_installed = SubstanceManager.GetServerInfo(AnalysisType.IdentModule) != null;
+        is_ident_module_installed = SubstanceManager.GetServerInfo(AnalysisType.Identification) != null;
       }
 
       System.Console.WriteLine("this.SubstanceManager.IsModuleInstalled " + is_ident_module_installed.ToString());
@@ -606,10 +606,10 @@ namespace Obrinex.ApoIdentCore
       // module, which the dialog text reflects.
       if (MeasurementManager.Finder.IsES20)
       {
-        is_quantifier_module_installed = SubstanceManager.IsModuleInstalled(AnalysisType.QuantifierModule);
+        is_quantifier_module_installed = SubstanceManager.IsModuleInstalled(AnalysisType.Quantification);
         if (!is_quantifier_module_installed)
         {
-          is_quantifier_module_installed = SubstanceManager.GetServerInfo(AnalysisType.QuantifierModule) != null;
+          is_quantifier_module_installed = SubstanceManager.GetServerInfo(AnalysisType.Quantification) != null;
         }
 
         dialog_title		= Catalog.GetString("No analysis module found.");
@@ -623,13 +623,13 @@ namespace Obrinex.ApoIdentCore
 
       if (!is_ident_module_installed && !is_quantifier_module_installed)
       {
-        InitConnectionWithFinderReset(AnalysisType.None);
+        InitConnectionWithFinderReset(AnalysisType.Invalid);
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
 		    
@@ -657,12 +657,12 @@ namespace Obrinex.ApoIdentCore
       // marked available. The quantifier is also skipped on a non-ES20 device.
       foreach (AnalysisType analysis_type in Enum.GetValues(typeof(AnalysisType)))
       {
-        if ((analysis_type == AnalysisType.IdentModule) || (analysis_type == AnalysisType.QuantifierModule))
+        if ((analysis_type == AnalysisType.Identification) || (analysis_type == AnalysisType.Quantification))
         {
-          if (((analysis_type == AnalysisType.IdentModule)		 && (GlobalStates.IsIdentModuleAvailable)) ||
-              ((analysis_type == AnalysisType.QuantifierModule) && (GlobalStates.IsQuantifierModuleAvailable)))
+          if (((analysis_type == AnalysisType.Identification)		 && (GlobalStates.IsIdentModuleAvailable)) ||
+              ((analysis_type == AnalysisType.Quantification) && (GlobalStates.IsQuantifierModuleAvailable)))
           {
-		        if ((analysis_type == AnalysisType.QuantifierModule) && (!MeasurementManager.Finder.IsES20))
+		        if ((analysis_type == AnalysisType.Quantification) && (!MeasurementManager.Finder.IsES20))
               continue;
 		        
             // The per-module steps must run in this order: start the server, check the version,
@@ -699,10 +699,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
         arg.DialogArgs.Exception								= remote_state.Exception;
@@ -734,10 +734,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset(analysis_type);
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
 	      
@@ -765,16 +765,16 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset(analysis_type);
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
 		  
         UpdateGuiNeeded?.Invoke(arg);
       }
-	    else if (analysis_type == AnalysisType.IdentModule)
+	    else if (analysis_type == AnalysisType.Identification)
 	    {
 		    GlobalStates.AddInstallation(true);
 	    }
@@ -802,10 +802,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.DeviceRegistrationFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
         arg.DialogArgs.Exception								= remote_state.Exception;
@@ -832,10 +832,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
         arg.DialogArgs.Exception								= remote_state.Exception;
@@ -862,10 +862,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.ServerConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= dialog_title;
         arg.DialogArgs.Message									= dialog_message;
         
@@ -885,10 +885,10 @@ namespace Obrinex.ApoIdentCore
         InitConnectionWithFinderReset();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.DeviceConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-		    arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+		    arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
 		    arg.DialogArgs.Title										= MeasurementManager.Finder.ErrorTitle;
 		    arg.DialogArgs.Message									= MeasurementManager.Finder.ErrorMessage;
 		    arg.DialogArgs.Exception								= MeasurementManager.Finder.Exception;
@@ -915,10 +915,10 @@ namespace Obrinex.ApoIdentCore
         SubstanceManager.StopServers();
 
         UpdateArgs arg													= UpdateArgs.GetReloadAllArg();
-        arg.CursorState													= CursorState.Ready;
+        arg.CursorState													= CursorState.Default;
         arg.AnimationType												= ProgramState.DeviceConnectionFailed;
         arg.SplashScreenState										= SplashScreenState.Abort;
-        arg.DialogArgs.StandardDialogType				= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType				= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Title										= MeasurementManager.Finder.ErrorTitle;
         arg.DialogArgs.Message									= MeasurementManager.Finder.ErrorMessage;
         arg.DialogArgs.Exception								= MeasurementManager.Finder.Exception;
@@ -941,8 +941,8 @@ namespace Obrinex.ApoIdentCore
     {
       bool is_es20 = MeasurementManager.Finder.IsES20;
 
-      SubstanceManager.LoadRemotePdfs(AnalysisType.IdentModule, is_es20);
-      SubstanceManager.LoadRemotePdfs(AnalysisType.QuantifierModule, is_es20);
+      SubstanceManager.LoadRemotePdfs(AnalysisType.Identification, is_es20);
+      SubstanceManager.LoadRemotePdfs(AnalysisType.Quantification, is_es20);
     }
 
     private void InitConnectionSuccess()
@@ -958,7 +958,7 @@ namespace Obrinex.ApoIdentCore
       GlobalStates.Busy = false;
 
       var gui_args										= UpdateArgs.GetReloadAllArg();
-      gui_args.CursorState									    = CursorState.Ready;
+      gui_args.CursorState									    = CursorState.Default;
       gui_args.SplashScreenState								= SplashScreenState.Finished;
       gui_args.StatusBarInfo									= new StatusBarInfo();
       gui_args.StatusBarInfo.State								      = Catalog.GetString("Ready");
@@ -1010,10 +1010,10 @@ namespace Obrinex.ApoIdentCore
 
     private void InitConnectionRemindForUpdate(AnalysisType analysis_type)
     {
-		  if (analysis_type == AnalysisType.IdentModule && !GlobalStates.IsIdentModuleAvailable)
+		  if (analysis_type == AnalysisType.Identification && !GlobalStates.IsIdentModuleAvailable)
 		    return;
 		  
-		  if (analysis_type == AnalysisType.QuantifierModule && !GlobalStates.IsQuantifierModuleAvailable)
+		  if (analysis_type == AnalysisType.Quantification && !GlobalStates.IsQuantifierModuleAvailable)
 			  return;
 		  
 		  var remote_settings = SubstanceManager.GetRemoteSettings(analysis_type);
@@ -1048,8 +1048,8 @@ namespace Obrinex.ApoIdentCore
 
       var arg										= UpdateArgs.GetReloadAllArg();
       arg.SplashScreenState						= SplashScreenState.Abort;
-      arg.CursorState								= CursorState.Ready;
-      arg.DialogArgs.StandardDialogType			= StandardDialogType.Error;
+      arg.CursorState								= CursorState.Default;
+      arg.DialogArgs.StandardDialogType			= StandardDialogType.ErrorDialog;
       arg.DialogArgs.Title						= Catalog.GetString("Error");
       arg.DialogArgs.Message					= string.Format(Catalog.GetString("Error initializing Apo-Ident: {0}"), ex.Message);
       arg.DialogArgs.Exception					= ex;
@@ -1061,7 +1061,7 @@ namespace Obrinex.ApoIdentCore
     /// The shared teardown used by the failed steps: it clears the substances, stops the servers,
     /// resets the Finder and drops the given module from the installation list (None by default).
     /// </summary>
-    private void InitConnectionWithFinderReset(AnalysisType analysis_type = AnalysisType.None)
+    private void InitConnectionWithFinderReset(AnalysisType analysis_type = AnalysisType.Invalid)
     {
 	    SubstanceManager.Clear();
 
@@ -1130,10 +1130,10 @@ namespace Obrinex.ApoIdentCore
       GlobalStates.Busy = false;
 
       var arg                           = new UpdateArgs();
-      arg.DialogArgs.StandardDialogType = StandardDialogType.Error;
+      arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialog;
       arg.DialogArgs.Title              = Catalog.GetString("Device removed");
       arg.DialogArgs.Message            = Catalog.GetString("Device is not connected. Please check in the Windows Device Manager if the device can be found.");
-      arg.CursorState                   = CursorState.Ready;
+      arg.CursorState                   = CursorState.Default;
       arg.AnimationType                 = ProgramState.ConnectionLost;
 
       UpdateGuiNeeded?.Invoke(arg);
@@ -1340,7 +1340,7 @@ namespace Obrinex.ApoIdentCore
       var update_arg = new UpdateArgs
       {
         AnimationType = ProgramState.Working,
-        CursorState = CursorState.Wait
+        CursorState = CursorState.Busy
       };
 
       UpdateGuiNeeded?.Invoke(update_arg);
@@ -1468,7 +1468,7 @@ namespace Obrinex.ApoIdentCore
           ProgramState.MeasuringQuantification :
           ProgramState.MeasuringCannabis;
 
-        if (SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisType.IdentModule)
+        if (SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisType.Identification)
         {
           program_state         = ProgramState.MeasuringSolid;
 
@@ -1521,11 +1521,11 @@ namespace Obrinex.ApoIdentCore
       
       switch (warmup.State)
       {
-        case WarmupState.Start:
+        case WarmupState.Begin:
           gui_arg.SplashScreenState   = SplashScreenState.StartWarmup;
           break;
 
-        case WarmupState.Progress:
+        case WarmupState.WarmingUp:
           gui_arg.SplashScreenState   = SplashScreenState.WarmupProgress;
           gui_arg.StatusBarInfo       = new StatusBarInfo
           {
@@ -1545,7 +1545,7 @@ namespace Obrinex.ApoIdentCore
     private void OnWarmupQuitRequested(object sender, EventArgs e)
     {
       if (MeasurementManager.Finder.QuitRequested)
-        MeasurementManager.Finder.Warmup.State = WarmupState.DoAbort;
+        MeasurementManager.Finder.Warmup.State = WarmupState.Finished;
     }
 
     public void OnRecalibrationTimeUpdated(object sender, EventArgs e)
@@ -1588,7 +1588,7 @@ namespace Obrinex.ApoIdentCore
     {
       var gui_arg               = UpdateArgs.GetResetArg();
       gui_arg.AnimationType		  = measuring_arg.MeasurementAction;
-      gui_arg.CursorState		    = measuring_arg.IsExecuting ? CursorState.Wait : CursorState.Ready;
+      gui_arg.CursorState		    = measuring_arg.IsExecuting ? CursorState.Busy : CursorState.Default;
       gui_arg.IsMeasuring       = measuring_arg.IsExecuting;
 
 		  // Only the real sampling states start an acquisition. Every other state just updates
@@ -1650,7 +1650,7 @@ namespace Obrinex.ApoIdentCore
         arg = UpdateArgs.GetResetArg();
         // This text is a format template; each error branch fills in {0} with the cause.
         arg.DialogArgs.Message = Catalog.GetString("Error while acquiring spectrum: {0}");
-        arg.CursorState = CursorState.Ready;
+        arg.CursorState = CursorState.Default;
         arg.DialogArgs.Title = Catalog.GetString("Error while acquiring spectrum");
 
         // Loops only to retry. Each pass sets done, and only the first MaxIterationNumberException
@@ -1687,7 +1687,7 @@ namespace Obrinex.ApoIdentCore
           catch (InvalidTransflectReferenceException ex)
           {
             arg.AnimationType = ProgramState.TransflectanceFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.ConfirmCustom;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialogWithHelp;
             arg.DialogArgs.Exception = ex;
             arg.DialogArgs.EventHandler = HandleTransflectanceError;
             arg.DialogArgs.Title = Catalog.GetString("Error while acquiring transflectance");
@@ -1696,7 +1696,7 @@ namespace Obrinex.ApoIdentCore
           catch (BlackReferenceException ex)
           {
             arg.AnimationType = ProgramState.BlackFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.ConfirmCustom;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialogWithHelp;
             arg.DialogArgs.Exception = ex;
             arg.DialogArgs.EventHandler = HandleBlackReferenceError;
             arg.DialogArgs.Title = Catalog.GetString("Error acquiring Black Reference");
@@ -1705,7 +1705,7 @@ namespace Obrinex.ApoIdentCore
           catch (WhiteReferenceException ex)
           {
             arg.AnimationType = ProgramState.WhiteFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.ConfirmCustom;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialogWithHelp;
             arg.DialogArgs.Exception = ex;
             arg.DialogArgs.EventHandler = HandleWhiteReferenceError;
             arg.DialogArgs.Title = Catalog.GetString("Error acquiring White Reference");
@@ -1721,7 +1721,7 @@ namespace Obrinex.ApoIdentCore
             else
             {
               arg.AnimationType = ProgramState.MeasuringFailed;
-              arg.DialogArgs.StandardDialogType = StandardDialogType.Error;
+              arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialog;
               arg.DialogArgs.Exception = ex;
               arg.DialogArgs.Message = string.Format(arg.DialogArgs.Message, ex.Message);
             }
@@ -1731,7 +1731,7 @@ namespace Obrinex.ApoIdentCore
           catch (InvalidDistanceException ex)
           {
             arg.AnimationType = ProgramState.MeasuringFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.Error;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialog;
             arg.DialogArgs.Exception = ex;
             arg.DialogArgs.Message = string.Format(arg.DialogArgs.Message, Catalog.GetString("Sample spectrum is invalid."));
           }
@@ -1744,7 +1744,7 @@ namespace Obrinex.ApoIdentCore
               MeasurementManager.SaveErrorSampleSpectrum();
 
             arg.AnimationType = ProgramState.MeasuringFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.Error;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialog;
             arg.DialogArgs.Exception = ex;
 
             // A NullReferenceException is taken to mean the device returned no usable spectrum,
@@ -1772,7 +1772,7 @@ namespace Obrinex.ApoIdentCore
 		    {
 			    HandleMeasuringAbort(arg);
         }
-        else if (arg.DialogArgs.StandardDialogType == StandardDialogType.Ok)
+        else if (arg.DialogArgs.StandardDialogType == StandardDialogType.InfoDialog)
         {
           HandleMeasuringSuccess(is_trans_measurement);
         }
@@ -1800,7 +1800,7 @@ namespace Obrinex.ApoIdentCore
       GlobalStates.Busy   = false;
       
       var gui_arg         = UpdateArgs.GetResetArg();
-      gui_arg.CursorState	= CursorState.Ready;
+      gui_arg.CursorState	= CursorState.Default;
       
       // A transflectance run only acquires a reference; it starts the recalibration timer and
       // moves on to the fluid measurement without analysing.
@@ -1820,7 +1820,7 @@ namespace Obrinex.ApoIdentCore
           gui_arg.AnimationType	= ProgramState.ReadyForProtocolInput;
         }
 
-        if (ResultManager.AnalysisType != AnalysisType.QuantifierModule)
+        if (ResultManager.AnalysisType != AnalysisType.Quantification)
         {
           ResultManager.CheckIdentificationResult();
         }
@@ -1852,18 +1852,18 @@ namespace Obrinex.ApoIdentCore
 	    // not an error, so the dialog is plain Ok.
 	    if (MeasurementManager.ContinueAction)
 	    {
-		    arg.DialogArgs.StandardDialogType	= StandardDialogType.Error;
+		    arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
 		    arg.DialogArgs.Title								= Catalog.GetString("Referencing aborted");
 	    }
 	    else
 	    {
-		    arg.DialogArgs.StandardDialogType	= StandardDialogType.Ok;
+		    arg.DialogArgs.StandardDialogType	= StandardDialogType.InfoDialog;
 	    }
 
       ResultManager.ResetAdditionalTests();
 
       arg.AnimationType				= MeasurementManager.GetMeasuringState();
-      arg.CursorState				= CursorState.Ready;
+      arg.CursorState				= CursorState.Default;
 
       UpdateGuiNeeded?.Invoke(arg);
     }
@@ -1901,7 +1901,7 @@ namespace Obrinex.ApoIdentCore
     /// </summary>
     private void OnBeforeMeasuringStarted(object sender, EventArgs a)
     {
-      if (ResultManager.AnalysisType != AnalysisType.QuantifierModule)
+      if (ResultManager.AnalysisType != AnalysisType.Quantification)
 	      return;
 	    
 		  ResultManager.ResetAdditionalTests();
@@ -1931,7 +1931,7 @@ namespace Obrinex.ApoIdentCore
 
     public void StartMeasuring()
     {
-      if (ResultManager.AnalysisType != AnalysisType.QuantifierModule)
+      if (ResultManager.AnalysisType != AnalysisType.Quantification)
 	      return;
 	    
 		  if (ResultManager.CurrentAdditionalTest.QuantificationConfirmed)
@@ -1988,7 +1988,7 @@ namespace Obrinex.ApoIdentCore
       catch (Exception e)
       {
         var arg								= new UpdateArgs();
-        arg.DialogArgs.StandardDialogType	= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Exception			= e;
         arg.DialogArgs.Message				= string.Format(Catalog.GetString("Cannot reset references: {0}"), e.Message);
 
@@ -2142,7 +2142,7 @@ namespace Obrinex.ApoIdentCore
         if (count == 0)
 		    {
 			    var arg								= new UpdateArgs();
-          arg.DialogArgs.StandardDialogType		= Obrinex.GuiExtensions.Dialog.StandardDialogType.LabelDialogOk;
+          arg.DialogArgs.StandardDialogType		= Obrinex.GuiExtensions.Dialog.StandardDialogType.InfoDialog;
 			    arg.DialogArgs.Message					= string.Format(Catalog.GetString("There is no exchange data available."));
 			    UpdateGuiNeeded?.Invoke(arg);
 			    return;
@@ -2158,7 +2158,7 @@ namespace Obrinex.ApoIdentCore
 	    catch (Exception ex)
 	    {
         var arg								= new UpdateArgs();
-        arg.DialogArgs.StandardDialogType	= StandardDialogType.Error;
+        arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
         arg.DialogArgs.Message				= ProfileManager.CurrentProfile.ExchangeData.GetReadingErrorMessage(ex);
 
         UpdateGuiNeeded?.Invoke(arg);

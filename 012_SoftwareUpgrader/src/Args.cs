@@ -53,13 +53,13 @@ namespace SoftwareUpgrader
 				LongName = "--delay",
 				ParameterName = "DAYS",
 				HasParameter = true,
-				Parser = StandardParser.UInt32arser,
+				Parser = StandardParser.UInt32Parser,
 				Explanation = "Delays possible software upgrades for DAYS."
 			};
 
 			InstallProjectType = new Option<InstallationProjectType>()
 			{
-				Value = InstallationProjectType.APO_IDENT,
+				Value = InstallationProjectType.NextStepApoIdent,
 				LongName = "--install-type",
 				ParameterName = "TYPE",
 				HasParameter = true,
@@ -70,7 +70,7 @@ namespace SoftwareUpgrader
 
 			UpgradeMode = new Option<UpgradeExecutionMode>()
 			{
-				Value = UpgradeExecutionMode.CHECK_AND_INSTALL,
+				Value = UpgradeExecutionMode.None,
 				LongName = "--mode",
 				ParameterName = "MODE",
 				HasParameter = true,

@@ -31,13 +31,13 @@ namespace SoftwareUpgrader
 
 			switch (project)
 			{
-				case InstallationProjectType.APO_IDENT:
+				case InstallationProjectType.NextStepApoIdent:
 					ret = ApoIdentLinks[CurrentLocale];
 					break;
-				case InstallationProjectType.IDENT_MODULE:
+				case InstallationProjectType.IdentModule:
 					ret = IdentModuleLinks[CurrentLocale];
 					break;
-				case InstallationProjectType.QUANTIFIER_MODULE:
+				case InstallationProjectType.QuantifierModule:
 					ret = QuantifierModuleLinks[CurrentLocale];
 					break;
 			}

@@ -33,7 +33,7 @@ namespace SoftwareUpgrader
 			RegistryVersion = searcher.GetFullVersion(ProjectType);
 			RegistryLocale = searcher.GetModuleLocale(ProjectType);
 
-			if (ProjectType == InstallationProjectType.APO_IDENT)
+			if (ProjectType == InstallationProjectType.NextStepApoIdent)
 			{
 				RegistryLocale = ProjectLocale;
 			}
@@ -42,13 +42,13 @@ namespace SoftwareUpgrader
 
 			switch (ProjectType)
 			{
-				case InstallationProjectType.APO_IDENT:
+				case InstallationProjectType.NextStepApoIdent:
 					FileRegex = new Regex(product_name + @"_\d+\.\d+\.\d+.+\.exe");
 					break;
-				case InstallationProjectType.IDENT_MODULE:
+				case InstallationProjectType.IdentModule:
 					FileRegex = new Regex(product_name + @".*_\d+\.\d+\.\d+.+\.exe");
 					break;
-				case InstallationProjectType.QUANTIFIER_MODULE:
+				case InstallationProjectType.QuantifierModule:
 					FileRegex = new Regex(product_name + @".*_\d+\.\d+\.\d+.+\.exe");
 					break;
 			}
@@ -143,7 +143,7 @@ namespace SoftwareUpgrader
 
 		public int GetRelevantMajorId()
 		{
-			if (VersionResult.UpgradeType != UpgradeType.NONE && DelayIsOutdated)
+			if (VersionResult.UpgradeType != VersionComparerer.UpgradeType.None && DelayIsOutdated)
 			{
 				return VersionResult.Version.Major;
 			}
@@ -158,7 +158,7 @@ namespace SoftwareUpgrader
 
 		public int GetRelevantMinorId()
 		{
-			if (VersionResult.UpgradeType != UpgradeType.NONE && DelayIsOutdated)
+			if (VersionResult.UpgradeType != VersionComparerer.UpgradeType.None && DelayIsOutdated)
 			{
 				return VersionResult.Version.Minor;
 			}
@@ -209,7 +209,7 @@ namespace SoftwareUpgrader
 				{
 					return false;
 				}
-				return VersionResult.UpgradeType != UpgradeType.NONE;
+				return VersionResult.UpgradeType != VersionComparerer.UpgradeType.None;
 			}
 		}
 
@@ -230,7 +230,7 @@ namespace SoftwareUpgrader
 			private set
 			{
 				file_name = value;
-				if (ProjectType == InstallationProjectType.APO_IDENT)
+				if (ProjectType == InstallationProjectType.NextStepApoIdent)
 				{
 					VersionResult = VersionComparerer.CompareApoIdentFileAndRegistry(file_name, RegistryVersion);
 				}

@@ -43,7 +43,7 @@ namespace SoftwareUpgrader
          AddLine();
 
          Console.WriteLine("\n\nRead installed versions ...\n");
-         Console.WriteLine("Apo-Ident-Version:        {0}", VersionSearcher.GetFullVersion(InstallationProjectType.ApoIdent));
+         Console.WriteLine("Apo-Ident-Version:        {0}", VersionSearcher.GetFullVersion(InstallationProjectType.NextStepApoIdent));
          Console.WriteLine("IdentModule-Version:      {0}", VersionSearcher.GetFullVersion(InstallationProjectType.IdentModule));
          Console.WriteLine("IdentModule-Locale:       {0}", VersionSearcher.GetModuleLocale(InstallationProjectType.IdentModule));
          Console.WriteLine("QuantifierModule-Version: {0}", VersionSearcher.GetFullVersion(InstallationProjectType.QuantifierModule));
@@ -61,28 +61,28 @@ namespace SoftwareUpgrader
       {
          switch (Options.UpgradeMode!.Value)
          {
-            case UpgradeExecutionMode.CheckVersionInstallion:
+            case UpgradeExecutionMode.CheckForNewerVersion:
                VersionUpgrader upgrader1 = new();
                upgrader1.CheckForUpgrade();
                break;
 
-            case UpgradeExecutionMode.Upgrade:
+            case UpgradeExecutionMode.CopyNewerVersion:
                VersionUpgrader upgrader2 = new();
                upgrader2.Copy();
                break;
 
-            case UpgradeExecutionMode.GetInstallableVersions:
+            case UpgradeExecutionMode.LookForUpgrades:
                ShowInitialState();
                ShowAvailableUpgrades();
                break;
 
-            case UpgradeExecutionMode.Download:
+            case UpgradeExecutionMode.DownloadUpgrades:
                ShowInitialState();
                Lookup();
                DownLoad();
                break;
 
-            case UpgradeExecutionMode.Install:
+            case UpgradeExecutionMode.InstallUpgrades:
                ShowInitialState();
                ShowAvailableUpgrades();
                Install();
@@ -98,7 +98,7 @@ namespace SoftwareUpgrader
       {
          Trace.Assert(VersionSearcher != null, "this.VersionSearcher != null");
 
-         if (VersionSearcher.GetFullVersion(InstallationProjectType.ApoIdent) == VersionSearcher.NOT_AVAILABLE)
+         if (VersionSearcher.GetFullVersion(InstallationProjectType.NextStepApoIdent) == VersionSearcher.NOT_AVAILABLE)
             throw new Exception("NextStep Apo-Ident seems to be not installed or version is older than 2.4.");
       }
 
@@ -366,7 +366,7 @@ namespace SoftwareUpgrader
 
 
          if (ApoIdentLookupUnit.CanInstall &&
-            (InstallationProjectType)Options.InstallProjectType == InstallationProjectType.ApoIdent)
+            (InstallationProjectType)Options.InstallProjectType == InstallationProjectType.NextStepApoIdent)
          {
             Console.WriteLine("Install NextStep Apo-Ident ...");
 
@@ -378,7 +378,7 @@ namespace SoftwareUpgrader
 
          if (was_success && IdentModuleLookupUnit.CanInstall)
          {
-            if ((InstallationProjectType)Options.InstallProjectType == InstallationProjectType.ApoIdent)
+            if ((InstallationProjectType)Options.InstallProjectType == InstallationProjectType.NextStepApoIdent)
             {
                RestartProcess(InstallationProjectType.IdentModule);
 
@@ -397,7 +397,7 @@ namespace SoftwareUpgrader
 
          if (was_success && QuantifierModuleLookopUnit.CanInstall)
          {
-            if ((InstallationProjectType)Options.InstallProjectType == InstallationProjectType.ApoIdent ||
+            if ((InstallationProjectType)Options.InstallProjectType == InstallationProjectType.NextStepApoIdent ||
                (InstallationProjectType)Options.InstallProjectType == InstallationProjectType.IdentModule)
             {
                RestartProcess(InstallationProjectType.QuantifierModule);
@@ -499,9 +499,9 @@ namespace SoftwareUpgrader
          VersionSearcher? version_searcher = VersionSearcher;
          LinkManager? link_manager = LinkManager;
 
-         ApoIdentLookupUnit = new(InstallationProjectType.ApoIdent, locale_type, 0, version_searcher)
+         ApoIdentLookupUnit = new(InstallationProjectType.NextStepApoIdent, locale_type, 0, version_searcher)
          {
-            Url = link_manager.GetLink(InstallationProjectType.ApoIdent)
+            Url = link_manager.GetLink(InstallationProjectType.NextStepApoIdent)
          };
 
          StartLookupProcess(ApoIdentLookupUnit);
@@ -578,7 +578,7 @@ namespace SoftwareUpgrader
          CatalogLocale.LocaleType locale_type = (CatalogLocale.LocaleType)Options.LocaleType;
 
 
-         ApoIdentLookupUnit = new(InstallationProjectType.ApoIdent, locale_type, (uint)Options.DelayInDays, VersionSearcher);
+         ApoIdentLookupUnit = new(InstallationProjectType.NextStepApoIdent, locale_type, (uint)Options.DelayInDays, VersionSearcher);
          List<FileInfo> list = GetDownloadFiles(ApoIdentLookupUnit);
          if (list.Count == 1)
             ApoIdentLookupUnit.SetFromDownloads(list[0]);

@@ -20,7 +20,7 @@ namespace SoftwareUpgrader
 
          switch (type)
          {
-            case InstallationProjectType.ApoIdent:
+            case InstallationProjectType.NextStepApoIdent:
                value = msr.ApoIdent.FullVersion;
                break;
 

@@ -42,8 +42,8 @@ namespace Obrinex.Pdf.SubstanceOverview
           , OverviewErrorType error_type)
         {
             Document = new Layout(
-                page_settings: PdfPageSizes.A4_LANDSCAPE
-              , filename: file_name);
+                page_size: PdfPageSizes.A4_LANDSCAPE
+              , file_name: file_name);
             Document.PDF.SetTitle(Catalog.GetString("Substance overview"));
             Document.PDF.SetSubject(Catalog.GetString("This document contains a list of substances."));
             Document.LowerMargin = 50;
@@ -51,7 +51,7 @@ namespace Obrinex.Pdf.SubstanceOverview
             // The logo is loaded before the empty-list check because both the sorry page and the
             // overview pages draw it.
             Stream image_stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SubstanceOverview.Resources.Apo_Ident_Logo.png");
-            ObrinexLogo = new Bitmap(file_name: image_stream);
+            ObrinexLogo = new Bitmap(stream: image_stream);
             
             // A null or empty list with error type None yields a document with no drawn content;
             // any other error type yields the apology page instead.
@@ -118,9 +118,9 @@ namespace Obrinex.Pdf.SubstanceOverview
         private void CreateListOfContents()
         {
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 12
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             // Measured once at font size 12 so the "Page" header and the page numbers below it are
             // centred in the same column width.
             LOC_PageEntryWidth = Document.MeasureString(" " + Catalog.GetString("Page") + " ");
@@ -175,25 +175,25 @@ namespace Obrinex.Pdf.SubstanceOverview
             double right_border = Document.InnerPageWidth - 80;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                font_type: PdfFontTypes.HELVETICA_BOLD
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 0;
             Document.XPosition = 0;
             Document.AddHeader(CompanyNameForInquiries);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 9
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 11;
             Document.XPosition = 0;
             Document.AddHeader(Catalog.GetString("Example Street 1, 00000 Example City\nTel. +00 000-000 000 0"));
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                font_type: PdfFontTypes.HELVETICA_BOLD
               , font_size: 14
-              , color: PdfColors.White);
+              , font_color: PdfColors.White);
             double width = Document.MeasureString(ModelStructure.ListOfContentsHeader);
             width += 20;
             rect.X = left_border;
@@ -201,53 +201,53 @@ namespace Obrinex.Pdf.SubstanceOverview
             rect.Width = width;
             rect.Height = 24;
             Document.AddRectangle(
-                pdf_rect: rect
-              , color: PdfColors.ObrinexRed);
+                rect: rect
+              , fill_color: PdfColors.ObrinexRed);
             Document.YPosition = 73;
             Document.XPosition = left_border;
             Document.AddParagraph(
                 text: ModelStructure.ListOfContentsHeader
-              , max_width: width
-              , text_alignment: PdfTextAlignments.CENTERED);
+              , paragraph_width: width
+              , alignment: PdfTextAlignments.Center);
 
             Document.AddBitmap(
                 bitmap: ObrinexLogo
-              , origin: new PdfPoint(right_border - 105, 55)
-              , scale_type: PdfBitmapScales.FIXED_WIDTH
-              , length: 105);
+              , point: new PdfPoint(right_border - 105, 55)
+              , scale_type: PdfBitmapScales.X
+              , reference_length: 105);
             Document.AddHorizontalLine(
-                x1: left_border
-              , y2: 94.5
-              , x2: right_border - left_border
+                x: left_border
+              , y: 94.5
+              , width: right_border - left_border
               , line_width: 1);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.XPosition = LOC_PageEntryX;
             Document.YPosition = 110;
             Document.AddParagraph(
                 text: " " + Catalog.GetString("Page") + " "
-              , max_width: LOC_PageEntryWidth
-              , text_alignment: PdfTextAlignments.CENTERED);
+              , paragraph_width: LOC_PageEntryWidth
+              , alignment: PdfTextAlignments.Center);
 
             Document.XPosition = 0;
             Document.YPosition = Document.InnerPageHeight + 5;
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 8
-              , color: PdfColors.Black);
-            Document.AddFooter(footer: "© Obrinex GmbH");
+              , font_color: PdfColors.Black);
+            Document.AddFooter(text: "© Obrinex GmbH");
 
             // Page totals are only known in the second pass, so the "Page x of y" footer is
             // skipped while simulating.
             if (!Document.SimulateDrawing)
             {
                 Document.SetFont(
-                    pdf_font_type: PdfFontTypes.HELVETICA
+                    font_type: PdfFontTypes.HELVETICA
                   , font_size: 8
-                  , color: PdfColors.Black);
+                  , font_color: PdfColors.Black);
                 Document.XPosition = 0;
                 Document.YPosition = Document.InnerPageHeight + 20;
 
@@ -255,7 +255,7 @@ namespace Obrinex.Pdf.SubstanceOverview
                     Catalog.GetString("Page {0} of {1}")
                   , CurrentPageNumber
                   , TotalPageNumber);
-                Document.AddFooter(l1, PdfTextAlignments.RIGHT);
+                Document.AddFooter(l1, PdfTextAlignments.Right);
             }
 
             double start_y = LOC_PageEntryY;
@@ -264,17 +264,17 @@ namespace Obrinex.Pdf.SubstanceOverview
                 // The row separator doubles as the page-full test: if the line no longer fits,
                 // this class moves to the next page.
                 if (!Document.AddHorizontalLine(
-                    x1: left_border
-                  , y2: start_y + 20
-                  , x2: right_border - left_border
+                    x: left_border
+                  , y: start_y + 20
+                  , width: right_border - left_border
                   , line_width: 0.5))
                 {
                     return i;
                 }
                 Document.SetFont(
-                    pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                    font_type: PdfFontTypes.HELVETICA_BOLD
                   , font_size: 11
-                  , color: PdfColors.ObrinexRed);
+                  , font_color: PdfColors.ObrinexRed);
                 Document.YPosition = start_y;
                 Document.XPosition = left_border;
                 Document.AddParagraph(text: ModelStructure.ModelClasses[i].ModelClassName);
@@ -284,15 +284,15 @@ namespace Obrinex.Pdf.SubstanceOverview
                 if (!Document.SimulateDrawing)
                 {
                     Document.SetFont(
-                        pdf_font_type: PdfFontTypes.HELVETICA
+                        font_type: PdfFontTypes.HELVETICA
                       , font_size: 11
-                      , color: PdfColors.Black);
+                      , font_color: PdfColors.Black);
                     Document.XPosition = LOC_PageEntryX;
                     string page = ModelStructure.ModelClasses[i].PageNumber.ToString();
                     Document.AddParagraph(
                         text: page
-                      , max_width: LOC_PageEntryWidth
-                      , text_alignment: PdfTextAlignments.CENTERED);
+                      , paragraph_width: LOC_PageEntryWidth
+                      , alignment: PdfTextAlignments.Center);
                 }
 
                 start_y += LOC_PageEntryFeed;
@@ -321,17 +321,17 @@ namespace Obrinex.Pdf.SubstanceOverview
         private void CreateContents()
         {
             Document.SetFont(
-                  pdf_font_type: PdfFontTypes.HELVETICA
+                  font_type: PdfFontTypes.HELVETICA
                 , font_size: 12
-                , color: PdfColors.Black);
+                , font_color: PdfColors.Black);
             // Offset at which the class name follows the "Classifier:" label, with 5 points of
             // gap.
             SubstanceGroupNameWidth = Document.MeasureString(Catalog.GetString("Classifier:") + " ") + 5;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             // Reserves the version text width plus 30 points on each side of the footer so the
             // centred class name does not overlap it.
             VersionWidth = Document.MeasureString(Version) + 30;
@@ -410,17 +410,17 @@ namespace Obrinex.Pdf.SubstanceOverview
             double start_y;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 0;
             Document.XPosition = 0;
             Document.AddHeader(CompanyNameForInquiries);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 12
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 50;
             Document.AddParagraph(Catalog.GetString("Classifier:") + " ");
             Document.XPosition = SubstanceGroupNameWidth;
@@ -429,27 +429,27 @@ namespace Obrinex.Pdf.SubstanceOverview
             start_y = Document.ParagraphBoundingBox.Height + Document.YPosition;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 8
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.XPosition = 0;
             Document.YPosition = Document.InnerPageHeight + 20;
             Document.AddFooter(Version);
 
             width = Document.InnerPageWidth - 2 * VersionWidth;
             Document.XPosition = VersionWidth;
-            Document.AddFooter(class_name, width, PdfTextAlignments.CENTERED);
+            Document.AddFooter(class_name, width, PdfTextAlignments.Center);
 
             Document.AddHeaderBitmap(
                 bitmap: ObrinexLogo
-              , origin: new PdfPoint(Document.InnerPageWidth - 105, -15)
-              , scale_type: PdfBitmapScales.FIXED_WIDTH
-              , length: 105);
+              , point: new PdfPoint(Document.InnerPageWidth - 105, -15)
+              , scale_type: PdfBitmapScales.X
+              , reference_length: 105);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                font_type: PdfFontTypes.HELVETICA_BOLD
               , font_size: 10
-              , color: PdfColors.White);
+              , font_color: PdfColors.White);
             start_y += 10;
 
             rect = new PdfRect(
@@ -458,7 +458,7 @@ namespace Obrinex.Pdf.SubstanceOverview
               , width: NamesEntryColumnWidth
               , height: 15);
             Document.AddRectangle(
-                pdf_rect: rect
+                rect: rect
               , line_width: LineWidth
               , line_color: TableLineColor
               , fill_color: TableHeaderColor);
@@ -475,8 +475,8 @@ namespace Obrinex.Pdf.SubstanceOverview
             Document.XPosition = 0;
             Document.AddParagraph(
                 text: substance_name
-              , max_width: rect.Width
-              , text_alignment: PdfTextAlignments.CENTERED);
+              , paragraph_width: rect.Width
+              , alignment: PdfTextAlignments.Center);
 
             // Shifted left by LineWidth so this cell's left border overlaps the previous cell's
             // right border.
@@ -486,7 +486,7 @@ namespace Obrinex.Pdf.SubstanceOverview
               , width: NamesEntryColumnWidth
               , height: 15);
             Document.AddRectangle(
-                pdf_rect: rect
+                rect: rect
               , line_width: LineWidth
               , line_color: TableLineColor
               , fill_color: TableHeaderColor);
@@ -494,8 +494,8 @@ namespace Obrinex.Pdf.SubstanceOverview
             Document.YPosition = start_y + 1;
             Document.AddParagraph(
                 text: Catalog.GetString("Latin name")
-              , max_width: rect.Width
-              , text_alignment: PdfTextAlignments.CENTERED);
+              , paragraph_width: rect.Width
+              , alignment: PdfTextAlignments.Center);
             
             if (ModelStructure.ShowClassificationColumn)
             {
@@ -505,7 +505,7 @@ namespace Obrinex.Pdf.SubstanceOverview
                   , width: NamesSummaryColumnWidth
                   , height: 15);
                 Document.AddRectangle(
-                    pdf_rect: rect
+                    rect: rect
                   , line_width: LineWidth
                   , line_color: TableLineColor
                   , fill_color: TableHeaderColor);
@@ -513,16 +513,16 @@ namespace Obrinex.Pdf.SubstanceOverview
                 Document.YPosition = start_y + 1;
                 Document.AddParagraph(
                     text: Catalog.GetString("Classification")
-                  , max_width: rect.Width
-                  , text_alignment: PdfTextAlignments.CENTERED);
+                  , paragraph_width: rect.Width
+                  , alignment: PdfTextAlignments.Center);
             }
 
             if (!Document.SimulateDrawing)
             {
                 Document.SetFont(
-                    pdf_font_type: PdfFontTypes.HELVETICA
+                    font_type: PdfFontTypes.HELVETICA
                   , font_size: 8
-                  , color: PdfColors.Black);
+                  , font_color: PdfColors.Black);
                 Document.XPosition = 0;
                 Document.YPosition = Document.InnerPageHeight + 20;
 
@@ -530,7 +530,7 @@ namespace Obrinex.Pdf.SubstanceOverview
                     Catalog.GetString("Page {0} of {1}")
                   , CurrentPageNumber
                   , TotalPageNumber);
-                Document.AddFooter(l1, PdfTextAlignments.RIGHT);
+                Document.AddFooter(l1, PdfTextAlignments.Right);
             }
 
             // 14 rather than the header height 15, so the first row's top border overlaps the
@@ -538,9 +538,9 @@ namespace Obrinex.Pdf.SubstanceOverview
             start_y += 14;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
 
             for (int j = start_index; j < CurrentSubstances.Count; j++)
             {
@@ -563,16 +563,16 @@ namespace Obrinex.Pdf.SubstanceOverview
                 
                 name_width = Document.MeasureParagraph(
                     text: names_default
-                  , max_width: max_name_width).Height;
+                  , paragraph_width: max_name_width).Height;
                 latin_width = Document.MeasureParagraph(
                     text: names_latin
-                  , max_width: max_name_width).Height;
+                  , paragraph_width: max_name_width).Height;
                 summary_width = 0;
                 if (ModelStructure.ShowClassificationColumn)
                 {
                     summary_width = Document.MeasureParagraph(
                         text: names_classification
-                      , max_width: max_summary_width).Height;
+                      , paragraph_width: max_summary_width).Height;
                 }
                 
                 // Row height is the tallest of the wrapped cell texts plus 5 points padding, so
@@ -590,7 +590,7 @@ namespace Obrinex.Pdf.SubstanceOverview
                 // The first cell's rectangle is the page-full test: if it does not fit, this
                 // substance is returned and drawn on the next page.
                 if (!Document.AddRectangle(
-                    pdf_rect: rect
+                    rect: rect
                   , line_width: LineWidth
                   , line_color: TableLineColor
                   , fill_color: color))
@@ -602,7 +602,7 @@ namespace Obrinex.Pdf.SubstanceOverview
                 Document.YPosition = start_y + 0.5;
                 Document.AddParagraph(
                     text: names_default
-                  , max_width: max_name_width);
+                  , paragraph_width: max_name_width);
 
                 rect = new PdfRect(
                     x: NamesEntryColumnWidth - LineWidth
@@ -610,14 +610,14 @@ namespace Obrinex.Pdf.SubstanceOverview
                   , width: NamesEntryColumnWidth
                   , height: row_height);
                 Document.AddRectangle(
-                    pdf_rect: rect
+                    rect: rect
                   , line_width: LineWidth
                   , line_color: TableLineColor
                   , fill_color: color);
                 Document.XPosition = CellSpace + NamesEntryColumnWidth - LineWidth;
                 Document.AddParagraph(
                     text: names_latin
-                  , max_width: max_name_width);
+                  , paragraph_width: max_name_width);
                 
                 if (ModelStructure.ShowClassificationColumn)
                 {
@@ -627,14 +627,14 @@ namespace Obrinex.Pdf.SubstanceOverview
                       , width: NamesSummaryColumnWidth
                       , height: row_height);
                     Document.AddRectangle(
-                        pdf_rect: rect
+                        rect: rect
                       , line_width: LineWidth
                       , line_color: TableLineColor
                       , fill_color: color);
                     Document.XPosition = CellSpace + (NamesEntryColumnWidth - LineWidth) * 2;
                     Document.AddParagraph(
                         text: names_classification
-                      , max_width: max_summary_width);
+                      , paragraph_width: max_summary_width);
                 }
 
                 // Advances by one LineWidth less than the row height so consecutive rows share a
@@ -676,25 +676,25 @@ namespace Obrinex.Pdf.SubstanceOverview
             string warning_paragraph = string.Empty;
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                font_type: PdfFontTypes.HELVETICA_BOLD
               , font_size: 10
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 55;
             Document.XPosition = 0;
             Document.AddHeader(CompanyNameForInquiries);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 9
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             Document.YPosition = 66;
             Document.XPosition = 0;
             Document.AddHeader(Catalog.GetString("Example Street 1, 00000 Example City\nTel. +00 000-000 000 0"));
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA_BOLD
+                font_type: PdfFontTypes.HELVETICA_BOLD
               , font_size: 20
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             switch (error_type)
             {
                 case OverviewErrorType.NoAvailablePdf:
@@ -716,27 +716,27 @@ namespace Obrinex.Pdf.SubstanceOverview
             Document.YPosition = 150;
             Document.AddParagraph(
                 text: warning_paragraph
-              , text_alignment: PdfTextAlignments.CENTERED);
+              , alignment: PdfTextAlignments.Center);
 
             Document.AddBitmap(
                 bitmap: ObrinexLogo
-              , origin: new PdfPoint(Document.InnerPageWidth - 105, 55)
-              , scale_type: PdfBitmapScales.FIXED_WIDTH
-              , length: 105);
+              , point: new PdfPoint(Document.InnerPageWidth - 105, 55)
+              , scale_type: PdfBitmapScales.X
+              , reference_length: 105);
 
             Stream image_stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SubstanceOverview.Resources.sorry.bmp");
-            var bitmap = new Bitmap(file_name: image_stream);
+            var bitmap = new Bitmap(stream: image_stream);
 
             Document.AddBitmap(
                 bitmap: bitmap
-              , origin: new PdfPoint(0.3 * Document.InnerPageWidth, 0.4 * Document.InnerPageHeight)
-              , scale_type: PdfBitmapScales.FIXED_WIDTH
-              , length: 0.3 * Document.InnerPageWidth);
+              , point: new PdfPoint(0.3 * Document.InnerPageWidth, 0.4 * Document.InnerPageHeight)
+              , scale_type: PdfBitmapScales.X
+              , reference_length: 0.3 * Document.InnerPageWidth);
 
             Document.SetFont(
-                pdf_font_type: PdfFontTypes.HELVETICA
+                font_type: PdfFontTypes.HELVETICA
               , font_size: 12
-              , color: PdfColors.Black);
+              , font_color: PdfColors.Black);
             
             Document.YPosition = Document.InnerPageHeight * 0.875;
             Document.XPosition = 150;

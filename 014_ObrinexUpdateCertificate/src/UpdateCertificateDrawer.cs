@@ -61,7 +61,7 @@ namespace Obrinex.UpdateCertificate
             int color = PdfColors.Red;
             // Ident certificates use red and quantifier certificates use green, for the frame, the
             // module name and the version.
-            if (AnalysisType == AnalysisType.QUANTIFIER)
+            if (AnalysisType == AnalysisType.Quantification)
             {
                 color = 0x109010;
             }
@@ -92,36 +92,36 @@ namespace Obrinex.UpdateCertificate
                 p.Y = y;
 
                 var bitmap = new Bitmap(stream);
-                Layout.AddBitmap(bitmap, p, PdfBitmapScales.FIT_TO_WIDTH, width);
+                Layout.AddBitmap(bitmap, p, PdfBitmapScales.X, width);
             }
 
             // Certificate for software-update
             Layout.SetFont(PdfFontTypes.HELVETICA_BOLD, 65, PdfColors.Black);
             Layout.XPosition = 0;
             Layout.YPosition = 150;
-            Layout.AddParagraph(CertificateField, PdfTextAlignments.CENTER);
+            Layout.AddParagraph(CertificateField, PdfTextAlignments.Center);
             Layout.SetFont(PdfFontTypes.HELVETICA, 20, PdfColors.Black);
             Layout.XPosition = 0;
             Layout.YPosition = 270;
-            Layout.AddParagraph(SoftwareUpdateField, PdfTextAlignments.CENTER);
+            Layout.AddParagraph(SoftwareUpdateField, PdfTextAlignments.Center);
 
             // Ident or Quantifier module
             Layout.SetFont(PdfFontTypes.HELVETICA, 35, color);
             Layout.XPosition = 0;
             Layout.YPosition = 350;
-            Layout.AddParagraph(ModuleField, PdfTextAlignments.CENTER);
+            Layout.AddParagraph(ModuleField, PdfTextAlignments.Center);
 
             // Version
             Layout.SetFont(PdfFontTypes.HELVETICA, 35, color);
             Layout.XPosition = 0;
             Layout.YPosition = 450;
-            Layout.AddParagraph(Version, PdfTextAlignments.CENTER);
+            Layout.AddParagraph(Version, PdfTextAlignments.Center);
 
             // Successfully installed
             Layout.SetFont(PdfFontTypes.HELVETICA, 20, PdfColors.Black);
             Layout.XPosition = 0;
             Layout.YPosition = 550;
-            Layout.AddParagraph(InstalledField, PdfTextAlignments.CENTER);
+            Layout.AddParagraph(InstalledField, PdfTextAlignments.Center);
 
             width = Layout.InnerPageWidth - 100.0;
             x     = (Layout.InnerPageWidth - width) / 2.0;
@@ -138,7 +138,7 @@ namespace Obrinex.UpdateCertificate
                 p.Y = y - 70;
 
                 var bitmap = new Bitmap(stream);
-                Layout.AddBitmap(bitmap, p, PdfBitmapScales.FIT_TO_WIDTH, 125);
+                Layout.AddBitmap(bitmap, p, PdfBitmapScales.X, 125);
             }
 
             // Line
@@ -230,7 +230,7 @@ namespace Obrinex.UpdateCertificate
             {
                 if (Locale == CatalogLocale.LocaleType.DE_DE)
                 {
-                    if (AnalysisType == AnalysisType.IDENT)
+                    if (AnalysisType == AnalysisType.Identification)
                     {
                         return "IdentModul";
                     }
@@ -241,7 +241,7 @@ namespace Obrinex.UpdateCertificate
                 }
                 else
                 {
-                    if (AnalysisType == AnalysisType.IDENT)
+                    if (AnalysisType == AnalysisType.Identification)
                     {
                         return "IdentModule";
                     }

@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 
 namespace Obrinex.Unix
 {
@@ -38,6 +42,24 @@ namespace Obrinex.Unix
 			if (catalog == null)
 				return n == 1 ? text : plural_text;
 			return catalog.GetPluralString (text, plural_text, n);
+		}
+
+		/// <summary>
+		/// The Gtk.Builder UI file embedded as <paramref name="resource_name"/> in the calling
+		/// assembly, with its translatable texts translated.
+		/// </summary>
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public static Stream GetUiResourceStream (string resource_name)
+		{
+			XDocument ui;
+			using (Stream stream = Assembly.GetCallingAssembly ().GetManifestResourceStream (resource_name))
+				ui = XDocument.Load (stream);
+			foreach (XElement element in ui.Descendants ().Where (e => (string) e.Attribute ("translatable") == "yes"))
+				element.Value = GetString (element.Value);
+			var result = new MemoryStream ();
+			ui.Save (result);
+			result.Position = 0;
+			return result;
 		}
 	}
 }

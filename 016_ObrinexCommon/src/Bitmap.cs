@@ -33,7 +33,7 @@ namespace Obrinex.Common
 
 		public void Save (string file_name, ImageFileType type)
 		{
-			pixbuf.Savev (file_name, TypeName (type), null, null);
+			pixbuf.Savev (file_name, TypeName (type), new string [0], new string [0]);
 		}
 
 		public void Save (Stream stream, ImageFileType type)

@@ -79,7 +79,7 @@ namespace Obrinex.ApoIdentCommon.ApoConfig
                 AdditionalTest.LoadAutoCompletion(AdditionalTestAutoCompletionFilePath, directory_changed);
                 // Set after the load, and skipped if the load throws, so the flag can then stay at
                 // its previous value.
-                AdditionalTest.IsThirdPartyProtocol = ExchangeData.ProtocolType != Protocol.Obrinex;
+                AdditionalTest.IsThirdPartyProtocol = ExchangeData.ProtocolType != ProtocolType.ApoIdent;
             }
             catch (Exception e)
             {
@@ -632,7 +632,7 @@ namespace Obrinex.ApoIdentCommon.ApoConfig
             {
                 if (ReportCountry != ReportCountryType.Germany)
                     return false;
-                if (ExchangeData.ProtocolType != Protocol.Obrinex)
+                if (ExchangeData.ProtocolType != ProtocolType.ApoIdent)
                     return false;
 
                 return true;

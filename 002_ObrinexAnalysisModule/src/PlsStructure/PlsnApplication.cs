@@ -1,8 +1,6 @@
 using Obrinex.AnalysisModule.PlsnStructure;
 using Obrinex.Common.IO;
-using Obrinex.Spectroscopy;
 using Obrinex.Spectroscopy.Method;
-using Obrinex.Spectroscopy.UnitsImperial;
 using Obrinex.GuiExtensions.GuiDescrptions;
 using System.Collections.Generic;
 using System.IO;

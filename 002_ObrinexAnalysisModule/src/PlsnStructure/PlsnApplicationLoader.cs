@@ -1,7 +1,6 @@
 using Obrinex.AnalysisModule.PlsStructure;
 using Obrinex.Common.IO;
 using Obrinex.Common.LogWriter;
-using Obrinex.Spectroscopy.UnitsImperial;
 using Obrinex.Unix;
 using System;
 using System.IO;

@@ -7,7 +7,6 @@ using Obrinex.AnalysisModule.PlsStructure;
 using Obrinex.Common.IO;
 using Obrinex.Common.LogWriter;
 using Obrinex.Unix;
-using Obrinex.Spectroscopy.UnitsImperial;
 
 namespace Obrinex.AnalysisModule.PlsnStructure{
     /// <summary>

@@ -24,7 +24,7 @@ public class HexToBrushRevertConverter : IValueConverter
       // material analysis, and unlisted classifications get white.
       text_brush = substance.Classification.ClassificationType switch
       {
-        ClassificationType.Identified => substance.AnalysisType == AnalysisType.Material ? Brushes.Black : Brushes.White,
+        ClassificationType.Identified => substance.AnalysisType == AnalysisType.Identification ? Brushes.Black : Brushes.White,
         ClassificationType.DifferentRestrictedSimilarity => Brushes.Black,
         ClassificationType.DifferentInadequateSimilarity => Brushes.White,
         _ => Brushes.White,

@@ -112,10 +112,10 @@ namespace Obrinex.ApoIdent.Models
                 // Assigning a value equal to the current one raises no change, so the unit is set
                 // to Yearly and back to Default. This fires OnShelfLifeUnitChanged twice and ends
                 // with Default sent to the controller again.
-                if (sample.ShelfLifeUnit == GracePeriodTypes.Default)
+                if (sample.ShelfLifeUnit == GracePeriodTypes.None)
                 {
-                    sample.ShelfLifeUnit = GracePeriodTypes.Yearly;
-                    sample.ShelfLifeUnit = GracePeriodTypes.Default;
+                    sample.ShelfLifeUnit = GracePeriodTypes.Years;
+                    sample.ShelfLifeUnit = GracePeriodTypes.None;
                 }
             }
 

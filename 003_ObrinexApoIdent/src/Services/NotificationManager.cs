@@ -76,7 +76,7 @@ namespace Obrinex.ApoIdent.Services
                 LastErrorArgs = null;
 
             // Handle standard dialogs
-            if (args.DialogArgs.StandardDialogType is not StandardDialogType.None)
+            if (args.DialogArgs.StandardDialogType is not StandardDialogType.NoDialog)
             {
                 // The exception is only written to the console. The dialog is still built from the
                 // args as usual.
@@ -88,25 +88,25 @@ namespace Obrinex.ApoIdent.Services
                 }
                 switch (args.DialogArgs.StandardDialogType)
                 {
-                    case StandardDialogType.None:
+                    case StandardDialogType.NoDialog:
                         break;
-                    case StandardDialogType.Warning:
-                    case StandardDialogType.Error:
-                    case StandardDialogType.Info:
+                    case StandardDialogType.WarningDialog:
+                    case StandardDialogType.ErrorDialog:
+                    case StandardDialogType.InfoDialog:
                         // Only Warning, Error, Info and ErrorWithHelp are kept for ShowLastError,
                         // and only these honour the sender for sub-manager routing. All other
                         // standard dialogs go to the main queue.
                         LastErrorArgs = args;
                         AddDialogViewModel(new MessageViewModel(app_control, args), args.DialogArgs.Sender);
                         break;
-                    case StandardDialogType.ErrorWithHelp:
+                    case StandardDialogType.ErrorDialogWithHelp:
                         LastErrorArgs = args;
                         AddDialogViewModel(new ErrorWithHelpViewModel(app_control, args), args.DialogArgs.Sender);
                         break;
-                    case StandardDialogType.Panic:
+                    case StandardDialogType.FatalErrorDialog:
                         AddDialogViewModel(new MessageViewModel(app_control, args), "");
                         break;
-                    case StandardDialogType.RemindSaving:
+                    case StandardDialogType.RemindSaveDialog:
                         AddDialogViewModel(new RemindSavingViewModel(args, app_control), "");
                         break;
                     case StandardDialogType.QuestionCheckForUpdate:
@@ -129,7 +129,7 @@ namespace Obrinex.ApoIdent.Services
                         // the dialog may still be waiting in the queue.
                         Messages.Add(new MessageInfo() { Message = "CheckforUpdate", Type = args.DialogArgs.ApoDialogType });
                         break;
-                    case StandardDialogType.QuestionFileOverwrite:
+                    case StandardDialogType.DontShowAgainQuestionDialog:
                         QuestionViewModel model = new QuestionViewModel(
                             args.DialogArgs.Title,
                             args.DialogArgs.Message,
@@ -160,7 +160,7 @@ namespace Obrinex.ApoIdent.Services
                             AddDialogViewModel(new MessageViewModel(app_control, args), "");
                         }
                         break;
-                    case StandardDialogType.QuestionNotMeasurable:
+                    case StandardDialogType.DontShowAgainInfoDialog:
                         var reset_args = UpdateArgs.GetResetArg();
                         // The dialog appears only while the profile has not opted out. The
                         // checkbox result is written back through the callback.
@@ -314,7 +314,7 @@ namespace Obrinex.ApoIdent.Services
             // A new view model is built from the stored args, so the error can be shown again
             // after its first dialog closed. It always goes to the main queue, whatever the
             // original sender.
-            if (LastErrorArgs.DialogArgs.StandardDialogType is StandardDialogType.ErrorWithHelp)
+            if (LastErrorArgs.DialogArgs.StandardDialogType is StandardDialogType.ErrorDialogWithHelp)
             {
                 AddDialogViewModel(new ErrorWithHelpViewModel(app_control, LastErrorArgs), "");
             }

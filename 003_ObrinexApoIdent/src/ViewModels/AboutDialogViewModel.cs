@@ -91,14 +91,14 @@ namespace Obrinex.ApoIdent.ViewModels
             HasQuantifierModule = control.GlobalStates.IsQuantifierModuleAvailable;
             if (HasIdentModule)
             {
-                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Identifier);
-                ChemometricModules.Add(new Modules(AnalysisType.Identifier, settings, control, SubNotificationManager));
+                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Identification);
+                ChemometricModules.Add(new Modules(AnalysisType.Identification, settings, control, SubNotificationManager));
             }
 
             if (HasQuantifierModule)
             {
-                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Quantifier);
-                ChemometricModules.Add(new Modules(AnalysisType.Quantifier, settings, control, SubNotificationManager));
+                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Quantification);
+                ChemometricModules.Add(new Modules(AnalysisType.Quantification, settings, control, SubNotificationManager));
             }
         }
 

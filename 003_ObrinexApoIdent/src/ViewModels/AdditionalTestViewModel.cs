@@ -50,7 +50,7 @@ namespace Obrinex.ApoIdent.ViewModels
             {
                 // For macroscopic analysis nothing is saved, yet the dialog still confirms and
                 // closes.
-                if (control.ResultManager.AnalysisType != AnalysisType.MacroscopicAnalysis)
+                if (control.ResultManager.AnalysisType != AnalysisType.Identification)
                 {
                     control.CloseAdditionalTest(ProtocolText, ProtocolCustomerEvaluation);
                 }

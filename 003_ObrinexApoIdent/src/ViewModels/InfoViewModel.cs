@@ -1,7 +1,7 @@
 using System;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
-using Obrinex.GtkExtensions;
+using IconHelper = Obrinex.GtkExtensions.IconHelper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.GuiControl;
@@ -92,54 +92,54 @@ namespace Obrinex.ApoIdent.ViewModels
             switch (state)
             {
                 // animations that indicate that the system is working
-                case IconHelper.AnimationState.ReadyForCannabisMeasurement:
-                case IconHelper.AnimationState.ReadyForTransfMeasurement:
-                case IconHelper.AnimationState.ReadyForLiquidMeasurement:
-                case IconHelper.AnimationState.ReadyForSmearMeasurement:
-                case IconHelper.AnimationState.ReadyForSolidMeasurement:
-                case IconHelper.AnimationState.ReadyForInvasiveMeasurement:
-                case IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement:
-                case IconHelper.AnimationState.ReadyForWhiteReferenceWhiteCardboardMeasurement:
-                case IconHelper.AnimationState.ReadyForBlackReferenceMeasurement:
+                case IconHelper.AnimationState.MeasuringCannabis:
+                case IconHelper.AnimationState.MeasuringTransflectance:
+                case IconHelper.AnimationState.MeasuringTransflectanceAu:
+                case IconHelper.AnimationState.MeasuringFluid:
+                case IconHelper.AnimationState.MeasuringSolid:
+                case IconHelper.AnimationState.MeasuringSolidInsert:
+                case IconHelper.AnimationState.MeasuringWhiteReference:
+                case IconHelper.AnimationState.MeasuringWhiteInsertReference:
+                case IconHelper.AnimationState.MeasuringBlackReference:
                     // Every ready-for-measurement state shares one progress image.
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/Progress.svg";
                     break;
-                case IconHelper.AnimationState.Measuring:
+                case IconHelper.AnimationState.Working:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/Measuring.svg";
                     break;
 
                 // Both white reference states show the black reference image.
                 case IconHelper.AnimationState.ReadyForWhiteReference:
-                case IconHelper.AnimationState.ReadyForUploadWhiteRef:
+                case IconHelper.AnimationState.ReadyForWhiteInsertReference:
                 case IconHelper.AnimationState.ReadyForBlackReference:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForBlackReference.svg";
                     break;
                 
                 // animations that indicate data input
-                case IconHelper.AnimationState.ReadyForCannabis:
-                case IconHelper.AnimationState.ReadyForTransf:
-                case IconHelper.AnimationState.ReadyForLiquid:
-                case IconHelper.AnimationState.ReadyForSmear:
-                case IconHelper.AnimationState.ReadyForSolid:
-                case IconHelper.AnimationState.ReadyForInvasive:
+                case IconHelper.AnimationState.ReadyForMeasuringCannabis:
+                case IconHelper.AnimationState.ReadyForTransflectance:
+                case IconHelper.AnimationState.ReadyForTransflectanceAu:
+                case IconHelper.AnimationState.ReadyForMeasurementFluid:
+                case IconHelper.AnimationState.ReadyForMeasurementSolid:
+                case IconHelper.AnimationState.ReadyForMeasurementSolidInsert:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/InputSubstance.svg";
                     break;
-                case IconHelper.AnimationState.ReadyForId:
+                case IconHelper.AnimationState.ReadyForProtocolCreation:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForProtocolCreation.svg";
                     break;
-                case IconHelper.AnimationState.PositiveIdentification:
+                case IconHelper.AnimationState.Saved:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/PositiveIdentification.svg";
                     break;
-                case IconHelper.AnimationState.Init:
-                case IconHelper.AnimationState.ReadyForManualIdentification:
+                case IconHelper.AnimationState.ReadyForSubstanceInput:
+                case IconHelper.AnimationState.ReadyForProtocolInput:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/ReadyForSubstanceInput.svg";
                     break;
                 case IconHelper.AnimationState.Failure:
                 case IconHelper.AnimationState.NoSubstances:
-                case IconHelper.AnimationState.SaveError:
+                case IconHelper.AnimationState.SavingFailed:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/NegativeIdentification.svg";
                     break;
-                case IconHelper.AnimationState.ReadyForInternalRecalibration:
+                case IconHelper.AnimationState.InternalRecalibration:
                     ImageSourceString = $"avares://ApoIdent/Assets/Animation/InternalRecalibration.svg";
                     break;
                 // States with no case of their own, such as Unknown or the manual isolate states,
@@ -193,7 +193,7 @@ namespace Obrinex.ApoIdent.ViewModels
                 // Init shows the measuring state, not the AnimationState.Init text. That text is
                 // used by ReadyForRecalibration.
                 case ProgramState.Init:
-                    Message = GetAnimationString(IconHelper.AnimationState.Measuring);
+                    Message = GetAnimationString(IconHelper.AnimationState.Working);
                     break;
                 case ProgramState.ErrorInitDevice:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
@@ -230,95 +230,95 @@ namespace Obrinex.ApoIdent.ViewModels
                     // acquiring variant and the ready variant.
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState
-                            .ReadyForWhiteReferenceWhiteCardboardMeasurement);
+                            .MeasuringWhiteInsertReference);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForUploadWhiteRef);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteInsertReference);
 
                     break;
                 case ProgramState.ErrorSaveHistoryFailed:
-                    Message = GetAnimationString(IconHelper.AnimationState.SaveError);
+                    Message = GetAnimationString(IconHelper.AnimationState.SavingFailed);
                     break;
                 
                 case ProgramState.ReadyForRecalibration:
-                    Message = GetAnimationString(IconHelper.AnimationState.Init);
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForSubstanceInput);
                     break;
                 case ProgramState.ReadyForTransfMeasurementFluid:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransfMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringTransflectance);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransf);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransflectance);
                     break;
 
                 case ProgramState.ReadyForExtendedSearch:
-                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForId);
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForProtocolCreation);
                     break;
                 case ProgramState.ReadyForOK:
-                    Message = GetAnimationString(IconHelper.AnimationState.PositiveIdentification);
+                    Message = GetAnimationString(IconHelper.AnimationState.Saved);
                     break;
                 case ProgramState.ReadyForSubstanceInput:
-                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIdentification);
+                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForProtocolInput);
                     break;
                 case ProgramState.ReadyForRecalibrationAndExtendedSearch:
-                    Message = GetAnimationString(IconHelper.AnimationState.ReadyForInternalRecalibration);
+                    Message = GetAnimationString(IconHelper.AnimationState.InternalRecalibration);
                     break;
                 
                 case ProgramState.ReadyForUploadWhiteRef:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringWhiteReference);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteReference);
                     break;
                 case ProgramState.ReadyForUploadBlackRef:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForBlackReferenceMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringBlackReference);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForBlackReference);
                     break;
                 case ProgramState.ReadyForInvasive:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForInvasiveMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringSolidInsert);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForInvasive);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasurementSolidInsert);
                     break;
                 case ProgramState.ReadyForCannabis:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForCannabisMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringCannabis);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForCannabis);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasuringCannabis);
                     break;
                 case ProgramState.ReadyForSmear:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSmearMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringFluid);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSmear);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasurementFluid);
                     break;
                 // Transflectance maps to the liquid animation states. They share text with the
                 // Transf states but have their own PNG files.
                 case ProgramState.ReadyForTransflectance:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForLiquidMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringTransflectanceAu);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForLiquid);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransflectanceAu);
                     break;
 
                 case ProgramState.ReadyForManualInputAutoClosing:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSolidMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringSolid);
                     else
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForSolid);
+                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasurementSolid);
                     break;
                 
                 // PeakSelected uses the manual isolate states, whose text matches the solid
                 // substance text.
                 case ProgramState.PeakSelected:
                     if (arg.IsMeasuring)
-                        Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIsolateMeasurement);
+                        Message = GetAnimationString(IconHelper.AnimationState.MeasuringManualIsolate);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIsolate);
                     break;
 
                 case ProgramState.Unknown:
-                    Message = GetAnimationString(IconHelper.AnimationState.Unknown);
+                    Message = GetAnimationString(IconHelper.AnimationState.NotMeasurable);
                     break;
             }
         }
@@ -334,34 +334,34 @@ namespace Obrinex.ApoIdent.ViewModels
 
             return state switch
             {
-                IconHelper.AnimationState.Measuring => Obrinex.Unix.Catalog.GetString("System is\nworking"),
+                IconHelper.AnimationState.Working => Obrinex.Unix.Catalog.GetString("System is\nworking"),
                 IconHelper.AnimationState.Failure => Obrinex.Unix.Catalog.GetString("Failure"),
                 IconHelper.AnimationState.NoSubstances => Obrinex.Unix.Catalog.GetString("No substances\navailable"),
-                IconHelper.AnimationState.Init => Obrinex.Unix.Catalog.GetString("Ready for\nsubstance input"),
-                IconHelper.AnimationState.ReadyForManualIdentification => Obrinex.Unix.Catalog.GetString("Ready for\ntest report input"),
-                IconHelper.AnimationState.ReadyForId => Obrinex.Unix.Catalog.GetString("Ready for\ntest report generation"),
-                IconHelper.AnimationState.PositiveIdentification => Obrinex.Unix.Catalog.GetString("Report\nsaved"),
-                IconHelper.AnimationState.SaveError => Obrinex.Unix.Catalog.GetString("Saving failed"),
-                IconHelper.AnimationState.ReadyForInternalRecalibration => Obrinex.Unix.Catalog.GetString("Measurement of the\ninternal references"),
-                IconHelper.AnimationState.ReadyForTransf or IconHelper.AnimationState.ReadyForLiquid => Obrinex.Unix.Catalog.GetString("Ready for\ntransflectance"),
-                IconHelper.AnimationState.ReadyForTransfMeasurement or IconHelper.AnimationState.ReadyForLiquidMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\ntransflectance"),
-                IconHelper.AnimationState.ReadyForSmear => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nfluid substance"),
-                IconHelper.AnimationState.ReadyForSmearMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nfluid substance"),
-                IconHelper.AnimationState.ReadyForSolid => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForSubstanceInput => Obrinex.Unix.Catalog.GetString("Ready for\nsubstance input"),
+                IconHelper.AnimationState.ReadyForProtocolInput => Obrinex.Unix.Catalog.GetString("Ready for\ntest report input"),
+                IconHelper.AnimationState.ReadyForProtocolCreation => Obrinex.Unix.Catalog.GetString("Ready for\ntest report generation"),
+                IconHelper.AnimationState.Saved => Obrinex.Unix.Catalog.GetString("Report\nsaved"),
+                IconHelper.AnimationState.SavingFailed => Obrinex.Unix.Catalog.GetString("Saving failed"),
+                IconHelper.AnimationState.InternalRecalibration => Obrinex.Unix.Catalog.GetString("Measurement of the\ninternal references"),
+                IconHelper.AnimationState.ReadyForTransflectance or IconHelper.AnimationState.ReadyForTransflectanceAu => Obrinex.Unix.Catalog.GetString("Ready for\ntransflectance"),
+                IconHelper.AnimationState.MeasuringTransflectance or IconHelper.AnimationState.MeasuringTransflectanceAu => Obrinex.Unix.Catalog.GetString("Acquiring\ntransflectance"),
+                IconHelper.AnimationState.ReadyForMeasurementFluid => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nfluid substance"),
+                IconHelper.AnimationState.MeasuringFluid => Obrinex.Unix.Catalog.GetString("Acquiring\nfluid substance"),
+                IconHelper.AnimationState.ReadyForMeasurementSolid => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nsolid substance"),
                 IconHelper.AnimationState.ReadyForManualIsolate => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nsolid substance"),
-                IconHelper.AnimationState.ReadyForSolidMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
-                IconHelper.AnimationState.ReadyForCannabis => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nCannabis flower"),
-                IconHelper.AnimationState.ReadyForCannabisMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nCannabis flower"),
-                IconHelper.AnimationState.ReadyForManualIsolateMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
-                IconHelper.AnimationState.ReadyForInvasive => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert Substance"),
-                IconHelper.AnimationState.ReadyForInvasiveMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nInsert Substance"),
+                IconHelper.AnimationState.MeasuringSolid => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForMeasuringCannabis => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nCannabis flower"),
+                IconHelper.AnimationState.MeasuringCannabis => Obrinex.Unix.Catalog.GetString("Acquiring\nCannabis flower"),
+                IconHelper.AnimationState.MeasuringManualIsolate => Obrinex.Unix.Catalog.GetString("Acquiring\nsolid substance"),
+                IconHelper.AnimationState.ReadyForMeasurementSolidInsert => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert Substance"),
+                IconHelper.AnimationState.MeasuringSolidInsert => Obrinex.Unix.Catalog.GetString("Acquiring\nInsert Substance"),
                 IconHelper.AnimationState.ReadyForWhiteReference => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nWhite Reference"),
-                IconHelper.AnimationState.ReadyForWhiteReferenceMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nWhite Reference"),
-                IconHelper.AnimationState.ReadyForUploadWhiteRef => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert White Reference"),
-                IconHelper.AnimationState.ReadyForWhiteReferenceWhiteCardboardMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring White\nInsert Reference"),
+                IconHelper.AnimationState.MeasuringWhiteReference => Obrinex.Unix.Catalog.GetString("Acquiring\nWhite Reference"),
+                IconHelper.AnimationState.ReadyForWhiteInsertReference => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nInsert White Reference"),
+                IconHelper.AnimationState.MeasuringWhiteInsertReference => Obrinex.Unix.Catalog.GetString("Acquiring White\nInsert Reference"),
                 IconHelper.AnimationState.ReadyForBlackReference => Obrinex.Unix.Catalog.GetString("Ready for acquiring\nBlack Reference"),
-                IconHelper.AnimationState.ReadyForBlackReferenceMeasurement => Obrinex.Unix.Catalog.GetString("Acquiring\nBlack Reference"),
-                IconHelper.AnimationState.Unknown => Obrinex.Unix.Catalog.GetString("Substance\nis not measurable"),
+                IconHelper.AnimationState.MeasuringBlackReference => Obrinex.Unix.Catalog.GetString("Acquiring\nBlack Reference"),
+                IconHelper.AnimationState.NotMeasurable => Obrinex.Unix.Catalog.GetString("Substance\nis not measurable"),
                 _ => string.Empty
             };
         }

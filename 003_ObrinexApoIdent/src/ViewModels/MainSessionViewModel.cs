@@ -115,7 +115,7 @@ public partial class MainSessionViewModel : ObservableValidator
             {
                 Message = exception.Message,
                 Title = Catalog.GetString("Error"),
-                StandardDialogType = GuiExtensions.Dialog.StandardDialogType.Ok,
+                StandardDialogType = GuiExtensions.Dialog.StandardDialogType.InfoDialog,
                 WriteErrorToConsole = true,
                 Exception = exception
             }
@@ -690,7 +690,7 @@ public partial class MainSessionViewModel : ObservableValidator
     /// </summary>
     public bool IsQuantifierMode
     {
-        get => (control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.PLS) ||
+        get => (control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.Quantification) ||
                control.GlobalStates.IsOnlyQuantifierModuleAvailable;
     }
     
@@ -998,7 +998,7 @@ public partial class MainSessionViewModel : ObservableValidator
                         {
                             DialogArgs =
                             {
-                                StandardDialogType = GuiExtensions.Dialog.StandardDialogType.OkCancel,
+                                StandardDialogType = GuiExtensions.Dialog.StandardDialogType.RemindSaveDialog,
                                 Message = Catalog.GetString("Last changes to the report have not been saved yet." + "\nDo you want to save them now?"),
                                 Title = Catalog.GetString("Note about saving")
                             }
@@ -1205,7 +1205,7 @@ public partial class MainSessionViewModel : ObservableValidator
         // Data exchange is visible only when the profile defines a protocol type other than None.
         if (control.ProfileManager.CurrentProfile?.ExchangeData?.ProtocolType != null)
         {
-            IsDataExchangeVisible = control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType != ProtocolType.None;
+            IsDataExchangeVisible = control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType != ProtocolType.ApoIdent;
         }
 
         IsSubstanceEnabled = sensitive;
@@ -1244,7 +1244,7 @@ public partial class MainSessionViewModel : ObservableValidator
         bool testVersion = false;
         if (control.SubstanceManager.IsComplete)
         {
-            if (control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.SVM)
+            if (control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.Identification)
             {
                 // A module with no TestVersion setting counts as a test version, which hides the
                 // validation link.
@@ -1345,7 +1345,7 @@ public partial class MainSessionViewModel : ObservableValidator
                           control.ProfileManager.CurrentProfile.BakMarking.IsActive &&
                           !control.GlobalStates.IsOnlyQuantifierModuleAvailable &&
                           control.SubstanceManager.IsComplete &&
-                          !(control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.PLS);
+                          !(control.SubstanceManager.SubstancesCatalog.AnalysisType == AnalysisModule.AnalysisType.Quantification);
 
         BakViewModel.IsBAKVisible = is_visible;
         if (is_visible)
@@ -1381,7 +1381,7 @@ public partial class MainSessionViewModel : ObservableValidator
                 {
                     DialogArgs =
                     {
-                        StandardDialogType = GuiExtensions.Dialog.StandardDialogType.OkCancel,
+                        StandardDialogType = GuiExtensions.Dialog.StandardDialogType.RemindSaveDialog,
                         Message = Catalog.GetString("Last changes to the report have not been saved yet." + "\nDo you want to save them now?"),
                         Title = Catalog.GetString("Note about saving")
                     }
@@ -1540,7 +1540,7 @@ public partial class MainSessionViewModel : ObservableValidator
                 {
                     DialogArgs =
                     {
-                        StandardDialogType = GuiExtensions.Dialog.StandardDialogType.OkCancel,
+                        StandardDialogType = GuiExtensions.Dialog.StandardDialogType.RemindSaveDialog,
                         Message = Catalog.GetString("Last changes to the report have not been saved yet." + "\nDo you want to save them now?"),
                         Title = Catalog.GetString("Note about saving")
                     }

@@ -358,7 +358,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
                 {
                     // ask to save average spectra before showing query dialog
                     var save_update_args = new UpdateArgs();
-                    save_update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNo;
+                    save_update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
                     save_update_args.DialogArgs.Message = Obrinex.Unix.Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
                     save_update_args.DialogArgs.Title = Obrinex.Unix.Catalog.GetString("Note about saving");
 
@@ -397,7 +397,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             {
                 Message = message,
                 Title = Obrinex.Unix.Catalog.GetString("Error"),
-                StandardDialogType = StandardDialogType.Ok,
+                StandardDialogType = StandardDialogType.InfoDialog,
                 WriteErrorToConsole = true,
                 Exception = ex
             }
@@ -415,7 +415,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             {
                 // ask to save average spectra before showing preferences dialog
                 var save_update_args = new UpdateArgs();
-                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNo;
+                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
                 save_update_args.DialogArgs.Message = Obrinex.Unix.Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
                 save_update_args.DialogArgs.Title = Obrinex.Unix.Catalog.GetString("Note about saving");
 
@@ -464,7 +464,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             {
                 // ask to save average spectra before showing substance dialog
                 var save_update_args = new UpdateArgs();
-                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNo;
+                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
                 save_update_args.DialogArgs.Message = Obrinex.Unix.Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
                 save_update_args.DialogArgs.Title = Obrinex.Unix.Catalog.GetString("Note about saving");
 
@@ -514,7 +514,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             {
                 // ask to save average spectra before quitting
                 var save_update_args = new UpdateArgs();
-                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNo;
+                save_update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
                 save_update_args.DialogArgs.Message = Obrinex.Unix.Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
                 save_update_args.DialogArgs.Title = Obrinex.Unix.Catalog.GetString("Note about saving");
 
@@ -911,7 +911,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         try
         {
-            control.ShowAdditionalTestPdf(AnalysisType.Ident, null);
+            control.ShowAdditionalTestPdf(AnalysisType.Identification, null);
         }
         catch (Exception ex)
         {
@@ -947,12 +947,12 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         if (control.GlobalStates.IsIdentModuleAvailable)
         {
             foreach (var toAdd in control.IdentModuleSettings.ValidatedClassifiers)
-                classifierTuples.Add(toAdd, AnalysisType.Ident);
+                classifierTuples.Add(toAdd, AnalysisType.Identification);
         }
         if (control.GlobalStates.IsQuantifierModuleAvailable)
         {
             foreach (var toAdd in control.QuantifierModuleSettings.ValidatedClassifiers)
-                classifierTuples.Add(toAdd, AnalysisType.Quantifier);
+                classifierTuples.Add(toAdd, AnalysisType.Quantification);
         }
         // Sorted by name so the menu order is stable; the later lookups rely on keys that come
         // only from this dictionary.
@@ -1077,7 +1077,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     }
     private void ShowCannabisHelpDocument(string modelClass)
     {
-        control.ShowAdditionalTestPdf(AnalysisType.Quantifier, modelClass);
+        control.ShowAdditionalTestPdf(AnalysisType.Quantification, modelClass);
     }
 
     private void InitArchiveMenu()

@@ -62,7 +62,7 @@ public partial class ModelClassSelectionViewModel : DialogViewModel
 
 				case ClassificationType.Pca:
 					// Pca rows are coloured by analysis type: pharma green, anything else white.
-					var color = (substance.AnalysisType == AnalysisType.Pharma) ?
+					var color = (substance.AnalysisType == AnalysisType.Identification) ?
 						"#447053" :
 						"#ffffff";
 					Data.Add(new System.Tuple<IdentSubstance, string>(substance, color));

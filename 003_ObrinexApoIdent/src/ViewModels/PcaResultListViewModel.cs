@@ -96,7 +96,7 @@ public partial class PcaResultListViewModel : DialogViewModel
 				control.ResultManager.IdentificationResult,
 				control.MeasurementManager.GetTestId(),
 				ApoIdentInfo.FullVersion,
-				control.SubstanceManager.GetServerInfo(AnalysisType.Pharma).Version.ModuleVersion);
+				control.SubstanceManager.GetServerInfo(AnalysisType.Identification).Version.ModuleVersion);
 
 			PdfRankingList.Show();
 		}

@@ -216,7 +216,7 @@ public partial class PharmacyViewModel : ObservableValidator
             {
                 DialogArgs =
                 {
-                    StandardDialogType = StandardDialogType.RemindSaving, 
+                    StandardDialogType = StandardDialogType.RemindSaveDialog, 
                     Message = global::Obrinex.Unix.Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?"),
                     Title = global::Obrinex.Unix.Catalog.GetString("Note about saving")
                 }

@@ -481,7 +481,7 @@ namespace Obrinex.ApoIdent.ViewModels
         {
             // Extended fields are enabled only for a non-Default location. The value is read from
             // the model, so it must be called after ModuleLocation has been written.
-            IsExtendedIdentModuleSettingEnable = control.IdentModuleSettings.ModuleLocation != RemoteModuleLocationTypes.Default;
+            IsExtendedIdentModuleSettingEnable = control.IdentModuleSettings.ModuleLocation != RemoteModuleLocationTypes.Local;
         }
 
         partial void OnIdentModuleIpAddressChanged(string oldValue, string newValue)
@@ -788,7 +788,7 @@ namespace Obrinex.ApoIdent.ViewModels
             }
 
             control.ProfileManager.CurrentProfile.ExchangeData = DataExchange.Create(SelectedProtocolType);
-            control.ProfileManager.CurrentProfile.AdditionalTest.IsThirdPartyProtocol = control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType != ProtocolType.None;
+            control.ProfileManager.CurrentProfile.AdditionalTest.IsThirdPartyProtocol = control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType != ProtocolType.ApoIdent;
             // A full reload is needed because certification control and the data exchange fields
             // depend on the protocol type.
             UpdateUserSettings();
@@ -828,7 +828,7 @@ namespace Obrinex.ApoIdent.ViewModels
             // Certification control can be edited only for a Germany report without a third-party
             // protocol. Visibility depends only on the German locale.
             bool is_visible = control.ProfileManager.CurrentProfile.ReportCountry == ReportCountryType.Germany
-                              && control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType == ProtocolType.None;
+                              && control.ProfileManager.CurrentProfile.ExchangeData.ProtocolType == ProtocolType.ApoIdent;
             IsCertificationControlEnable = is_visible;
             is_visible = control.Locale == LocaleType.DE_DE;
             IsCertificationControlVisible = is_visible;

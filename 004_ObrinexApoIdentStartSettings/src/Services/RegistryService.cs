@@ -1,4 +1,4 @@
-using Obrinex.ApoIdentCommon;
+using ApoConfig = Obrinex.ApoIdentCommon.ApoConfig;
 using Obrinex.Unix;
 using System.Collections.Generic;
 using System.IO;

@@ -221,8 +221,6 @@ namespace Obrinex.GtkExtensions.Compiler
       // A null shape leaves the clip unchanged.
       if (shape != null)
       {
-        this.SaveContext();
-
         //generate the shape to clip
         if (shape is GraphicsShapeLine)
         {
@@ -254,10 +252,8 @@ namespace Obrinex.GtkExtensions.Compiler
           this.ClosePath();
         }
 
-        // The clip is applied inside a save/restore pair, so RestoreContext also drops the clip
-        // again; the clip does not outlive this method.
+        // The clip stays until the caller restores its context.
         this.Clip();
-        this.RestoreContext();
       }
     }
 

@@ -12,6 +12,7 @@ namespace Obrinex.GtkExtensions.Compiler
 		Green,
 		Red,
 		White,
+		Transparent,
 
 	}
 }

@@ -93,13 +93,12 @@ namespace Obrinex.GtkExtensions.Compiler
             // The transformations are applied before the children are visited, so every child and
             // every nested group is drawn in the transformed space.
             Translator.SetTransformations(group.TransformGroup);
+            // The clip cuts all children; the RestoreContext below discards it again.
+            Translator.SetClip(group.ClipRegion);
             foreach (GraphicsObject graphics in group.Children)
             {
                 TraverseVisualTree(graphics);
             }
-            // The clip is set only after all children have been traversed, and the RestoreContext
-            // two calls later discards it.
-            Translator.SetClip(group.ClipRegion);
             Translator.PopAlpha();
             Translator.RestoreContext();
         }

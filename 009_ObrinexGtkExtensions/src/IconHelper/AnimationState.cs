@@ -1,5 +1,3 @@
-using Obrinex.Common.Measurement;
-
 namespace Obrinex.GtkExtensions.IconHelper
 {
     /// <summary>
@@ -64,6 +62,8 @@ namespace Obrinex.GtkExtensions.IconHelper
         MeasuringBlackReference,
         NotMeasurable,
         MeasuringEmptyReference,
-        ReadyForEmptyReference
+        ReadyForEmptyReference,
+        ReadyForManualIsolate,
+        MeasuringManualIsolate
     }
 }

@@ -32,7 +32,7 @@ namespace Obrinex.GtkExtensions.StandardDialogs {
             // If suppressed earlier, OK is reported without showing anything, so callers always
             // get a response.
             if ( dlg.Arg.DontShowAgain ) {
-                dlg.Arg.Response = DialogRespnseType.OK;
+                dlg.Arg.Response = DialogRespnseType.Ok;
                 return;
             }
 

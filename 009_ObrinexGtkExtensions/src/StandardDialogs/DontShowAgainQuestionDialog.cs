@@ -32,7 +32,7 @@ namespace Obrinex.GtkExtensions.StandardDialogs {
             // A suppressed question is answered as OK, even though the dialog shows Yes and No
             // buttons.
             if ( dlg.Arg.DontShowAgain ) {
-                dlg.Arg.Response = DialogRespnseType.OK;
+                dlg.Arg.Response = DialogRespnseType.Ok;
                 return;
             }
 

@@ -20,9 +20,8 @@ namespace Obrinex.GtkExtensions.StandardDialogs {
             I18N.GetString ( "\n\nIf the problem persists, please consult your distributor or Obrinex customer support:\nE-mail: support@vendor.example\nPhone: +00 000 000 000 0" );
 
         protected ErrorDialog ( Window parent, DialogArgsTempleate arg ) : base ( parent, arg ) {
-            // ErrorWithHelp adds the footer here. ErrorDialogWithHelp adds it again in its own
-            // constructor, so with that type set the text appears twice.
-            if ( arg.StandardDialogType == StandardDialogType.ErrorWithHelp ) {
+            // ErrorDialogWithHelp adds the footer here, also for the ErrorDialogWithHelp class.
+            if ( arg.StandardDialogType == StandardDialogType.ErrorDialogWithHelp ) {
                 Message += ServiceForRepeatedError;
             }
 

@@ -15,10 +15,9 @@ namespace Obrinex.GtkExtensions.StandardDialogs {
     public class ErrorDialogWithHelp : ErrorDialog {
 
         /// <summary>
-        /// Appends the support footer on top of whatever the base constructor has already added.
+        /// The base constructor appends the support footer for this dialog type.
         /// </summary>
         protected ErrorDialogWithHelp ( Window parent, DialogArgsTempleate arg ) : base ( parent, arg ) {
-            Message += ServiceForRepeatedError;
         }
 
         protected override void ExtendDialog ( MessageDialog dialog ) {

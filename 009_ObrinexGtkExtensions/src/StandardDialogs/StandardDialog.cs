@@ -86,9 +86,9 @@ namespace Obrinex.GtkExtensions.StandardDialogs
         // A timeout of zero or less means the dialog stays open until the user answers.
         if (this.Arg.TimeOutMilliSeconds > 0)
         {
-          // Returning false makes GLib run this callback once; disposing the dialog ends Run with
+          // Returning false makes GLib run this callback once; destroying the dialog ends Run with
           // a response that is not one of the button responses.
-          GLib.Timeout.Add(this.Arg.TimeOutMilliSeconds, delegate { dialog.Dispose(); return false; });
+          GLib.Timeout.Add(this.Arg.TimeOutMilliSeconds, delegate { dialog.Destroy(); return false; });
         }
 
         dialog.IconList = IconList.GetIconList(this.Arg.IconType);
@@ -122,10 +122,10 @@ namespace Obrinex.GtkExtensions.StandardDialogs
       {
         case ResponseType.No: { resp = DialogRespnseType.No; break; }
         case ResponseType.Ok: { resp = DialogRespnseType.Ok; break; }
-        case ResponseType.Yes: { resp = DialogRespnseType.Yes; break; }
-        case ResponseType.Cancel: { resp = DialogRespnseType.Cancel; break; }
+        case ResponseType.Yes: { resp = DialogRespnseType.ResponseYes; break; }
+        case ResponseType.Cancel: { resp = DialogRespnseType.ResponseCancel; break; }
         // Apply is reported as Close, not as a separate answer.
-        case ResponseType.Apply: { resp = DialogRespnseType.Close; break; }
+        case ResponseType.Apply: { resp = DialogRespnseType.ResponseClose; break; }
         case ResponseType.DeleteEvent: { resp = DialogRespnseType.Delete; break; }
       }
 

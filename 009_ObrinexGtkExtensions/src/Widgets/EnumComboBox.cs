@@ -20,6 +20,21 @@ namespace Obrinex.GtkExtensions.Widgets {
         public event EventHandler SelectionChanged;
 
         /// <summary>
+        /// Creates the Gtk.ComboBoxText and fills it with the translated strings of T.
+        /// </summary>
+        public EnumComboBox ( bool sort_items = false ) {
+            EnumType = typeof ( T );
+            StringValues = new Dictionary<Enum, string>();
+            PluralStringValues = new Dictionary<Enum, string>();
+            GtkComboBox = new ComboBoxText();
+            GtkStore = ( ListStore )GtkComboBox.Model;
+            GtkComboBox.Changed += OnComboBoxChanged;
+            InitI18NStrings ( sort_items );
+            InitI18NPluralStrings();
+            FillComboBox();
+        }
+
+        /// <summary>
         /// Keys are parsed back from the translated text, so two enum values with the same
         /// translation would collide in the dictionary and throw.
         /// </summary>

@@ -1,12 +1,3 @@
-using System.Xml.Serialization;
-using Obrinex.Common;
-using Obrinex.PlotEngine;
-using Obrinex.PlotEngine.Overlay;
-using Obrinex.PlotEngine.Serialization;
-using Obrinex.Unix;
-using Xwt;
-using Xwt.Drawing;
-
 namespace Obrinex.PlotEngine.Overlay
 {
     /// <summary>

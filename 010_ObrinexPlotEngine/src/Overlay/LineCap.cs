@@ -1,7 +1,5 @@
 using System;
 using Xwt.Drawing;
-using Xwt;
-using Obrinex.Common;
 
 namespace Obrinex.PlotEngine.Overlay
 {

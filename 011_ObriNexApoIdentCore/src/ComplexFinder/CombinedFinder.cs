@@ -351,7 +351,7 @@ public class CombinedFinder : ICombinedFinder
             return ApoConfigHelper.AVERAGE_STANDARD;
         }
 
-        if (analysis_type == AnalysisType.HostspectralLogic)
+        if (analysis_type == AnalysisType.Identification)
         {
             return ApoConfigHelper.AVERAGE_INSERT;
         }
@@ -729,7 +729,7 @@ public class CombinedFinder : ICombinedFinder
         get { return analysis_type; }
         set { analysis_type = value; }
     }
-    private AnalysisType analysis_type = AnalysisType.Default;
+    private AnalysisType analysis_type = AnalysisType.Invalid;
 
     private ApoIdentFileSystem FileSystem { get; set; }
 

@@ -37,11 +37,11 @@ namespace Obrinex.ApoIdentCore.Misc
     {
       return for_country switch
       {
-        ReportCountryType.GERMANY or ReportCountryType.GLOBAL or ReportCountryType.LATIN_AMERICA => OnlineHelp(referrer_id, mask_ampersand),
+        ReportCountryType.Germany or ReportCountryType.GLOBAL or ReportCountryType.LATIN_AMERICA => OnlineHelp(referrer_id, mask_ampersand),
 
-        ReportCountryType.UNITED_STATES => "https://www.distributor-us.example",
+        ReportCountryType.Usa => "https://www.distributor-us.example",
 
-        ReportCountryType.BRAZIL => "https://www.distributor-br.example/products/apo-ident/",
+        ReportCountryType.Brazil => "https://www.distributor-br.example/products/apo-ident/",
 
         _ => throw new Exception(string.Format(Catalog.GetString("No Service Center available for country {0}."), for_country)),
       };

@@ -20,7 +20,7 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
         /// Numbers are stored as culture-formatted strings, so 10.5 becomes "10,5" under a culture
         /// with a decimal comma.
         /// </summary>
-        public ReferenceQuantityEntry Quantity { get; set; } = new ReferenceQuantityEntry() { QuantityValue = 10.5.ToString(), QuatityUnit = ReferenceQuantityTypes.Milligram};
+        public ReferenceQuantityEntry Quantity { get; set; } = new ReferenceQuantityEntry() { QuantityValue = 10.5.ToString(), QuatityUnit = ReferenceQuantityTypes.MilliGramm};
         public string Supplier { get; set; } = "ObriNex";
         public string Price { get; set; } = 100.0.ToString();
         public string Currency { get; set; } = "EUR";
@@ -30,7 +30,7 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
         /// not after the report is printed.
         /// </summary>
         public DateTime ExpiryDate { get; set; } = DateTime.Now.AddDays(10);
-        public GracePeriodEntry GracePeriod { get; set; } = new GracePeriodEntry() { GracePeriodValue = 5.ToString(), GracePeriodUnit = GracePeriodTypes.Month };
+        public GracePeriodEntry GracePeriod { get; set; } = new GracePeriodEntry() { GracePeriodValue = 5.ToString(), GracePeriodUnit = GracePeriodTypes.Months };
         public string THC { get; set; } = 10.2.ToString();
         public string CBD { get; set; } = 8.2.ToString();
         /// <summary>

@@ -16,12 +16,12 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
         public string CasNumber { get; set; } = "01234567";
         public string Manufacturer { get; set; } = "Example Pharma";
         public string BatchNumber { get; set; } = "AK_47";
-        public ReferenceQuantityEntry Quantity { get; set; } = new ReferenceQuantityEntry() { QuantityValue = 10.5.ToString(), QuatityUnit = ReferenceQuantityTypes.Milligram };
+        public ReferenceQuantityEntry Quantity { get; set; } = new ReferenceQuantityEntry() { QuantityValue = 10.5.ToString(), QuatityUnit = ReferenceQuantityTypes.MilliGramm };
         public string Supplier { get; set; } = "ObriNex";
         public string Price { get; set; } = 100.0.ToString();
         public string Currency { get; set; } = "EUR";        
         public DateTime ExpiryDate { get; set; } = DateTime.Now.AddDays(10);
-        public GracePeriodEntry GracePeriod { get; set; } = new GracePeriodEntry() { GracePeriodValue = 5.ToString(), GracePeriodUnit = GracePeriodTypes.Month };
+        public GracePeriodEntry GracePeriod { get; set; } = new GracePeriodEntry() { GracePeriodValue = 5.ToString(), GracePeriodUnit = GracePeriodTypes.Months };
         /// <summary>
         /// Stored as a culture-formatted string, so it reads "1,02" under a culture with a decimal
         /// comma.

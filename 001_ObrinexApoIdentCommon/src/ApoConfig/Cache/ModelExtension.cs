@@ -81,7 +81,7 @@ namespace Obrinex.ApoIdentCommon.ApoConfig.Cache
                 return;
             }
 
-            if (model_class.DatabaseInfo.DatabaseType != Obrinex.AnalysisModule.Authentication.AccessDatabaseType.UserDefined)
+            if (model_class.DatabaseInfo.DatabaseType != Obrinex.AnalysisModule.Authentication.AccessDatabaseType.UserDatabase)
             {
                 return;
             }

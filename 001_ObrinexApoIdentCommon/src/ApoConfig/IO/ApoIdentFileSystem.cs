@@ -114,7 +114,7 @@ public class ApoIdentFileSystem
 	/// </summary>
 	private static string GetExtendedDirPath(AnalysisType analysis_type, string dir_path)
 	{
-		return analysis_type == AnalysisType.NirQuantification ? "quantifier_" + dir_path : dir_path;
+		return analysis_type == AnalysisType.Quantification ? "quantifier_" + dir_path : dir_path;
 	}
 
 	/// <summary>

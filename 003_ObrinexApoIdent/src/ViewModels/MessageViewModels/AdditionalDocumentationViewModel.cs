@@ -101,7 +101,7 @@ namespace Obrinex.ApoIdent.ViewModels.MessageViewModels
 
             // Cannabis tests are documented rather than identified, so the labels read
             // "Documentation:" and "Completed" instead of "Final result:" and "Identified".
-            if (control.ResultManager.CurrentAdditionalTest.AnalysisType == AnalysisType.Cannabis) // Analyt type "Cannabis"
+            if (control.ResultManager.CurrentAdditionalTest.AnalysisType == AnalysisType.Quantification) // Analyt type "Cannabis"
             {
                 FinalResultText = Catalog.GetString("Documentation:");
                 CustomerEvaluationText = Catalog.GetString("Completed");

@@ -87,7 +87,7 @@ public partial class SubstanceClassificationInfoViewModel : DialogViewModel
                 entries.Sort();
 
                 entries.ClassName = control.SubstanceManager.SubstancesCatalog.ModelClass.Name;
-                entries.Version = string.Format(Unix.Catalog.GetString("IdentModule: {0}"), control.SubstanceManager.GetServerInfo(AnalysisModule.AnalysisType.SubstanceIdent).Version.ModuleVersion);
+                entries.Version = string.Format(Unix.Catalog.GetString("IdentModule: {0}"), control.SubstanceManager.GetServerInfo(AnalysisModule.AnalysisType.Identification).Version.ModuleVersion);
                 entries.Text1 = this.DialogText;
                 entries.Text2 = this.DialogSubText;
 

@@ -70,6 +70,8 @@ public partial class MainViewModel : ObservableObject
         catch (Exception)
         {
         }
+
+        _ = LoadAccountsAsync();
     }
 
     [RelayCommand]

@@ -1,13 +1,9 @@
 using System;
-using System.Linq;
 using System.IO;
 using System.Xml.Serialization;
-using Gtk;
 using Gdk;
 using Xwt.Drawing;
-using Xwt;
 using Obrinex.Common;
-using Obrinex.Unix;
 
 namespace Obrinex.PlotEngine.Overlay.Annotation
 {

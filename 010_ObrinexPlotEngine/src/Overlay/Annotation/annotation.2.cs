@@ -1,7 +1,5 @@
 using System;
-using System.Xml.Serialization;
 using Obrinex.Common;
-using Obrinex.PlotEngine.Serialization;
 using Xwt.Drawing;
 
 namespace Obrinex.PlotEngine.Overlay.Annotation

@@ -1,7 +1,5 @@
 using System;
 using Xwt.Drawing;
-using Xwt;
-using Obrinex.Common;
 using Obrinex.Spectroscopy;
 
 namespace Obrinex.PlotEngine.Overlay.Selection

@@ -1,7 +1,3 @@
-using Xwt.Drawing;
-using Xwt;
-using Obrinex.Common;
-
 namespace Obrinex.PlotEngine.Overlay.Selection
 {
   public class HorizontalSelection : RubberBandSelection

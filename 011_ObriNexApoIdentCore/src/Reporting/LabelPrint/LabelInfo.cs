@@ -151,7 +151,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
         {
             // Cannabis analyses report only whether the cannabis result is trustable, not a
             // substance match.
-            if (info.AnalysisType == AnalysisType.Cannabis)
+            if (info.AnalysisType == AnalysisType.Quantification)
             {
                 if (info.CannabisResultIsTrustable)
                     return Unix.Catalog.GetString("Yes");

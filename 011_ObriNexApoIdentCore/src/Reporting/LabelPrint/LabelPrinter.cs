@@ -79,7 +79,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
       }
       else 
       {
-        if (info.AnalysisType == AnalysisModule.AnalysisType.QualiFlash)
+        if (info.AnalysisType == AnalysisModule.AnalysisType.Identification)
         {
           switch (info.ReportCountry)
           {
@@ -458,7 +458,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
 
       switch (Settings.Orientation)
       {
-        case PrinterOrientation.Portrait:           
+        case PrinterOrientation.Degree_0:           
           Rotation = 0;
           // Fits the label inside the draw area while keeping the aspect ratio. For example, with
           // a 400 x 200 draw area, min(400/480, 200/240) = 0.833, times 0.92 gives about 0.767,
@@ -468,7 +468,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
           TranslationY = min_offset * DrawHeight;
         break;
 
-        case PrinterOrientation.Landscape:          
+        case PrinterOrientation.Degree_90:          
           Rotation = 90;
           // When rotated by 90 or 270 degrees, the label's width runs along the draw height, so
           // the ratios swap.
@@ -479,14 +479,14 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
           TranslationY = (-1 + min_offset) * DrawWidth;
           break;
 
-        case PrinterOrientation.PortraitInverse:    
+        case PrinterOrientation.Degree_180:    
           Rotation = 180;
           ScaleFactor *= Math.Min(DrawWidth / LabelWidth, DrawHeight / LabelHeight) * scale_down_factor;
           TranslationX = (-1 + min_offset) * DrawWidth;
           TranslationY = (-1 + min_offset) * DrawHeight;
           break;
 
-        case PrinterOrientation.LandscapeInverse:   
+        case PrinterOrientation.Degree_270:   
           Rotation = 270;
           ScaleFactor *= Math.Min(DrawWidth / LabelHeight, DrawHeight / LabelWidth) * scale_down_factor;
           TranslationX = (-1 + min_offset) * DrawHeight;

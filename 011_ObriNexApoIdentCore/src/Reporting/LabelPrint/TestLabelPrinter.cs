@@ -133,13 +133,13 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
 
             switch (Settings.Orientation)
             {
-            case PrinterOrientation.Normal:
+            case PrinterOrientation.Degree_0:
                 Rotation       = 0.0;
                 ScaleFactor   *= Math.Min(DrawWidth / LabelWidth, DrawHeight / LabelHeight) * safety_margin;
                 TranslationX   = 0.0;
                 TranslationY   = eps * DrawHeight;
                 break;
-            case PrinterOrientation.Clockwise90:
+            case PrinterOrientation.Degree_90:
                 Rotation       = 90.0;
                 // For 90 and 270 degrees width and height swap, so the label height is fitted to
                 // the drawing width. With 456 by 300 drawing space that is min(456/240, 300/480) ×
@@ -150,7 +150,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                 // nearly the drawing width.
                 TranslationY   = (-1.0 + eps) * DrawWidth;
                 break;
-            case PrinterOrientation.Clockwise180:
+            case PrinterOrientation.Degree_180:
                 Rotation       = 180.0;
                 ScaleFactor   *= Math.Min(DrawWidth / LabelWidth, DrawHeight / LabelHeight) * safety_margin;
                 // A 180 degree turn puts the label in negative x and y; both are moved back by
@@ -158,7 +158,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                 TranslationX   = (-1.0 + eps) * DrawWidth;
                 TranslationY   = (-1.0 + eps) * DrawHeight;
                 break;
-            case PrinterOrientation.Clockwise270:
+            case PrinterOrientation.Degree_270:
                 Rotation       = 270.0;
                 ScaleFactor   *= Math.Min(DrawWidth / LabelHeight, DrawHeight / LabelWidth) * safety_margin;
                 TranslationX   = (-1.0 + eps) * DrawHeight;

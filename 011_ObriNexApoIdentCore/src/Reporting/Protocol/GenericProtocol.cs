@@ -478,12 +478,12 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 					case ReportCountryType.Switzerland:
 						header = new DeChHeader();
 						break;
-					case ReportCountryType.PortugueseBrazil:
+					case ReportCountryType.Brazil:
 						header = new PtBrHeader();
 						break;
 					default:
 					// Any country without its own header uses the default header.
-					case ReportCountryType.Default:
+					case ReportCountryType.Usa:
 						header = new EnUsHeader();
 						break;
 				}
@@ -533,11 +533,11 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 					case ReportCountryType.Germany:
 						substanceProperties = new GermanySubstanceProperties();
 						break;
-					case ReportCountryType.PortugueseBrazil:
+					case ReportCountryType.Brazil:
 						substanceProperties = new BrazilSubstanceProperties();
 						break;
 					default:
-					case ReportCountryType.Default:
+					case ReportCountryType.Usa:
 					case ReportCountryType.Austria:
 					case ReportCountryType.Switzerland:
 						substanceProperties = new CommonSubstanceProperties();
@@ -607,15 +607,15 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 				switch (Args.Info.ResultType)
 				{
 					// Classification
-					case AnalysisResultType.Cannabis:
+					case AnalysisResultType.Quantification:
 						graphics = new CommonCannabisGraphics();
 						break;
 					// PCA
-					case AnalysisResultType.Pca:
+					case AnalysisResultType.RoughIdentification:
 						graphics = new CommonPcaGraphics();
 						break;	
 					// RNN
-					case AnalysisResultType.Rnn:
+					case AnalysisResultType.LibraryMatchIdentification:
 						graphics = new CommonRnnGraphics();
 						break;						
 				}

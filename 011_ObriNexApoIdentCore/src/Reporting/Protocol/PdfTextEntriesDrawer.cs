@@ -134,10 +134,10 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 		private void SetFont(PrintableTextEntry entry)
 		{
 			var referenceFontSize = Args.ReferenceFontSize;
-			if (entry.Font.Size == FontSize.Small) referenceFontSize = Args.ReferenceSmallFontSize;
+			if (entry.Font.Size == FontSize.SMALL) referenceFontSize = Args.ReferenceSmallFontSize;
 
 			var fontType = PdfFontTypes.HELVETICA;
-			if (entry.Font.Style == FontStyle.Italic) fontType = PDFjet.NET.CoreFont.HELVETICA_BOLD;
+			if (entry.Font.Style == FontStyle.ITALIC) fontType = PDFjet.NET.CoreFont.HELVETICA_BOLD;
 
 			Layout.SetFont(fontType, referenceFontSize, PdfColors.Black);
 		}

@@ -142,7 +142,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 			Document.AddBitmap(
 				ObrinexLogo,
 				new PdfPoint(Document.InnerPageWidth - 105.0, 11.0),
-				PdfBitmapScales.SCALE_TO_X,
+				PdfBitmapScales.X,
 				105.0);
 		}
 
@@ -155,7 +155,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 			Document.SetFont(PdfFontTypes.HELVETICA_BOLD, 14, PdfColors.Black);
 			Document.YPosition = 63;
 			Document.XPosition = 0;
-			Document.AddParagraph(header, PdfTextAlignments.LEFT);
+			Document.AddParagraph(header, PdfTextAlignments.Left);
 		}
 
 
@@ -275,7 +275,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, PdfColors.White);
 
 				Document.XPosition = position;
-				Document.AddParagraph(headers[i], width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(headers[i], width, PdfTextAlignments.Center);
 			}
 		}
 
@@ -331,7 +331,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = (i + 1).ToString("D2");
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 				
 				position = GetPosition(1);
 				width = GetWidth(1);
@@ -341,7 +341,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				// The name is indented by 5 points, half of the padding added in
 				// MeasureClassificationNames.
 				Document.XPosition = position + 5;
-				Document.AddParagraph(cell, width, PdfTextAlignments.LEFT);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Left);
 
 				position = GetPosition(2);
 				width = GetWidth(2);
@@ -349,7 +349,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = match.SampleId;
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				position = GetPosition(3);
 				width = GetWidth(3);
@@ -357,7 +357,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = match.Significance.ToString("f4");
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				position = GetPosition(4);
 				width = GetWidth(4);
@@ -365,7 +365,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = match.Confidence.ToString("f4");
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				position = GetPosition(5);
 				width = GetWidth(5);
@@ -373,7 +373,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = match.Correlation.ToString("f4");
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				position = GetPosition(6);
 				width = GetWidth(6);
@@ -386,7 +386,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				else
 					cell = match.Distance.ToString("f1");
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				position = GetPosition(7);
 				width = GetWidth(7);
@@ -394,7 +394,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 				Document.AddRectangle(rect, LineWidth, PdfColors.Gray, color);
 				cell = assessment;
 				Document.XPosition = position;
-				Document.AddParagraph(cell, width, PdfTextAlignments.CENTER);
+				Document.AddParagraph(cell, width, PdfTextAlignments.Center);
 
 				// Each step overlaps the next row's top border with the previous row's bottom
 				// border.
@@ -468,7 +468,7 @@ namespace Obrinex.ApoIdentCore.Reporting.RankingList
 			Document.AddFooter(str);
 			// The date uses the current culture's short date format.
 			str = DateTime.Now.ToString("d");
-			Document.AddParagraph(str, PdfTextAlignments.RIGHT);
+			Document.AddParagraph(str, PdfTextAlignments.Right);
 		}
 
 

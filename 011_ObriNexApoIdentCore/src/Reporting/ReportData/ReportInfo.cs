@@ -144,11 +144,11 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                 {
                     switch (this.GracePeriodUnit)
                     {
-                        case Enums.GracePeriodTypes.DAY: date = date.AddDays            (gracePeriod); break;
-                        case Enums.GracePeriodTypes.WEEK: date = date.AddDays           (7 * gracePeriod); break;
-                        case Enums.GracePeriodTypes.MONTH: date = date.AddMonths        (gracePeriod); break;
-                        case Enums.GracePeriodTypes.YEAR: date = date.AddYears          (gracePeriod); break;
-                        case Enums.GracePeriodTypes.NONE:
+                        case Enums.GracePeriodTypes.Days: date = date.AddDays            (gracePeriod); break;
+                        case Enums.GracePeriodTypes.Weeks: date = date.AddDays           (7 * gracePeriod); break;
+                        case Enums.GracePeriodTypes.Months: date = date.AddMonths        (gracePeriod); break;
+                        case Enums.GracePeriodTypes.Years: date = date.AddYears          (gracePeriod); break;
+                        case Enums.GracePeriodTypes.None:
                         default:
                             // With no grace unit the calculated limit is unbounded, so the entered
                             // expiry date always wins.
@@ -174,7 +174,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             {
                 // Output appears only when both a unit other than NONE and a value are present.
                 // Otherwise the result is empty.
-                if (this.ReferenceQuantityUnit == Enums.ReferenceQuantityTypes.NONE)
+                if (this.ReferenceQuantityUnit == Enums.ReferenceQuantityTypes.None)
                     return string.Empty;
 
                 if (string.IsNullOrEmpty(this.ReferenceQuantityValue))
@@ -193,7 +193,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
         {
             get
             {
-                if (this.GracePeriodUnit == Enums.GracePeriodTypes.NONE)
+                if (this.GracePeriodUnit == Enums.GracePeriodTypes.None)
                     return string.Empty;
 
                 if (string.IsNullOrEmpty(this.GracePeriodValue))
@@ -326,7 +326,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
         [XmlSerialization]
         public string Variety                                      { get; set; } = string.Empty;
         [XmlSerialization]
-        public AnalysisType AnalysisType                           { get; set; } = AnalysisType.Evaluation;
+        public AnalysisType AnalysisType                           { get; set; } = AnalysisType.Identification;
         [XmlSerialization]
         public string CannabisClassification                       { get; set; } = string.Empty;
 
@@ -613,7 +613,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
 
             if (result_manager.IsNirMeasurable)
             {
-                if (result_manager.AnalysisType == AnalysisType.Evaluation)
+                if (result_manager.AnalysisType == AnalysisType.Identification)
                 {
                     this.Version =
                         result_manager.IdentificationResult.IdentifierName
@@ -782,7 +782,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             _ = info.AppendFormat("[Apo-Ident::Comment]{0}\n",              this.Comment);
             _ = info.AppendFormat("[Apo-Ident::SelectedSubstanceId]{0}\n",  this.SelectedSubstanceId);
 
-            if (this.AnalysisType == AnalysisType.Evaluation)
+            if (this.AnalysisType == AnalysisType.Identification)
             {
                 _ = info.AppendFormat("[Apo-Ident::IsMatch]{0}\n",        this.IsMatch.ToString());
                 // Ratings are formatted in the spectrum's culture, so the decimal separator
@@ -825,7 +825,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             var name = this.DefaultName;
 
             if (!string.IsNullOrEmpty(this.LatinName)
-                && profile_manager.CurrentProfile.FileNameStart == Enums.FilenameStartTypes.LATIN_NAME)
+                && profile_manager.CurrentProfile.FileNameStart == Enums.FilenameStartTypes.LatinName)
             {
                 name = this.LatinName;
             }
@@ -914,7 +914,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                 CasNumber = "88888888",
                 Producer = "Snake Oil Ltd.",
                 ReferenceQuantityValue = 80000.ToString(),
-                ReferenceQuantityUnit = Enums.ReferenceQuantityTypes.ML,
+                ReferenceQuantityUnit = Enums.ReferenceQuantityTypes.MilliLitre,
                 CorrectionFactor = 0.999.ToString(),
                 Date = DateTime.Now,
                 HasCustomerResult = false,
@@ -1171,7 +1171,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
 
                 if (!containsCountry)
                 {
-                    info.ReportCountry = Enums.ReportCountryType.GER;
+                    info.ReportCountry = Enums.ReportCountryType.Germany;
                 }
 
                 if (!containsIsMeasurable)

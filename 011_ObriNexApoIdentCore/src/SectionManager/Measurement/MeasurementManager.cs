@@ -416,7 +416,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
       if (Finder.IsInsertActive)
         return ProgramState.MeasuringInsert;
 
-      if (SubstanceCatalog.AnalysisType == AnalysisType.PLS)
+      if (SubstanceCatalog.AnalysisType == AnalysisType.Quantification)
         return ProgramState.MeasuringSolid;
 
       if (SubstanceCatalog.ModelClass.PlsnApplication?.SampleForm != null)
@@ -436,7 +436,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
       if (!IsNirMeasurable)
         return false;
 
-      if (SubstanceCatalog.AnalysisType == AnalysisType.ID)
+      if (SubstanceCatalog.AnalysisType == AnalysisType.Identification)
         return false;
 
       if (SubstanceCatalog.ModelClass.SubstanceType != SubstanceType.Normal)

@@ -83,7 +83,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Protocol
             // The caller must not proceed on a false return; the follow-up action travels with the
             // request so it can run once the dialog is answered.
             UpdateArgs update_args = new UpdateArgs();
-            update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNoCancel;
+            update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
             update_args.DialogArgs.Message = Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
             update_args.DialogArgs.Title = Catalog.GetString("Note about saving");
             update_args.FollowAction = follow_up;
@@ -131,7 +131,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Protocol
             }
 
             UpdateArgs update_args = new UpdateArgs();
-            update_args.DialogArgs.StandardDialogType = StandardDialogType.YesNoCancel;
+            update_args.DialogArgs.StandardDialogType = StandardDialogType.RemindSaveDialog;
             update_args.DialogArgs.Message = Catalog.GetString("Last changes to the report have not been saved yet.\nDo you want to save them now?");
             update_args.DialogArgs.Title = Catalog.GetString("Note about saving");
             SaveResponseNeeded?.Invoke(update_args);
@@ -154,13 +154,13 @@ namespace Obrinex.ApoIdentCore.SectionManager.Protocol
                     // do nothing
                     continuing = true;
                     break;
-                case DialogRespnseType.Cancel:
+                case DialogRespnseType.ResponseCancel:
                     continuing = false;
                     break;
-                case DialogRespnseType.Close:
+                case DialogRespnseType.ResponseClose:
                     continuing = false;
                     break;
-                case DialogRespnseType.Yes:
+                case DialogRespnseType.ResponseYes:
                     continuing = SaveProtocol(control, true);
                     break;
                 // Unknown answers also let the caller continue.
@@ -334,7 +334,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Protocol
                 {
                     // Quantitative analyses have no additional-test field, so only the comment is
                     // mentioned.
-                    if (SubstancesCatalog.AnalysisType != Obrinex.AnalysisModule.AnalysisType.Quant)
+                    if (SubstancesCatalog.AnalysisType != Obrinex.AnalysisModule.AnalysisType.Quantification)
                     {
                         DataExchangeMessage = string.Format(Catalog.GetString("The data import for '{0}' is successfully finished. " +
                                                                               "You can still do some changes in the fields 'comment' or '{1}' before you " +

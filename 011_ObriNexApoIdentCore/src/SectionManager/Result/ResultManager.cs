@@ -331,7 +331,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
         /// <summary>
         /// With no substance selected, this falls back to target analysis.
         /// </summary>
-        public AnalysisType AnalysisType => this.SubstancesCatalog?.AnalysisType ?? AnalysisType.TargetAnalysis;
+        public AnalysisType AnalysisType => this.SubstancesCatalog?.AnalysisType ?? AnalysisType.Identification;
 
         private SubstancesCatalog SubstancesCatalog => this.SubstanceManager?.SubstancesCatalog;
         public AdditionalTest CurrentAdditionalTest { get; private set; }
@@ -383,7 +383,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
                 // arguments.
                 if (this.WasLastIdentificationPositive && !this.ProfileManager.CurrentProfile.DontShowHintMessageAgain)
                 {
-                    dialogArgs.DialogArgs.StandardDialogType = StandardDialogType.WarningOk;
+                    dialogArgs.DialogArgs.StandardDialogType = StandardDialogType.DontShowAgainQuestionDialog;
                     dialogArgs.DialogArgs.Title = Catalog.GetString("Identification failed");
                     dialogArgs.DialogArgs.Message = Catalog.GetString(
                         "The identification failed. This may result from incorrect operation.");
@@ -416,7 +416,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
                 string.Join("/", nameList));
             var dialogArgs = UpdateArgs.GetResetArg();
             dialogArgs.AnimationType = ProgramState.NeutralResult;
-            dialogArgs.DialogArgs.StandardDialogType = StandardDialogType.InformationOk;
+            dialogArgs.DialogArgs.StandardDialogType = StandardDialogType.InfoDialog;
             dialogArgs.DialogArgs.Title = Catalog.GetString("Identification not clear");
             dialogArgs.DialogArgs.Message = message;
             dialogArgs.DialogArgs.Message += "\n\n" + Catalog.GetString("Further information?");
@@ -462,7 +462,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             if (QuantificationResult.HasValidResult) { return; }
             var arg = UpdateArgs.GetResetArg();
             arg.AnimationType = ProgramState.QuantificationFailed;
-            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorOk;
+            arg.DialogArgs.StandardDialogType = StandardDialogType.ErrorDialog;
             arg.DialogArgs.Title = Catalog.GetString("Quantification failed");
             arg.DialogArgs.Message = Catalog.GetString(
                 "The result is not plausible. Please repeat the measurement.");

@@ -272,7 +272,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Specimen
             }
             else
             {
-                is_cannabis = catalog.AnalysisType == AnalysisType.Cannabis;
+                is_cannabis = catalog.AnalysisType == AnalysisType.Quantification;
             }
 
             // Cannabis shows THC, CBD and variety and hides the correction factor; every other

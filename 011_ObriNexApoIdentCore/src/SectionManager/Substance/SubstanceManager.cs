@@ -292,7 +292,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         public string GetModuleCreatorName(AnalysisType analysis_type)
         {
             // These types have no server, so no server info is requested for them.
-            if (analysis_type == AnalysisType.Invalid || analysis_type == AnalysisType.Comparison)
+            if (analysis_type == AnalysisType.Invalid || analysis_type == AnalysisType.Invalid)
             {
                 return "NO CREATOR";
             }

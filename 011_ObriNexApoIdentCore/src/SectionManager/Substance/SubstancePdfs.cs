@@ -56,7 +56,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
             bool reset = !module_is_available;
 
-            if (analysis_type == AnalysisType.AnalysisModuleApp03 && !is_es20)
+            if (analysis_type == AnalysisType.Quantification && !is_es20)
                 reset = true;
 
             if (reset)
@@ -91,7 +91,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
             // Only App01 watches the ES20 switch; a change there regenerates the substance
             // overviews but not the other documents.
-            if (analysis_type == AnalysisType.AnalysisModuleApp01 && remote_settings.IsApoIdent_2_1 != is_es20)
+            if (analysis_type == AnalysisType.Identification && remote_settings.IsApoIdent_2_1 != is_es20)
                 apo2_1 = true;
 
 
@@ -197,7 +197,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         /// </summary>
         void UpdateAllAdditionalTestDocuments (AnalysisType analysis_type)
         {
-            if (analysis_type == AnalysisType.AnalysisModuleApp01)
+            if (analysis_type == AnalysisType.Identification)
             {
                 this.UpdateIdentModuleAdditionalTestDocu();
                 return;
@@ -205,7 +205,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
             foreach (IdentModelClass model_class in SubstancesCatalog.AdditionalTestModelClasses)
             {
-                if (model_class.DatabaseInfo.AnyalysisType != AnalysisType.AnalysisModuleApp03)
+                if (model_class.DatabaseInfo.AnyalysisType != AnalysisType.Quantification)
                     continue;
 
                 if (model_class.DatabaseInfo.AnyalysisType == analysis_type)
@@ -238,9 +238,9 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         {
             try
             {
-                string file = this.FileSystem.GetAdditionalTestFile (AnalysisType.AnalysisModuleApp01, null);
+                string file = this.FileSystem.GetAdditionalTestFile (AnalysisType.Identification, null);
 
-                if (!this.NeedUpdateAdditionalDocuments(AnalysisType.AnalysisModuleApp01, file))
+                if (!this.NeedUpdateAdditionalDocuments(AnalysisType.Identification, file))
                     return;
                 
                 try { File.Delete(file); } catch {}
@@ -302,8 +302,8 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
             // The path is resolved first, but an overview regeneration that is pending or still
             // running blocks opening any of the three documents.
-            if (this.SubstanceManager.GetRemoteSettings(AnalysisType.AnalysisModuleApp01).UpdateSubstancePdfs)
-                throw new Exception(string.Format(Catalog.GetString("An error occurred while getting the document from the {0}."), AnalysisType.AnalysisModuleApp01.GetProductName()));
+            if (this.SubstanceManager.GetRemoteSettings(AnalysisType.Identification).UpdateSubstancePdfs)
+                throw new Exception(string.Format(Catalog.GetString("An error occurred while getting the document from the {0}."), AnalysisType.Identification.GetProductName()));
 
             // The Added file may legitimately be absent because the server returned no change
             // list, so it gets its own message.
@@ -328,7 +328,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         /// </summary>
         public void UpdateSubstancePdfs(AnalysisType analysis_type)
         {
-            if (analysis_type != AnalysisType.AnalysisModuleApp01)
+            if (analysis_type != AnalysisType.Identification)
                 return;
 
             try
@@ -363,7 +363,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
                                 
                 // Reached only if all three builders finish without throwing. Otherwise the flag
                 // stays set and opening the overviews keeps failing until a later run succeeds.
-                this.SubstanceManager.GetRemoteSettings(AnalysisType.AnalysisModuleApp01).UpdateSubstancePdfs = false;
+                this.SubstanceManager.GetRemoteSettings(AnalysisType.Identification).UpdateSubstancePdfs = false;
             }
             catch (Exception e)
             {
@@ -388,7 +388,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
             PdfModelStructure pdf_structure = this.GetSubstanceOverviewPdfData(false, true);
 
             pdf_structure.ListOfContentsHeader = Catalog.GetString("List of Contents - Subscribed Substances");
-            pdf_structure.Version = this.SubstanceManager.GetServerInfo(AnalysisType.AnalysisModuleApp01)?.Version.ModuleVersion;
+            pdf_structure.Version = this.SubstanceManager.GetServerInfo(AnalysisType.Identification)?.Version.ModuleVersion;
             pdf_structure.ShowClassificationColumn = true;
 
             OverviewPdfCreator.Create (pdf_structure, this.ProfileManager.Invoke().CompanyNameForInquiries, this.FileSystem.SubstanceOverviewAvailableFilePath, OverviewErrorType.None);
@@ -408,7 +408,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
             if (pdf_structure != null && !pdf_structure.IsEmpty)
             {
                 pdf_structure.ListOfContentsHeader = Catalog.GetString("List of Contents - Subscribed Substances with Sample Insert");
-                pdf_structure.Version = this.SubstanceManager.GetServerInfo(AnalysisType.AnalysisModuleApp01)?.Version.ModuleVersion;
+                pdf_structure.Version = this.SubstanceManager.GetServerInfo(AnalysisType.Identification)?.Version.ModuleVersion;
                 pdf_structure.ShowClassificationColumn = false;
 
                 OverviewPdfCreator.Create (pdf_structure, this.ProfileManager.Invoke().CompanyNameForInquiries, this.FileSystem.SubstanceOverviewInsertFilePath, OverviewErrorType.None);
@@ -522,7 +522,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
             if (!string.IsNullOrEmpty(file_path) && !File.Exists(file_path))
                 return true;
             
-            return this.SubstanceManager.GetRemoteSettings(AnalysisType.AnalysisModuleApp01).UpdateSubstancePdfs;
+            return this.SubstanceManager.GetRemoteSettings(AnalysisType.Identification).UpdateSubstancePdfs;
         }
 
         #endregion

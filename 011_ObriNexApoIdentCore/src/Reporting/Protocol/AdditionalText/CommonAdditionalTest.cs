@@ -41,7 +41,7 @@ public class CommonAdditionalTest : IDraw {
     }
 
     // to get the next feed automatically correctly calculated
-    if (args.Info.AnalysisType != AnalysisType.Quantificator) {
+    if (args.Info.AnalysisType != AnalysisType.Quantification) {
       args.Layout.Feed(args.Layout.ParagraphBoundingBox.Height +
         args.ReferenceLineDistance);
       if (!args.Layout.AddParagraph(Catalog.GetString("(method and results)"))) {
@@ -63,7 +63,7 @@ public class CommonAdditionalTest : IDraw {
 
     if (!string.IsNullOrEmpty(args.Info.AdditionalTest)) {
       var text = args.Info.AdditionalTest;
-      if (args.Info.AnalysisType == AnalysisType.Quantificator) {
+      if (args.Info.AnalysisType == AnalysisType.Quantification) {
         // For quantification, the text passes through ProtocolSize.CheckAdditionalTestSize at this
         // font size before it is printed.
         text = ProtocolSize.CheckAdditionalTestSize(text, args.ReferenceFontSize).Text;
@@ -105,7 +105,7 @@ public class CommonAdditionalTest : IDraw {
   /// <param name="info">The report info to get the information</param>
   /// <returns>Returns the fitting text.</returns>
   protected string SubstanceTestType(ReportInfo info) {
-    if (info.AnalysisType == AnalysisType.Quantificator) {
+    if (info.AnalysisType == AnalysisType.Quantification) {
       return Catalog.GetString("Documentation:");
     } else if (info.IsMeasurable && info.IsMatch) {
       return info.ClassificationType == ClassificationType.Exclusive

@@ -16,7 +16,7 @@ public class CommonAddress : IDraw {
     var text = string.Format(Catalog.GetString("\nDate: {0}\nTest ID: {1}"),
       args.Info.Date.ToString("d"), args.Info.TestId);
     #pragma warning restore CS0612
-    if (!args.Layout.AddParagraph(text, PdfTextAlignments.RIGHT)) {
+    if (!args.Layout.AddParagraph(text, PdfTextAlignments.Right)) {
       return false;
     }
 

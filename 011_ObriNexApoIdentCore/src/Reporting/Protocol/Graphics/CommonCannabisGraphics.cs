@@ -23,7 +23,7 @@ public class CommonCannabisGraphics : IDraw
         PdfPoint ulGraphic = new PdfPoint(0.5 * imgWidth, args.Layout.YPosition);
         Bitmap absorptionPlot = ReportInfo.DetailPlot.GetAbsorbancePlot(width, height);
 
-        if (!args.Layout.AddBitmap(absorptionPlot, ulGraphic, PdfBitmapScales.Width, imgWidth))
+        if (!args.Layout.AddBitmap(absorptionPlot, ulGraphic, PdfBitmapScales.X, imgWidth))
         {
             return false;
         }

@@ -26,7 +26,7 @@ public class CommonPcaGraphics : IDraw
         // both plots keep a 5:4 ratio.
         Bitmap absorptionPlot = ReportInfo.DetailPlot.GetAbsorbancePlot(width, height);
 
-        if (!args.Layout.AddBitmap(absorptionPlot, ulGraphic, PdfBitmapScales.Width, imgWidth))
+        if (!args.Layout.AddBitmap(absorptionPlot, ulGraphic, PdfBitmapScales.X, imgWidth))
         {
             return false;
         }
@@ -34,7 +34,7 @@ public class CommonPcaGraphics : IDraw
         PdfPoint ulGraphic2 = new PdfPoint(args.Layout.InnerPageWidth / 2.0 + imgMargin, args.Layout.YPosition);
         Bitmap backProjectionPlot = ReportInfo.DetailPlot.GetBackProjectionPlot(width, height);
 
-        if (!args.Layout.AddBitmap(backProjectionPlot, ulGraphic2, PdfBitmapScales.Width, imgWidth))
+        if (!args.Layout.AddBitmap(backProjectionPlot, ulGraphic2, PdfBitmapScales.X, imgWidth))
         {
             return false;
         }

@@ -34,7 +34,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
 
             args.Layout.SetFont(PdfFontTypes.HELVETICA, 0.8 * args.ReferenceFontSize, PdfColors.Black);
             // The caption width matches rect_width so it is centered under the line.
-            if (!args.Layout.AddParagraph(Catalog.GetString("Signature"), 150, PdfTextAlignments.MIDDLE))
+            if (!args.Layout.AddParagraph(Catalog.GetString("Signature"), 150, PdfTextAlignments.Center))
             {
                 return false;
             }

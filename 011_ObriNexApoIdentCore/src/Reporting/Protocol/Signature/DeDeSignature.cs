@@ -37,7 +37,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
             }
 
             args.Layout.SetFont(PdfFontTypes.HELVETICA, 0.8 * args.ReferenceFontSize, PdfColors.Black);
-            if (!args.Layout.AddParagraph("Unterschrift des Prüfenden", rect_width, PdfTextAlignments.MIDDLE))
+            if (!args.Layout.AddParagraph("Unterschrift des Prüfenden", rect_width, PdfTextAlignments.Center))
             {
                 return false;
             }
@@ -50,7 +50,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
             }
 
             args.Layout.SetFont(PdfFontTypes.HELVETICA, 0.8 * args.ReferenceFontSize, PdfColors.Black);
-            if (!args.Layout.AddParagraph("Datum / Unterschrift\nverantw. Apotheker bzw. berechtigte Person", rect_width, PdfTextAlignments.MIDDLE))
+            if (!args.Layout.AddParagraph("Datum / Unterschrift\nverantw. Apotheker bzw. berechtigte Person", rect_width, PdfTextAlignments.Center))
             {
                 return false;
             }

@@ -15,7 +15,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
         {
             args.Layout.Feed(40);
 
-            if (args.Info.AnalysisType == AnalysisType.QuantificationSqrt)
+            if (args.Info.AnalysisType == AnalysisType.Quantification)
             {
                 // Square-root quantification gets 30 more points, as its name line also holds the
                 // variety.
@@ -48,7 +48,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
             }
 
             args.Layout.SetFont(PdfFontTypes.HELVETICA, 0.8 * args.ReferenceFontSize, PdfColors.Black);
-            if (!args.Layout.AddParagraph(Catalog.GetString("Signature"), line_width, PdfTextAlignments.MIDDLE))
+            if (!args.Layout.AddParagraph(Catalog.GetString("Signature"), line_width, PdfTextAlignments.Center))
             {
                 return false;
             }
@@ -67,7 +67,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Signature
             }
 
             args.Layout.SetFont(PdfFontTypes.HELVETICA, 0.8 * args.ReferenceFontSize, PdfColors.Black);
-            if (!args.Layout.AddParagraph(Catalog.GetString("CoA"), line_width, PdfTextAlignments.MIDDLE))
+            if (!args.Layout.AddParagraph(Catalog.GetString("CoA"), line_width, PdfTextAlignments.Center))
             {
                 return false;
             }

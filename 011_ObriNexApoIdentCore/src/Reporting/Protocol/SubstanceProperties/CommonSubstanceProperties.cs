@@ -256,7 +256,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
         /// </summary>
         protected string GetSelectSubstanceName()
         {
-            if (Info.AnalysisType == AnalysisType.QuantificationSqrt)
+            if (Info.AnalysisType == AnalysisType.Quantification)
             {
                 string name_var = string.Format("{0}   {1} {2}",
                     Info.SelectedName, VarietyLabel, Info.Variety);

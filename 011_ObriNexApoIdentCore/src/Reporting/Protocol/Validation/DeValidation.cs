@@ -108,19 +108,19 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
 
                     if (j == 0)
                     {
-                        TableCells[i, j].Align = PdfTextAlignments.LEFT;
+                        TableCells[i, j].Align = PdfTextAlignments.Left;
                     }
                     else if (j == 1)
                     {
-                        TableCells[i, j].Align = PdfTextAlignments.RIGHT;
+                        TableCells[i, j].Align = PdfTextAlignments.Right;
                     }
                     else if (i == 1)
                     {
-                        TableCells[i, j].Align = PdfTextAlignments.RIGHT;
+                        TableCells[i, j].Align = PdfTextAlignments.Right;
                     }
                     else
                     {
-                        TableCells[i, j].Align = PdfTextAlignments.RIGHT;
+                        TableCells[i, j].Align = PdfTextAlignments.Right;
 
                     }
                 }
@@ -330,7 +330,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
             {
                 FontType = PdfFontTypes.HELVETICA_BOLD,
                 FontSize = Args.ReferenceFontSize,
-                Align = PdfTextAlignments.LEFT,
+                Align = PdfTextAlignments.Left,
                 Value = "Substanz\n "
             };
 
@@ -338,7 +338,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
             {
                 FontType = PdfFontTypes.HELVETICA_BOLD,
                 FontSize = Args.ReferenceFontSize,
-                Align = PdfTextAlignments.CENTER,
+                Align = PdfTextAlignments.Center,
                 Value = "Abstand im\nHauptmodell"
             };
 
@@ -346,7 +346,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
             {
                 FontType = PdfFontTypes.HELVETICA_BOLD,
                 FontSize = Args.ReferenceFontSize,
-                Align = PdfTextAlignments.CENTER,
+                Align = PdfTextAlignments.Center,
                 Value = "Abstand im\nZweite-Stufe-Modell"
             };
 
@@ -397,7 +397,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
                 {
                     FontType = PdfFontTypes.HELVETICA,
                     FontSize = Args.ReferenceFontSize,
-                    Align = PdfTextAlignments.LEFT,
+                    Align = PdfTextAlignments.Left,
                     Value = substance
                 };
 
@@ -405,7 +405,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
                 {
                     FontType = PdfFontTypes.HELVETICA,
                     FontSize = Args.ReferenceFontSize,
-                    Align = PdfTextAlignments.CENTER,
+                    Align = PdfTextAlignments.Center,
                     Value = validationReportInfo.DistancesTable.Distances[substance].MainModel
                 };
 
@@ -413,7 +413,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
                 {
                     FontType = PdfFontTypes.HELVETICA,
                     FontSize = Args.ReferenceFontSize,
-                    Align = PdfTextAlignments.CENTER,
+                    Align = PdfTextAlignments.Center,
                     Value = validationReportInfo.DistancesTable.Distances[substance].SecondModel
                 };
 
@@ -516,7 +516,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
             {
                 FontType = PdfFontTypes.HELVETICA_BOLD,
                 FontSize = Args.ReferenceFontSize,
-                Align = PdfTextAlignments.LEFT,
+                Align = PdfTextAlignments.Left,
                 Value = "Substanz"
             };
 
@@ -524,7 +524,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
             {
                 FontType = PdfFontTypes.HELVETICA_BOLD,
                 FontSize = Args.ReferenceFontSize,
-                Align = PdfTextAlignments.LEFT,
+                Align = PdfTextAlignments.Left,
                 Value = "Art der Abgrenzung"
             };
 
@@ -562,7 +562,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
                     {
                         FontType = PdfFontTypes.HELVETICA,
                         FontSize = Args.ReferenceFontSize,
-                        Align = PdfTextAlignments.LEFT,
+                        Align = PdfTextAlignments.Left,
                         Value = substance
                     };
 
@@ -570,7 +570,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Validation
                     {
                         FontType = PdfFontTypes.HELVETICA,
                         FontSize = Args.ReferenceFontSize,
-                        Align = PdfTextAlignments.LEFT,
+                        Align = PdfTextAlignments.Left,
                         Value = validationReportInfo.DemarcationsTable.Entries[substance]
                     };
 

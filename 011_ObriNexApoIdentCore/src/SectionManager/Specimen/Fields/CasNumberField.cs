@@ -29,7 +29,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Specimen.Fields
         /// </summary>
         private bool IsCas
         {
-            get { return profile_manager.IsSupportedCountry(ReportCountryType.USA); }
+            get { return profile_manager.IsSupportedCountry(ReportCountryType.Usa); }
         }
 
         public override void SetDefaultValue()

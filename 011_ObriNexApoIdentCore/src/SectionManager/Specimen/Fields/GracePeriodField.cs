@@ -35,7 +35,7 @@ public class GracePeriodField: InputField<GracePeriodEntry>
     {
         if (string.IsNullOrEmpty(entry.GracePeriodValue))
         {
-            return entry.GracePeriodUnit == GracePeriodTypes.Unknown;
+            return entry.GracePeriodUnit == GracePeriodTypes.None;
         }
         
         // NumberStyles.None admits digits only, so a sign, decimal point or spaces fail. A failed
@@ -48,7 +48,7 @@ public class GracePeriodField: InputField<GracePeriodEntry>
     {
         // A unit alone is fine, but a value without a unit is not. The value check rejects the
         // reverse case.
-        return entry.GracePeriodUnit != GracePeriodTypes.Unknown || string.IsNullOrEmpty(entry.GracePeriodValue);
+        return entry.GracePeriodUnit != GracePeriodTypes.None || string.IsNullOrEmpty(entry.GracePeriodValue);
     }
 
     protected override bool CheckEntry()

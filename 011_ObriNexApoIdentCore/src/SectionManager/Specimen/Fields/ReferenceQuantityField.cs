@@ -26,7 +26,7 @@ public class ReferenceQuantityField: InputField<ReferenceQuantityEntry>
         if (string.IsNullOrEmpty(entry.QuantityValue))
         {
             // An empty value is valid only if no unit is chosen either.
-            return entry.QuatityUnit == ReferenceQuantityTypes.Unknown;
+            return entry.QuatityUnit == ReferenceQuantityTypes.None;
         }
         
         // The field is a number
@@ -38,7 +38,7 @@ public class ReferenceQuantityField: InputField<ReferenceQuantityEntry>
     {
         // Flags the unit as invalid only when a value exists without one. This lets the UI mark
         // the faulty half of the pair.
-        return entry.QuatityUnit != ReferenceQuantityTypes.Unknown || string.IsNullOrEmpty(entry.QuantityValue);
+        return entry.QuatityUnit != ReferenceQuantityTypes.None || string.IsNullOrEmpty(entry.QuantityValue);
     }
 
     protected override bool CheckEntry()

@@ -22,7 +22,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Specimen.Generic
                 case FieldEditor.Date:
                     return new GenericDateField(field);
 
-                case FieldEditor.Choice:
+                case FieldEditor.EnumChoice:
                     throw new NotSupportedException("FieldEditor.EnumChoice is not yet supported in the generic specimen mode.");
 
                 default:

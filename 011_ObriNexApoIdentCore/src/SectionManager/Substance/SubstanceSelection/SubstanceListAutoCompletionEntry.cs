@@ -19,7 +19,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
 
             // The analysis type is kept only for App03; for any other type the property keeps its
             // default value.
-            if (analysis_type == AnalysisType.AnalysisModuleApp03)
+            if (analysis_type == AnalysisType.Quantification)
                 this.AnalysisType = analysis_type;
 
             // Keeps the lowest classification value found, while Undefined acts as "none yet". An

@@ -64,11 +64,11 @@ public class SubstanceResolver
                 // A name can appear in several model classes, so one entry may carry several
                 // classifications.
                 var classifications = GetClassifications(name);
-                var analysis_type = AnalysisType.None;
+                var analysis_type = AnalysisType.Invalid;
 
                 if (IsQuantifierSubstance(name))
                 {
-                    analysis_type = AnalysisType.Quantifier;
+                    analysis_type = AnalysisType.Quantification;
                 }
 
                 var entry = new SubstanceListAutoCompletionEntry(name, classifications, analysis_type);
@@ -159,7 +159,7 @@ public class SubstanceResolver
     public bool IsQuantifierSubstance(string substance_name)
     {
         var res =
-            ModelClasses.Where(m => m.DatabaseInfo.AnyalysisType == AnalysisType.Quantifier)
+            ModelClasses.Where(m => m.DatabaseInfo.AnyalysisType == AnalysisType.Quantification)
                 .Any(m => m.GetSubstanceBySubstanceName(substance_name) != null)
         ;
 

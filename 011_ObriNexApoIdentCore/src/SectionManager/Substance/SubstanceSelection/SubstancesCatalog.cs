@@ -306,7 +306,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
         {
             get
             {
-                return AllModelClasses.Where(m => m.DatabaseInfo.AnyalysisType == AnalysisType.BAK_OPIATE).ToList();
+                return AllModelClasses.Where(m => m.DatabaseInfo.AnyalysisType == AnalysisType.Identification).ToList();
             }
         }
 

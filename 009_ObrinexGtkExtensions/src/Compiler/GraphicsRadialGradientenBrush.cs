@@ -1,0 +1,50 @@
+/*!
+  \file
+  \brief   GraphicsRadialGradientenBrush class implementation
+*/
+
+
+// reference classes GraphicsBrush and GraphicsColorStop
+namespace Obrinex.GtkExtensions.Compiler
+{
+    /*! \brief GraphicsRadialGradientenBrush Class
+
+       This brush fills an object with a radial gradient around the center of
+       the bounding box. Radius1 and Radius2 are given as fractions of the
+       larger side of the bounding box (1 = half of that side).
+    */
+    public class GraphicsRadialGradientenBrush : GraphicsBrush
+    {
+        /*! \brief Create a new brush
+            Radius1: 0, Radius2: 1
+            ColorStop1: offset 0, black; ColorStop2: offset 1, white
+        */
+        public GraphicsRadialGradientenBrush()
+        {
+            Radius1 = 0;
+            Radius2 = 1;
+            ColorStop1 = new GraphicsColorStop(0, new GraphicsColor(GraphicsColors.Black));
+            ColorStop2 = new GraphicsColorStop(1, new GraphicsColor(GraphicsColors.White));
+        }
+
+
+        /*! \brief Get/Set the inner radius (fraction of the bounding box)
+        */
+        public double Radius1 { get; set; }
+
+
+        /*! \brief Get/Set the outer radius (fraction of the bounding box)
+        */
+        public double Radius2 { get; set; }
+
+
+        /*! \brief Get/Set the first color stop
+        */
+        public GraphicsColorStop ColorStop1 { get; set; }
+
+
+        /*! \brief Get/Set the second color stop
+        */
+        public GraphicsColorStop ColorStop2 { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Obrinex.Spectroscopy
+{
+    /// <summary>
+    /// Corrections a Finder applies to its raw spectra; combined with '|'.
+    /// </summary>
+    [Flags]
+    public enum CorrectionMask
+    {
+        None = 0,
+        TemperatureCorrection = 1,
+        IntegrationTimeCorrection = 2,
+        DimmerCorrection = 4
+    }
+}

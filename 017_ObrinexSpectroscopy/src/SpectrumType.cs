@@ -1,0 +1,10 @@
+namespace Obrinex.Spectroscopy
+{
+    public enum SpectrumType
+    {
+        Normal,
+        Fluid,
+        Reflectance,
+        FiberTransflectance
+    }
+}

@@ -1,0 +1,9 @@
+namespace Obrinex.GuiExtensions.GuiDescrptions
+{
+    public enum FontStyle
+    {
+        NORMAL,
+        BOLD,
+        ITALIC
+    }
+}

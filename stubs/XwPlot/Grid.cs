@@ -1,0 +1,71 @@
+// Stand-in for XwPlot.Grid (XwPlot is not served): grid lines at the axes' ticks, drawn in the
+// plot area.
+using System;
+using System.Collections.Generic;
+using Xwt;
+using Xwt.Drawing;
+
+namespace XwPlot
+{
+	public class Grid : IDrawable
+	{
+		/// <summary>
+		/// Coarse draws lines at the large ticks; Fine adds lighter lines at the small ticks.
+		/// </summary>
+		public enum GridType
+		{
+			None,
+			Coarse,
+			Fine,
+		}
+
+		public GridType VerticalGridType { get; set; } = GridType.Coarse;
+		public GridType HorizontalGridType { get; set; } = GridType.Coarse;
+		public Color MajorGridColor { get; set; } = new Color (0.5, 0.5, 0.5, 1);
+		public double[] MajorGridDash { get; set; }
+		public Color MinorGridColor { get; set; } = new Color (0.85, 0.85, 0.85, 1);
+
+		/// <summary>
+		/// Vertical lines stand at the x ticks and span the y axis; horizontal ones the other way.
+		/// </summary>
+		public void Draw (Context ctx, PhysicalAxis xAxis, PhysicalAxis yAxis)
+		{
+			ctx.Save ();
+			ctx.SetLineWidth (1);
+			DrawLines (ctx, VerticalGridType, xAxis, true, yAxis.PhysicalMin.Y, yAxis.PhysicalMax.Y);
+			DrawLines (ctx, HorizontalGridType, yAxis, false, xAxis.PhysicalMin.X, xAxis.PhysicalMax.X);
+			ctx.Restore ();
+		}
+
+		void DrawLines (Context ctx, GridType type, PhysicalAxis axis, bool vertical_lines, double from, double to)
+		{
+			if (type == GridType.None || !axis.Axis.HasValidRange)
+				return;
+			double length = vertical_lines ? axis.PhysicalMax.X - axis.PhysicalMin.X : axis.PhysicalMin.Y - axis.PhysicalMax.Y;
+			axis.Axis.GetTicks (Math.Abs (length), vertical_lines, out var large, out var small, out _);
+			if (type == GridType.Fine) {
+				ctx.SetColor (MinorGridColor);
+				ctx.SetLineDash (0);
+				Stroke (ctx, small, axis, vertical_lines, from, to);
+			}
+			ctx.SetColor (MajorGridColor);
+			ctx.SetLineDash (0, MajorGridDash);
+			Stroke (ctx, large, axis, vertical_lines, from, to);
+		}
+
+		static void Stroke (Context ctx, List<double> ticks, PhysicalAxis axis, bool vertical_lines, double from, double to)
+		{
+			foreach (double t in ticks) {
+				Point p = axis.WorldToPhysical (t, false);
+				if (vertical_lines) {
+					ctx.MoveTo (p.X, from);
+					ctx.LineTo (p.X, to);
+				} else {
+					ctx.MoveTo (from, p.Y);
+					ctx.LineTo (to, p.Y);
+				}
+			}
+			ctx.Stroke ();
+		}
+	}
+}
