@@ -1,7 +1,5 @@
 using System;
 using Obrinex.Unix;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
 
 namespace Obrinex.PdfLib
 {

@@ -171,7 +171,7 @@ namespace Obrinex.UpdateCertificate
 
             if (show_after_drawing)
             {
-                var default_viewer = new Process();
+                var default_viewer = new System.Diagnostics.Process();
                 // UseShellExecute is needed so the operating system opens the PDF in its
                 // associated viewer instead of trying to run the file as a program.
                 default_viewer.StartInfo = new ProcessStartInfo(file_path)

@@ -41,8 +41,8 @@ namespace XwPlot
 		public Color LineColor { get; set; } = new Color (0, 0, 0, 1);
 		public Color LabelColor { get; set; } = new Color (0, 0, 0, 1);
 		public Color TickTextColor { get; set; } = new Color (0, 0, 0, 1);
-		public Font LabelFont { get; set; } = Font.FromName ("sans 10");
-		public Font TickTextFont { get; set; } = Font.FromName ("sans 9");
+		internal Font LabelFont { get; set; } = Font.FromName ("sans 10");
+		internal Font TickTextFont { get; set; } = Font.FromName ("sans 9");
 
 		/// <summary>
 		/// Direction the ticks point, in radians counter-clockwise from the axis direction (min
@@ -149,6 +149,8 @@ namespace XwPlot
 			Point dir = TickDirection (physicalMin, physicalMax, TicksAngle);
 
 			ctx.Save ();
+			// Half a pixel over, a 1 px line on whole pixel coordinates covers one pixel column.
+			ctx.Translate (0.5, 0.5);
 			ctx.SetLineWidth (1);
 			ctx.SetLineDash (0);
 			ctx.SetColor (LineColor);
@@ -282,7 +284,5 @@ namespace XwPlot
 		public Point PhysicalMax { get; }
 
 		public Point WorldToPhysical (double coord, bool clip) => Axis.WorldToPhysical (coord, PhysicalMin, PhysicalMax, clip);
-
-		public double PhysicalToWorld (Point p, bool clip) => Axis.PhysicalToWorld (p, PhysicalMin, PhysicalMax, clip);
 	}
 }

@@ -23,7 +23,7 @@ namespace XwPlot
 		public GridType HorizontalGridType { get; set; } = GridType.Coarse;
 		public Color MajorGridColor { get; set; } = new Color (0.5, 0.5, 0.5, 1);
 		public double[] MajorGridDash { get; set; }
-		public Color MinorGridColor { get; set; } = new Color (0.85, 0.85, 0.85, 1);
+		internal Color MinorGridColor { get; } = new Color (0.85, 0.85, 0.85, 1);
 
 		/// <summary>
 		/// Vertical lines stand at the x ticks and span the y axis; horizontal ones the other way.

@@ -17,8 +17,8 @@ namespace XwPlot
 
 		public BorderType BorderStyle { get; set; } = BorderType.Line;
 		public Color BackgroundColor { get; set; } = new Color (1, 1, 1, 1);
-		public Color BorderColor { get; set; } = new Color (0, 0, 0, 1);
-		public Color TextColor { get; set; } = new Color (0, 0, 0, 1);
+		internal Color BorderColor { get; } = new Color (0, 0, 0, 1);
+		internal Color TextColor { get; } = new Color (0, 0, 0, 1);
 		public Font Font { get; set; } = Font.FromName ("sans 9");
 	}
 

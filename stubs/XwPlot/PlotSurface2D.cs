@@ -52,8 +52,7 @@ namespace XwPlot
 
 		public PhysicalAxis PhysicalXAxis1Cache { get; private set; }
 		public PhysicalAxis PhysicalYAxis1Cache { get; private set; }
-		public PhysicalAxis PhysicalXAxis2Cache { get; private set; }
-		public PhysicalAxis PhysicalYAxis2Cache { get; private set; }
+		PhysicalAxis PhysicalXAxis2Cache, PhysicalYAxis2Cache;
 
 		public void Add (IDrawable p) => Add (p, XAxisPosition.Bottom, YAxisPosition.Left);
 

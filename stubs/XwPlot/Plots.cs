@@ -125,7 +125,7 @@ namespace XwPlot
 		public MarkerType Type { get; set; } = MarkerType.Square;
 		public int Size { get; set; } = 6;
 		public Color LineColor { get; set; } = new Color (0, 0, 0, 1);
-		public Color FillColor { get; set; } = new Color (0, 0, 0, 1);
+		internal Color FillColor { get; set; } = new Color (0, 0, 0, 1);
 		public double LineWidth { get; set; } = 1;
 		public bool Filled { get; set; }
 

@@ -13,7 +13,6 @@ namespace Xwt
 		public double X { get; set; }
 		public double Y { get; set; }
 
-		public override string ToString () => $"({X}, {Y})";
 	}
 
 	public struct Size
@@ -47,7 +46,5 @@ namespace Xwt
 		public double Top => Y;
 		public double Right => X + Width;
 		public double Bottom => Y + Height;
-
-		public override string ToString () => $"({X}, {Y}, {Width}, {Height})";
 	}
 }

@@ -81,6 +81,23 @@ namespace GtkExtensions.Tests
 		}
 
 		[Fact]
+		public void NamedColorsGiveTheirRgbaAndTransparentPaintsNothing()
+		{
+			var red = new GraphicsColor(GraphicsColors.Red);
+			Assert.Equal((1.0, 0.0, 0.0, 1.0), (red.R, red.G, red.B, red.A));
+
+			// the border of the test label: a transparent fill inside a black frame
+			var border = new GraphicsShapeRectangle(10, 10, 50, 30)
+			{
+				Brush = new GraphicsSolidColorBrush(GraphicsColors.Transparent),
+				Pen = new GraphicsPen(new GraphicsColor(0, 0, 0, 1)) { LineWidth = 2 },
+			};
+			using var surface = Render(border);
+			Assert.Equal((255, 255, 255), Pixel(surface, 30, 25));
+			Assert.Equal((0, 0, 0), Pixel(surface, 10, 25));
+		}
+
+		[Fact]
 		public void GroupOpacityMultipliesNestedGroupsAndBrush()
 		{
 			var inner = new GraphicsGroup { Opacity = 0.5 };

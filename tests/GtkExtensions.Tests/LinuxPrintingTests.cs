@@ -10,7 +10,9 @@ namespace GtkExtensions.Tests
 {
 	/// <summary>
 	/// Needs the CUPS scheduler with the cups-pdf queue "PDF" (tests/Pdf.Tests/start-cups.sh);
-	/// cups-pdf writes the page to ~/PDF.
+	/// cups-pdf writes the page to ~/PDF. The script sets the queue to turn the PDF from Gtk into
+	/// PostScript with poppler's pdftops, which keeps the text (Ghostscript's ps2write, the
+	/// default, turns it into outlines that pdftotext cannot read).
 	/// </summary>
 	public class LinuxPrintingTests
 	{

@@ -41,7 +41,9 @@ namespace Pdf.Tests
 					printout = Directory.GetFiles (output_directory, $"*{id}*.pdf").FirstOrDefault ();
 			}
 			Assert.True (printout != null, $"no printout in {output_directory}; is CUPS running (tests/Pdf.Tests/start-cups.sh)?");
-			Thread.Sleep (500);
+			// The job leaves the queue once cups-pdf has finished writing.
+			for (int i = 0; i < 100 && PdfTools.Run ("lpstat", "-o PDF") != string.Empty; i++)
+				Thread.Sleep (100);
 			// cups-pdf turns the fonts into unnamed glyphs (no text to read back), so the printout
 			// is checked by its page and where its ink lies: on the text line only.
 			Assert.Matches (@"Pages:\s+1\n(.*\n)*Page size:\s+595 x 842 pts", PdfTools.Run ("pdfinfo", $"\"{printout}\""));

@@ -15,5 +15,8 @@ fi
 if ! lpstat -p PDF >/dev/null 2>&1; then
 	lpadmin -p PDF -v cups-pdf:/ -E -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 fi
+# poppler's pdftops keeps the text of a printed PDF readable (the default, Ghostscript, turns it
+# into outlines).
+lpadmin -p PDF -o pdftops-renderer-default=pdftops
 cupsenable PDF
 cupsaccept PDF

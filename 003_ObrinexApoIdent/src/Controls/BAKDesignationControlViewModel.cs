@@ -45,18 +45,18 @@ namespace Obrinex.ApoIdent.Controls
             this.Dots = new ObservableCollection<StatusEntry>
             {
                 new StatusEntry {
-                    Color = Brushes.Gold, Type = BAKMarkingState.Gloves,
+                    Color = Brushes.Gold, Type = BAKMarkingState.ACCEPTABLE_AGE_BY_IMPORT,
                     ToolTipText = Unix.Catalog.GetString("Protective gloves")
                 },
                 new StatusEntry {
-                    Color = Brushes.Blue, Type = BAKMarkingState.Goggles,
+                    Color = Brushes.Blue, Type = BAKMarkingState.ACCEPTABLE_AGE_USER,
                     ToolTipText = Unix.Catalog.GetString("Protective goggles")
                 },
                 new StatusEntry {
-                    Color = Brushes.Orange, Type = BAKMarkingState.Mask,
+                    Color = Brushes.Orange, Type = BAKMarkingState.IRREGULARITY,
                     ToolTipText = Unix.Catalog.GetString("Breathing protection") },
                 new StatusEntry {
-                    Color = Brushes.Red, Type = BAKMarkingState.Danger,
+                    Color = Brushes.Red, Type = BAKMarkingState.NONCONFORMANT,
                     ToolTipText = Unix.Catalog.GetString("Protective gloves\nProtective goggles\nBreathing protection")
                 }
             };
@@ -70,17 +70,17 @@ namespace Obrinex.ApoIdent.Controls
             {
                 // Turning danger on replaces any single items. For example, Gloves|Goggles becomes
                 // Danger, and Danger becomes None.
-                case BAKMarkingState.Danger:
-                    this.CurrenBAKState = (this.CurrenBAKState & BAKMarkingState.Danger) == BAKMarkingState.Danger ?
-                        BAKMarkingState.None :
-                        BAKMarkingState.Danger;
+                case BAKMarkingState.NONCONFORMANT:
+                    this.CurrenBAKState = (this.CurrenBAKState & BAKMarkingState.NONCONFORMANT) == BAKMarkingState.NONCONFORMANT ?
+                        BAKMarkingState.NONE :
+                        BAKMarkingState.NONCONFORMANT;
                     break;
                 default:
                     // Clearing danger first makes a single-item click start from an empty marking.
                     // For example, Danger followed by a Mask click gives Mask, not Danger|Mask.
-                    if ((this.CurrenBAKState & BAKMarkingState.Danger) == BAKMarkingState.Danger)
+                    if ((this.CurrenBAKState & BAKMarkingState.NONCONFORMANT) == BAKMarkingState.NONCONFORMANT)
                     {
-                        this.CurrenBAKState = BAKMarkingState.None;
+                        this.CurrenBAKState = BAKMarkingState.NONE;
                     }
 
                     // If the flag is set it is removed; otherwise it is added.

@@ -49,9 +49,9 @@ public partial class Substance : ObservableObject, IIdentSubstance
         // classification not listed falls to red.
         return Classification.ClassificationType switch
         {
-            ClassificationType.Measurable => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "008000",   // weiß - grün
-            ClassificationType.Warning => "FFFF00",                                                         // gelb
-            ClassificationType.Unclassificated => "000000",                                                 // schwarz
+            ClassificationType.Identified => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "008000",   // weiß - grün
+            ClassificationType.DifferentRestrictedSimilarity => "FFFF00",                                                         // gelb
+            ClassificationType.DifferentInadequateSimilarity => "000000",                                                 // schwarz
             _ => "FF0000",                                                                                  // rot
         };
     }
@@ -61,9 +61,9 @@ public partial class Substance : ObservableObject, IIdentSubstance
         // unknown types fall to red here as well.
         return Classification.ClassificationType switch
         {
-            ClassificationType.Measurable => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "77dd77", // Hintergrund: Grün
-            ClassificationType.Warning => "FFD700",             // Hintergrund: Gold
-            ClassificationType.Unclassificated => "A9A9A9",     // Hintergrund: Dunkelgrau
+            ClassificationType.Identified => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "77dd77", // Hintergrund: Grün
+            ClassificationType.DifferentRestrictedSimilarity => "FFD700",             // Hintergrund: Gold
+            ClassificationType.DifferentInadequateSimilarity => "A9A9A9",     // Hintergrund: Dunkelgrau
             _ => "FF584f",                                      // Hintergrund: Rot
         };
     }

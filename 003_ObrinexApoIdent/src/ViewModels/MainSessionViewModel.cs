@@ -418,7 +418,7 @@ public partial class MainSessionViewModel : ObservableValidator
             return;
         }
 
-        HasValidation = TestSubstance.Classification.ClassificationType != ClassificationType.Yellow;
+        HasValidation = TestSubstance.Classification.ClassificationType != ClassificationType.DifferentRestrictedSimilarity;
     }
 
     private void SetMeasuringButton()
@@ -470,7 +470,7 @@ public partial class MainSessionViewModel : ObservableValidator
         {
             // Classification is dereferenced without a null check whenever TestSubstance is set.
             // Multi classifications choose the Multi variant of the mode.
-            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.Multi)
+            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                 MeasuringMode = MeasurementMode.LiquidMulti;
             else
                 MeasuringMode = MeasurementMode.Liquid;
@@ -478,7 +478,7 @@ public partial class MainSessionViewModel : ObservableValidator
         }
         else if (measuring_state == ProgramState.SolidMeasuring)
         {
-            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.Multi)
+            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                 MeasuringMode = MeasurementMode.SolidMulti;
             else
                 MeasuringMode = MeasurementMode.Solid;
@@ -496,7 +496,7 @@ public partial class MainSessionViewModel : ObservableValidator
         }
         else if (measuring_state == ProgramState.SampleInsertMeasuring)
         {
-            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.Multi)
+            if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                 MeasuringMode = MeasurementMode.SolidMultiSi;
             else
                 MeasuringMode = MeasurementMode.SolidSi;
@@ -1356,7 +1356,7 @@ public partial class MainSessionViewModel : ObservableValidator
             }
             else
             {
-                BakViewModel.CurrenBAKState = BAKMarkingState.None;
+                BakViewModel.CurrenBAKState = BAKMarkingState.NONE;
             }
         }
     }
@@ -1458,7 +1458,7 @@ public partial class MainSessionViewModel : ObservableValidator
                 {
                     // Substances classified Yellow are listed only in the German protocol region.
                     // Every other classification is always listed.
-                    if (control.ProfileManager.IsGermanProtocolRegion || (substance.ClassificationType != ClassificationType.Yellow))
+                    if (control.ProfileManager.IsGermanProtocolRegion || (substance.ClassificationType != ClassificationType.DifferentRestrictedSimilarity))
                     {
                         Substances.Add(new Models.Substance()
                         {
@@ -1485,7 +1485,7 @@ public partial class MainSessionViewModel : ObservableValidator
                     Substances.Clear();
                     foreach (SubstanceListAutoCompletionEntry substance in control.SubstanceManager.SubstancesCatalog.AutoCompletionEntries)
                     {
-                        if (control.ProfileManager.IsGermanProtocolRegion || (substance.ClassificationType != ClassificationType.Yellow))
+                        if (control.ProfileManager.IsGermanProtocolRegion || (substance.ClassificationType != ClassificationType.DifferentRestrictedSimilarity))
                         {
                             Substances.Add(new Models.Substance()
                             {

@@ -50,17 +50,17 @@ public partial class ModelClassSelectionViewModel : DialogViewModel
 			// here.
 			switch(substance.Classification.ClassificationType)
 			{
-				case ClassificationType.InRange:
+				case ClassificationType.DifferentRestrictedSimilarity:
 					Data.Add(new System.Tuple<IdentSubstance, string>(substance, "#ffff40"));
 					break;
-				case ClassificationType.QuantityPositive:
+				case ClassificationType.DifferentInadequateSimilarity:
 					Data.Add(new System.Tuple<IdentSubstance, string>(substance, "#141414"));
 					break;
 				case ClassificationType.SafetyPositive:
 					Data.Add(new System.Tuple<IdentSubstance, string>(substance, "#cc0002"));
 					break;
 
-				case ClassificationType.Pca:
+				case ClassificationType.Identified:
 					// Pca rows are coloured by analysis type: pharma green, anything else white.
 					var color = (substance.AnalysisType == AnalysisType.Identification) ?
 						"#447053" :

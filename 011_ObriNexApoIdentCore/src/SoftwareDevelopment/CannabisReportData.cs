@@ -37,7 +37,7 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
         /// Ten days before creation, keeping delivery twenty days ahead of expiry.
         /// </summary>
         public DateTime DeliveryDate { get; set; } = DateTime.Now.AddDays(-10);
-        public BAKMarkingState BakMarking { get; set; } = BAKMarkingState.Signed;
+        public BAKMarkingState BakMarking { get; set; } = BAKMarkingState.NONE;
 
         public CannabisReportData()
         {

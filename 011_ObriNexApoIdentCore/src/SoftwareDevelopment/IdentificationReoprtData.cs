@@ -28,7 +28,7 @@ namespace Obrinex.ApoIdentCore.SoftwareDevelopment
         /// </summary>
         public string WeighingCorrectionFactor { get; set; } = 1.02.ToString();
         public DateTime DeliveryDate { get; set; } = DateTime.Now.AddDays(-10);
-        public BAKMarkingState BakMarking { get; set; } = BAKMarkingState.Signed;
+        public BAKMarkingState BakMarking { get; set; } = BAKMarkingState.NONE;
 
         public IdentificationReoprtData()
         {

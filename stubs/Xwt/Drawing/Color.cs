@@ -1,10 +1,8 @@
 // Stand-in for Xwt.Drawing.Color (the Xwt toolkit is not served): an RGBA colour with channels
 // 0..1; names are parsed by Gdk.RGBA (CSS colour names and #rrggbb).
-using System;
-
 namespace Xwt.Drawing
 {
-	public struct Color : IEquatable<Color>
+	public struct Color
 	{
 		public Color (double red, double green, double blue, double alpha)
 		{
@@ -34,13 +32,5 @@ namespace Xwt.Drawing
 				return new Color (0, 0, 0, 1);
 			return new Color (rgba.Red, rgba.Green, rgba.Blue, rgba.Alpha);
 		}
-
-		public bool Equals (Color other) => Red == other.Red && Green == other.Green && Blue == other.Blue && Alpha == other.Alpha;
-
-		public override bool Equals (object obj) => obj is Color other && Equals (other);
-
-		public override int GetHashCode () => HashCode.Combine (Red, Green, Blue, Alpha);
-
-		public override string ToString () => $"rgba({Red}, {Green}, {Blue}, {Alpha})";
 	}
 }

@@ -15,8 +15,6 @@ namespace Xwt.Drawing
 			cr = cairo_context;
 		}
 
-		public Cairo.Context CairoContext => cr;
-
 		public void Save () => cr.Save ();
 
 		public void Restore () => cr.Restore ();

@@ -28,11 +28,5 @@ namespace Xwt.Drawing
 			description.Size = (int) (size * Pango.Scale.PangoScale);
 			return new Font (description);
 		}
-
-		public string Family => Description.Family;
-
-		public double Size => Description.Size / Pango.Scale.PangoScale;
-
-		public override string ToString () => Description.ToString ();
 	}
 }

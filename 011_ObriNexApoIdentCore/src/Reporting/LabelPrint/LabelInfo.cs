@@ -89,36 +89,36 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
         {
             // NoMarking wins over any other flag set at the same time; the remaining flags are
             // joined with ", " in a fixed order.
-            if (info.BAKMarking.HasFlag(BAKMarkingState.NoMarking))
+            if (info.BAKMarking.HasFlag(BAKMarkingState.NONCONFORMANT))
             {
-                return BAKMarkingState.NoMarking.xGetI18nString();
+                return BAKMarkingState.NONCONFORMANT.xGetI18nString();
             }
             else
             {
                 string state = string.Empty;
-                if (info.BAKMarking.HasFlag(BAKMarkingState.HasRedBAKStripe))
+                if (info.BAKMarking.HasFlag(BAKMarkingState.ACCEPTABLE_AGE_BY_IMPORT))
                 {
-                    state += BAKMarkingState.HasRedBAKStripe.xGetI18nString();
+                    state += BAKMarkingState.ACCEPTABLE_AGE_BY_IMPORT.xGetI18nString();
                 }
 
-                if (info.BAKMarking.HasFlag(BAKMarkingState.HasFalsifiedLogo))
+                if (info.BAKMarking.HasFlag(BAKMarkingState.ACCEPTABLE_AGE_USER))
                 {
                     if (!string.IsNullOrEmpty(state))
                     {
                         state += ", ";
                     }
 
-                    state += BAKMarkingState.HasFalsifiedLogo.xGetI18nString();
+                    state += BAKMarkingState.ACCEPTABLE_AGE_USER.xGetI18nString();
                 }
 
-                if (info.BAKMarking.HasFlag(BAKMarkingState.StripeBelow))
+                if (info.BAKMarking.HasFlag(BAKMarkingState.IRREGULARITY))
                 {
                     if (!string.IsNullOrEmpty(state))
                     {
                         state += ", ";
                     }
 
-                    state += BAKMarkingState.StripeBelow.xGetI18nString();
+                    state += BAKMarkingState.IRREGULARITY.xGetI18nString();
                 }
 
                 // Empty when no flag is set.
@@ -178,7 +178,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
                 // older reports use CustomerResult alone.
                 if (reportInfoVersion >= new Version(3, 0))
                 {
-                    if (info.ClassificationType == ClassificationType.Single)
+                    if (info.ClassificationType == ClassificationType.Identified)
                     {
                         if (info.HasCustomerResult)
                         {

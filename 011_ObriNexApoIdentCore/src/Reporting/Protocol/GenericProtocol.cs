@@ -668,7 +668,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 				if (Args.Info.IsMatch)
 				{
 					// Single
-					if (Args.Info.ClassificationType == ClassificationType.Single)
+					if (Args.Info.ClassificationType == ClassificationType.Identified)
 					{
 						result = new CommonPositiveSingleResult();
 					}
@@ -736,7 +736,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 			}
 
 			// Only for classification
-			if (Args.Info.ClassificationType != ClassificationType.Classification)
+			if (Args.Info.ClassificationType != ClassificationType.DifferentRestrictedSimilarity)
 			{
 				return null;
 			}
@@ -778,7 +778,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 			}
 
 			// no final result option in substance report
-			if (Args.Info.ClassificationType != ClassificationType.Classification && Args.Info.IsMeasurable && Args.Info.IsMatch)
+			if (Args.Info.ClassificationType != ClassificationType.DifferentRestrictedSimilarity && Args.Info.IsMeasurable && Args.Info.IsMatch)
 			{
 				return null;
 			}

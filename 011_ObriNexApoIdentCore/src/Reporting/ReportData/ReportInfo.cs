@@ -11,7 +11,7 @@ using System.Xml;
 using Obrinex.AnalysisModule;
 using Obrinex.AnalysisModule.Authentication;
 using Obrinex.AnalysisModule.Identification;
-using Obrinex.AnalysisModule.Identification.ValidationReportInfo;
+using static Obrinex.AnalysisModule.Identification.ValidationReportInfo;
 using Obrinex.ApoIdentCommon;
 using Obrinex.ApoIdentCommon.ApoConfig;
 using Obrinex.ApoIdentCore.Reporting.LabelPrint;
@@ -908,7 +908,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                 Town = profile.Town,
                 ReportCountry = profile.ReportCountry,
                 BAKMarkingActivated = profile.IsBakMarkingUsable && profile.BakMarking.IsActive,
-                BAKMarking = BAKMarkingState.GENUINE,
+                BAKMarking = BAKMarkingState.NONE,
                 DefaultName = Catalog.GetString("Selected substance name"),
                 Batch = "ABCDEFG-1234567",
                 CasNumber = "88888888",

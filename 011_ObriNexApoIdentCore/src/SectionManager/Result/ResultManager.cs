@@ -133,7 +133,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             // The test object is taken from the profile, not copied, so every flag reset below
             // also changes the profile's additional test.
             this.CurrentAdditionalTest = this.ProfileManager.CurrentProfile.AdditionalTest;
-            this.CurrentAdditionalTest.IsGreenSubstance = this.SubstancesCatalog.ClassificationType == ClassificationType.Green;
+            this.CurrentAdditionalTest.IsGreenSubstance = this.SubstancesCatalog.ClassificationType == ClassificationType.Identified;
             this.CurrentAdditionalTest.InsertIntoProtocol = false;
             this.CurrentAdditionalTest.TruePositive = false;
             this.CurrentAdditionalTest.CustomerEvalution = false;
@@ -182,7 +182,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             if (this.AnalysisType == AnalysisType.Quantification) { return true; }
             if (!this.IsNirMeasurable) { return true; }
             if (this.HasNeutralResults) { return true; }
-            if (this.SubstancesCatalog.ClassificationType == ClassificationType.Red) { return true; }
+            if (this.SubstancesCatalog.ClassificationType == ClassificationType.SafetyPositive) { return true; }
             // Before any result exists, a green or yellow measurable substance does not yet
             // require the test.
             if (!this.AnalysisResultExists) { return false; }
@@ -351,7 +351,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
         {
             // The customer evaluation is preset to true only for a positive identification of a
             // green substance; every other case starts unchecked.
-            if (this.SubstancesCatalog.ClassificationType == ClassificationType.Green)
+            if (this.SubstancesCatalog.ClassificationType == ClassificationType.Identified)
             {
                 this.CustomerEvaluationField.Entry = this.IdentificationIsTruePositive;
             }
@@ -591,13 +591,13 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             {
                 switch (this.SubstancesCatalog.ClassificationType)
                 {
-                    case ClassificationType.Red:
+                    case ClassificationType.SafetyPositive:
                         label_text = COMPLEMENTARY_TEST_LABEL_TEXT;
                         tooltip_text = COMPLEMENTARY_TEST_INFO_TEXT;
                         break;
 
-                    case ClassificationType.Yellow:
-                    case ClassificationType.Orange:
+                    case ClassificationType.DifferentRestrictedSimilarity:
+                    case ClassificationType.DifferentInadequateSimilarity:
                         label_text = IDENTITY_TEST_LABEL_TEXT;
                         tooltip_text = IDENTITY_TEST_INFO_TEXT;
                         break;
@@ -690,7 +690,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             // The suggestion texts exist only for German locales and red substances with a linked
             // PDF; a quantification model with its own document skips these checks.
             if (this.Locale != LocaleType.DE_DE) { return (false); }
-            if (this.SubstancesCatalog.ClassificationType != ClassificationType.Red) { return (false); }
+            if (this.SubstancesCatalog.ClassificationType != ClassificationType.SafetyPositive) { return (false); }
             if (string.IsNullOrEmpty(this.SubstancesCatalog.Substance?.PdfLinkAdditionalTest)) { return (false); }
             return (true);
         }

@@ -1,5 +1,4 @@
 using Obrinex.AnalysisModule;
-using Obrinex.AnalysisModule.Authentification;
 using Obrinex.AnalysisModule.Identification;
 using Obrinex.AnalysisModule.Quantification;
 using Obrinex.AnalysisModule.Remoting;

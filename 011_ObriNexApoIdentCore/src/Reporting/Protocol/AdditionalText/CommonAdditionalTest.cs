@@ -108,7 +108,7 @@ public class CommonAdditionalTest : IDraw {
     if (info.AnalysisType == AnalysisType.Quantification) {
       return Catalog.GetString("Documentation:");
     } else if (info.IsMeasurable && info.IsMatch) {
-      return info.ClassificationType == ClassificationType.Exclusive
+      return info.ClassificationType == ClassificationType.Identified
         ? Catalog.GetString("Additional test:")
         : Catalog.GetString("Complementary test:");
     } else {

@@ -1,7 +1,6 @@
 namespace Obrinex.ApoIdentCore.Reporting.Protocol.Footer;
 
 using Obrinex.AnalysisModule;
-using Obrinex.AnalysisModule.SSO;
     
 using Obrinex.Common;
 using Obrinex.PdfLib;

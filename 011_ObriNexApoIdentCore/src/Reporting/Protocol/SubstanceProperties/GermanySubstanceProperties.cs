@@ -71,7 +71,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
             double circle_offset_y = y_pos_ref + offset_y;
             double circle_x = x_pos_ref + offset_x;
 
-            if (Info.BAKMarking == BAKMarkingState.None)
+            if (Info.BAKMarking == BAKMarkingState.NONE)
             {
                 circle_pos = new PdfPoint(circle_x, circle_offset_y);
                 circle_brush = 0xF20000;
@@ -84,7 +84,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
             }
             else
             {
-                if (Info.BAKMarking.HasFlag(BAKMarkingState.Green))
+                if (Info.BAKMarking.HasFlag(BAKMarkingState.ACCEPTABLE_AGE_BY_IMPORT))
                 {
                     circle_pos = new PdfPoint(circle_x, circle_offset_y);
                     circle_brush = 0xF2F200;
@@ -97,7 +97,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
                     }
                 }
 
-                if (Info.BAKMarking.HasFlag(BAKMarkingState.Yellow))
+                if (Info.BAKMarking.HasFlag(BAKMarkingState.ACCEPTABLE_AGE_USER))
                 {
                     circle_pos = new PdfPoint(circle_x, circle_offset_y);
                     circle_brush = 0x0000F2;
@@ -111,7 +111,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
                 }
 
                 // Red is always the last circle, so x is not advanced after it.
-                if (Info.BAKMarking.HasFlag(BAKMarkingState.Red))
+                if (Info.BAKMarking.HasFlag(BAKMarkingState.IRREGULARITY))
                 {
                     circle_pos = new PdfPoint(circle_x, circle_offset_y);
                     circle_brush = 0xF29C00;

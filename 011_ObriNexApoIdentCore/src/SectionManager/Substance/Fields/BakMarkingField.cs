@@ -15,7 +15,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.Fields
 
         public override void SetDefaultValue()
         {
-            Entry = BAKMarkingState.None;
+            Entry = BAKMarkingState.NONE;
         }
 
         protected override bool CheckEntry()

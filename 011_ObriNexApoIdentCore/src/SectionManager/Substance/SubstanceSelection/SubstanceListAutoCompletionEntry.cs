@@ -48,16 +48,16 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
             if (this.ClassificationType == ClassificationType.Undefined && other.ClassificationType == ClassificationType.Undefined)
                 return string.Compare(this.SubstanceName, other.SubstanceName, StringComparison.InvariantCulture);
 
-            if (this.ClassificationType == ClassificationType.General || this.ClassificationType == ClassificationType.Special)
+            if (this.ClassificationType == ClassificationType.Identified || this.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
             {
-                if (other.ClassificationType == ClassificationType.General || other.ClassificationType == ClassificationType.Special)
+                if (other.ClassificationType == ClassificationType.Identified || other.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                     return string.Compare(this.SubstanceName, other.SubstanceName, StringComparison.InvariantCulture);
                 return -1;
             }
 
             // Reached only when this entry is PoliceMembers or Singular and the other is defined.
             // Anything else, for example another value of the enum, sorts after.
-            if (other.ClassificationType == ClassificationType.PoliceMembers || other.ClassificationType == ClassificationType.Singular)
+            if (other.ClassificationType == ClassificationType.DifferentInadequateSimilarity || other.ClassificationType == ClassificationType.SafetyPositive)
                 return string.Compare(this.SubstanceName, other.SubstanceName, StringComparison.InvariantCulture);
 
             return 1;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Obrinex.AnalysisModule;
 using Obrinex.AnalysisModule.Authentication;
-using Obrinex.AnalysisModule.Fda;
 using Obrinex.AnalysisModule.Identification;
 using Obrinex.ApoIdentCommon.ApoConfig.FileSystem;
 using Obrinex.ApoIdentCommon.ApoConfig.ThirdPartyDataExchange;
@@ -154,7 +153,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
             SelectedSubstanceName = string.Empty;
             SelectedDefaultName = string.Empty;
             SelectedLatinName = string.Empty;
-            ClassificationType = ClassificationType.Unkown;
+            ClassificationType = ClassificationType.Undefined;
             Synonnyms = new HashSet<string>();
 
             SubstanceTradeName = string.Empty;
@@ -280,7 +279,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
         /// </summary>
         public bool IsPreselectionUnique => PreselectedSubstances.Count < 2;
 
-        public bool IsYellowSubstance => ClassificationType == ClassificationType.Yellow;
+        public bool IsYellowSubstance => ClassificationType == ClassificationType.DifferentRestrictedSimilarity;
         public HashSet<string> AllSubstanceNames => Resolver.AllSubstanceNames;
 
         public List<IdentModelClass> AllModelClasses => Resolver.AllModelClasses;
