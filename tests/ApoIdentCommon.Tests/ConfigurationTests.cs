@@ -1,5 +1,6 @@
 using System.IO;
 using System.Xml;
+using Obrinex.ApoIdentCommon;
 using Obrinex.ApoIdentCommon.ApoConfig;
 using Obrinex.ApoIdentCommon.ApoConfig.Enums;
 using Obrinex.ApoIdentCommon.ApoConfig.ThirdPartyDataExchange;
@@ -60,7 +61,7 @@ namespace ApoIdentCommon.Tests
     }
 
     [Fact]
-    public void ProfileWhoseAddressHashWasAlteredFallsBackToTheDemoAddress()
+    public void AddressBlockWhoseChecksumWasAlteredIsRefusedAndTheProfileGetsTheDemoAddress()
     {
       using var dir = new TempDir();
       var file = dir.File("ApoIdent.config.xml");
@@ -74,6 +75,9 @@ namespace ApoIdentCommon.Tests
       config.WriteSafe(file);
 
       TamperAddressHash(file);
+      var doc = new XmlDocument();
+      doc.Load(file);
+      Assert.Throws<InvalidDataException>(() => Base64AddressData.Decode(doc.SelectSingleNode("//Base64AddressData").InnerText));
 
       var loaded = new Configurations(file);
       var read = loaded.ProfileManager.AllProfiles["Pharmacy"];

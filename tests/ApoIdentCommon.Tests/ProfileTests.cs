@@ -77,30 +77,6 @@ namespace ApoIdentCommon.Tests
     }
 
     [Fact]
-    public void AddressBlockFailingItsChecksumIsRefusedAndTheProfileStaysADemoProfile()
-    {
-      using var dir = new TempDir();
-      var file = dir.File("ApoIdent.config.xml");
-      var config = new Configurations(file);
-      var profile = NewProfile("Labor A", dir.File("a"));
-      config.ProfileManager.CurrentProfile = profile;
-      config.ProfileManager.AllProfiles.Add(profile.Name, profile);
-      config.WriteSafe(file);
-      ConfigurationTests.TamperAddressHash(file);
-
-      var doc = new XmlDocument();
-      doc.Load(file);
-      var block = doc.SelectSingleNode("//Base64AddressData").InnerText;
-      Assert.Throws<InvalidDataException>(() => Base64AddressData.Decode(block));
-
-      var read = new ProfileSettings(doc.SelectSingleNode("//Profile"));
-      Assert.Equal("Labor A", read.Name);
-      Assert.Equal(ProfileSettings.DEFAULT_CUSTOMER_NUMBER, read.CustomerNumber);
-      Assert.Equal(ProfileSettings.DEFAULT_COMPANY, read.Company);
-      Assert.Equal(ProfileManager.APO_IDENT_NAME, read.Base64ConversionCreator);
-    }
-
-    [Fact]
     public void AddressBlockWithoutChecksumLineIsRefused()
     {
       var block = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("no newline at all"));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace UpdateCertificate.Tests
 {
@@ -11,7 +12,7 @@ namespace UpdateCertificate.Tests
 		/// registry, which Linux lacks; its catch prints the failure and it ends normally.
 		/// </summary>
 		[Fact]
-		public void StarterStopsAtRegistryOnLinux ()
+		public async Task StarterStopsAtRegistryOnLinux ()
 		{
 			string dll = Path.Combine (AppContext.BaseDirectory, "Obrinex.UpdateCertificateStarter.dll");
 			var info = new ProcessStartInfo ("dotnet", $"\"{dll}\"") {
@@ -22,8 +23,9 @@ namespace UpdateCertificate.Tests
 			using Process process = Process.Start (info);
 			var errors = process.StandardError.ReadToEndAsync ();
 			string output = process.StandardOutput.ReadToEnd ();
+			string error_text = await errors;
 			process.WaitForExit ();
-			Assert.True (process.ExitCode == 0, errors.Result);
+			Assert.True (process.ExitCode == 0, error_text);
 			Assert.StartsWith ("Cannot create update certificate: System.PlatformNotSupportedException: The Windows registry is only available in Windows.", output);
 			Assert.Contains ("MSRegistry.Create", output);
 		}

@@ -23,6 +23,31 @@ namespace Obrinex.AnalysisModule.Identification
         public List<IdentSubstance> Substances { get; set; } = new List<IdentSubstance>();
 
         /// <summary>
+        /// Validation figures for the test report; null where the server gave none.
+        /// </summary>
+        public ValidationReportInfo.ClassificationReportInfo ReportInfo { get; set; }
+
+        /// <summary>
+        /// Default name to Latin name of the substances of this classification, except
+        /// <paramref name="exclude"/> (null: all).
+        /// </summary>
+        public Dictionary<string, string> GetSubstanceNames(IdentSubstance exclude)
+        {
+            var names = new Dictionary<string, string>();
+            foreach (IdentSubstance substance in Substances)
+            {
+                if (substance == exclude)
+                {
+                    continue;
+                }
+
+                names[substance.PrimaryDefaultName] = substance.PrimaryLatinName;
+            }
+
+            return names;
+        }
+
+        /// <summary>
         /// Classifications the pharmacy added itself (user-defined substances).
         /// </summary>
         public bool IsUserDefined => ClassificationType == ClassificationType.EP_FHR_M8;

@@ -15,14 +15,8 @@ namespace Obrinex.AnalysisModule.Identification
     /// classification and model class and indexes them by id and name.
     /// </summary>
     [DataContract]
-    public class IdentModelClass
+    public class IdentModelClass : AnalysisModelClass
     {
-        [DataMember]
-        public string Id { get; set; } = string.Empty;
-
-        [DataMember]
-        public string Name { get; set; } = string.Empty;
-
         [DataMember]
         public SubstanceType SubstanceType { get; set; }
 
