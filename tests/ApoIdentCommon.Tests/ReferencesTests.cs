@@ -56,6 +56,11 @@ namespace ApoIdentCommon.Tests
 
       Assert.Throws<InvalidDataException>(() => References.Read(file));
       Assert.False(References.ReadDir(dir.Path).Contains(1));
+
+      // the acquisition date is covered too, so the validity period can't be moved
+      file = WriteSet(dir, NewSet(2, new DateTime(2020, 1, 2)));
+      File.WriteAllText(file, File.ReadAllText(file).Replace("2020-01-02", "2020-01-03"));
+      Assert.Throws<InvalidDataException>(() => References.Read(file));
     }
 
     [Fact]

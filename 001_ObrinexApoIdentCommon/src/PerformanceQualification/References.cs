@@ -587,7 +587,7 @@ namespace Obrinex.ApoIdentCommon.PerformanceQualification
         {
             var sb = new StringBuilder();
 
-            var printable_properties = GetType().GetProperties().Where(x => x.GetCustomAttributes(typeof(DataMemberAttribute), true).Length > 0);
+            var printable_properties = GetType().GetProperties().Where(x => x.GetCustomAttributes(typeof(DataMemberAttribute), true).Length > 0 || x.Name == nameof(AcquisitionDate));
             foreach (var pi in printable_properties)
             {
                 if (pi.PropertyType == AcquisitionDate.GetType() && pi.Name == nameof(AcquisitionDate))
