@@ -11,8 +11,6 @@ namespace Obrinex.PlotEngine
 	/// </summary>
 	public interface IPlotEngine : IDisposable
 	{
-		string Title { get; set; }
-		string XLabel { get; set; }
 		string YLabel { get; set; }
 
 		double YMin { get; set; }

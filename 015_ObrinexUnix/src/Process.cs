@@ -4,21 +4,22 @@ using System.Diagnostics;
 namespace Obrinex.Unix
 {
 	/// <summary>
-	/// Starts the desktop's handler for a URI or file (xdg-open on Linux, the shell elsewhere).
+	/// Starts the desktop's handler for a URI or file (xdg-open on Linux, the shell elsewhere) and
+	/// returns its process.
 	/// </summary>
 	public static class Process
 	{
-		public static void OpenUri (Uri uri)
+		public static System.Diagnostics.Process OpenUri (Uri uri)
 		{
-			OpenUri (uri.IsFile ? uri.LocalPath : uri.ToString ());
+			return OpenUri (uri.IsFile ? uri.LocalPath : uri.ToString ());
 		}
 
-		public static void OpenUri (string uri)
+		public static System.Diagnostics.Process OpenUri (string uri)
 		{
 			ProcessStartInfo info = OperatingSystem.IsWindows ()
 				? new ProcessStartInfo (uri) { UseShellExecute = true }
 				: new ProcessStartInfo ("xdg-open", uri) { UseShellExecute = false };
-			System.Diagnostics.Process.Start (info);
+			return System.Diagnostics.Process.Start (info);
 		}
 	}
 }

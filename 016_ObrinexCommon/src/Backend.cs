@@ -34,8 +34,6 @@ namespace Obrinex.Common
 		static bool native_libraries_mapped;
 		static bool initialized;
 
-		public static BackendToolkitType Toolkit { get; private set; }
-
 		/// <summary>
 		/// Maps GtkSharp's library names to this system's (Linux only) and, with
 		/// <paramref name="init_gtk"/>, initialises Gtk. Later calls do nothing.
@@ -45,7 +43,6 @@ namespace Obrinex.Common
 			if (initialized)
 				return;
 			initialized = true;
-			Toolkit = toolkit;
 			InitNativeLibraries ();
 			if (init_gtk)
 				Gtk.Application.Init ();

@@ -8,7 +8,6 @@ namespace Obrinex.Spectroscopy
     [Flags]
     public enum CorrectionMask
     {
-        None = 0,
         TemperatureCorrection = 1,
         IntegrationTimeCorrection = 2,
         DimmerCorrection = 4

@@ -16,11 +16,6 @@ namespace Obrinex.Spectroscopy
     {
         #region Constructors
 
-        public DataSet()
-            : this(Array.Empty<double>(), Array.Empty<double>())
-        {
-        }
-
         public DataSet(IEnumerable<double> x, IEnumerable<double> y)
         {
             SetDefaults();
@@ -109,13 +104,7 @@ namespace Obrinex.Spectroscopy
 
         public static DataSet operator -(DataSet a, DataSet b) => Combine(a, b, (u, v) => u - v);
 
-        public static DataSet operator *(DataSet a, DataSet b) => Combine(a, b, (u, v) => u * v);
-
-        public static DataSet operator /(DataSet a, DataSet b) => Combine(a, b, (u, v) => u / v);
-
         public static DataSet operator +(DataSet a, double b) => new DataSet(a.X, a.Y.Select(v => v + b));
-
-        public static DataSet operator -(DataSet a, double b) => new DataSet(a.X, a.Y.Select(v => v - b));
 
         public static DataSet operator *(DataSet a, double b) => new DataSet(a.X, a.Y.Select(v => v * b));
 

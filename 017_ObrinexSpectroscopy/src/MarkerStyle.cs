@@ -5,9 +5,6 @@ namespace Obrinex.Spectroscopy
     /// </summary>
     public enum MarkerStyle
     {
-        Circle,
-        Square,
-        Cross1,
-        Triangle
+        Circle
     }
 }

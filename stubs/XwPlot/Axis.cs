@@ -90,8 +90,6 @@ namespace XwPlot
 		/// </summary>
 		internal abstract void GetTicks (double physicalLength, bool horizontal, out List<double> large, out List<double> small, out string format);
 
-		internal abstract Axis Clone ();
-
 		/// <summary>
 		/// Unit vector of the ticks in screen coordinates (y down).
 		/// </summary>
@@ -222,8 +220,6 @@ namespace XwPlot
 			: base (a)
 		{
 		}
-
-		internal override Axis Clone () => new LinearAxis (this);
 
 		/// <summary>
 		/// Large ticks step by 1, 2 or 5 times a power of ten, the smallest step that keeps them

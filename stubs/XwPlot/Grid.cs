@@ -10,17 +10,15 @@ namespace XwPlot
 	public class Grid : IDrawable
 	{
 		/// <summary>
-		/// Coarse draws lines at the large ticks; Fine adds lighter lines at the small ticks.
+		/// Fine draws lines at the large ticks and lighter lines at the small ticks.
 		/// </summary>
 		public enum GridType
 		{
-			None,
-			Coarse,
 			Fine,
 		}
 
-		public GridType VerticalGridType { get; set; } = GridType.Coarse;
-		public GridType HorizontalGridType { get; set; } = GridType.Coarse;
+		public GridType VerticalGridType { get; set; }
+		public GridType HorizontalGridType { get; set; }
 		public Color MajorGridColor { get; set; } = new Color (0.5, 0.5, 0.5, 1);
 		public double[] MajorGridDash { get; set; }
 		internal Color MinorGridColor { get; } = new Color (0.85, 0.85, 0.85, 1);
@@ -32,22 +30,20 @@ namespace XwPlot
 		{
 			ctx.Save ();
 			ctx.SetLineWidth (1);
-			DrawLines (ctx, VerticalGridType, xAxis, true, yAxis.PhysicalMin.Y, yAxis.PhysicalMax.Y);
-			DrawLines (ctx, HorizontalGridType, yAxis, false, xAxis.PhysicalMin.X, xAxis.PhysicalMax.X);
+			DrawLines (ctx, xAxis, true, yAxis.PhysicalMin.Y, yAxis.PhysicalMax.Y);
+			DrawLines (ctx, yAxis, false, xAxis.PhysicalMin.X, xAxis.PhysicalMax.X);
 			ctx.Restore ();
 		}
 
-		void DrawLines (Context ctx, GridType type, PhysicalAxis axis, bool vertical_lines, double from, double to)
+		void DrawLines (Context ctx, PhysicalAxis axis, bool vertical_lines, double from, double to)
 		{
-			if (type == GridType.None || !axis.Axis.HasValidRange)
+			if (!axis.Axis.HasValidRange)
 				return;
 			double length = vertical_lines ? axis.PhysicalMax.X - axis.PhysicalMin.X : axis.PhysicalMin.Y - axis.PhysicalMax.Y;
 			axis.Axis.GetTicks (Math.Abs (length), vertical_lines, out var large, out var small, out _);
-			if (type == GridType.Fine) {
-				ctx.SetColor (MinorGridColor);
-				ctx.SetLineDash (0);
-				Stroke (ctx, small, axis, vertical_lines, from, to);
-			}
+			ctx.SetColor (MinorGridColor);
+			ctx.SetLineDash (0);
+			Stroke (ctx, small, axis, vertical_lines, from, to);
 			ctx.SetColor (MajorGridColor);
 			ctx.SetLineDash (0, MajorGridDash);
 			Stroke (ctx, large, axis, vertical_lines, from, to);

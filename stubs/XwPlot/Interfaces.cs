@@ -41,18 +41,6 @@ namespace XwPlot
 
 	public interface IPlotSurface
 	{
-		void Add (IDrawable p, XAxisPosition xp, YAxisPosition yp);
-
-		void Clear ();
-
-		string Title { get; set; }
-
-		Legend Legend { get; set; }
-
-		Axis XAxis1 { get; set; }
-		Axis YAxis1 { get; set; }
-		Axis XAxis2 { get; set; }
-		Axis YAxis2 { get; set; }
 	}
 
 	/// <summary>

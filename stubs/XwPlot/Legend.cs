@@ -11,11 +11,10 @@ namespace XwPlot
 	{
 		public enum BorderType
 		{
-			None,
 			Line,
 		}
 
-		public BorderType BorderStyle { get; set; } = BorderType.Line;
+		public BorderType BorderStyle { get; set; }
 		public Color BackgroundColor { get; set; } = new Color (1, 1, 1, 1);
 		internal Color BorderColor { get; } = new Color (0, 0, 0, 1);
 		internal Color TextColor { get; } = new Color (0, 0, 0, 1);
@@ -25,13 +24,11 @@ namespace XwPlot
 	public class Legend : LegendBase
 	{
 		/// <summary>
-		/// Inside keeps the legend within the plot area at the attached edge, Outside puts it
-		/// beyond that edge.
+		/// Inside keeps the legend within the plot area at the attached edge.
 		/// </summary>
 		public enum Placement
 		{
 			Inside,
-			Outside,
 		}
 
 		const double Margin = 4, SampleWidth = 20;
@@ -42,12 +39,12 @@ namespace XwPlot
 		/// <summary>
 		/// Placement against the left or right edge (the one the y axis is attached at).
 		/// </summary>
-		public Placement VerticalEdgePlacement { get; set; } = Placement.Outside;
+		public Placement VerticalEdgePlacement { get; set; }
 
 		/// <summary>
 		/// Placement against the top or bottom edge (the one the x axis is attached at).
 		/// </summary>
-		public Placement HorizontalEdgePlacement { get; set; } = Placement.Inside;
+		public Placement HorizontalEdgePlacement { get; set; }
 
 		public double XOffset { get; set; }
 		public double YOffset { get; set; }
@@ -80,12 +77,8 @@ namespace XwPlot
 		/// </summary>
 		internal Point GetPosition (Xwt.Rectangle plot_area, Size size)
 		{
-			double x = y_attach == YAxisPosition.Right
-				? (VerticalEdgePlacement == Placement.Inside ? plot_area.Right - size.Width : plot_area.Right)
-				: (VerticalEdgePlacement == Placement.Inside ? plot_area.Left : plot_area.Left - size.Width);
-			double y = x_attach == XAxisPosition.Bottom
-				? (HorizontalEdgePlacement == Placement.Inside ? plot_area.Bottom - size.Height : plot_area.Bottom)
-				: (HorizontalEdgePlacement == Placement.Inside ? plot_area.Top : plot_area.Top - size.Height);
+			double x = y_attach == YAxisPosition.Right ? plot_area.Right - size.Width : plot_area.Left;
+			double y = x_attach == XAxisPosition.Bottom ? plot_area.Bottom - size.Height : plot_area.Top;
 			return new Point (x + XOffset, y + YOffset);
 		}
 
@@ -100,13 +93,11 @@ namespace XwPlot
 			ctx.Rectangle (0, 0, size.Width, size.Height);
 			ctx.SetColor (BackgroundColor);
 			ctx.Fill ();
-			if (BorderStyle == BorderType.Line) {
-				ctx.Rectangle (0.5, 0.5, size.Width - 1, size.Height - 1);
-				ctx.SetColor (BorderColor);
-				ctx.SetLineWidth (1);
-				ctx.SetLineDash (0);
-				ctx.Stroke ();
-			}
+			ctx.Rectangle (0.5, 0.5, size.Width - 1, size.Height - 1);
+			ctx.SetColor (BorderColor);
+			ctx.SetLineWidth (1);
+			ctx.SetLineDash (0);
+			ctx.Stroke ();
 			double y = Margin;
 			foreach (object d in drawables) {
 				if (!Listed (d))

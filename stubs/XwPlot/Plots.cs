@@ -105,9 +105,6 @@ namespace XwPlot
 		public enum MarkerType
 		{
 			Circle,
-			Square,
-			Cross1,
-			Triangle,
 		}
 
 		public Marker ()
@@ -122,7 +119,7 @@ namespace XwPlot
 			FillColor = color;
 		}
 
-		public MarkerType Type { get; set; } = MarkerType.Square;
+		public MarkerType Type { get; set; }
 		public int Size { get; set; } = 6;
 		public Color LineColor { get; set; } = new Color (0, 0, 0, 1);
 		internal Color FillColor { get; set; } = new Color (0, 0, 0, 1);
@@ -138,27 +135,8 @@ namespace XwPlot
 		{
 			double r = Size / 2.0;
 			ctx.NewPath ();
-			switch (Type) {
-				case MarkerType.Circle:
-					ctx.Arc (x, y, r, 0, 360);
-					break;
-				case MarkerType.Square:
-					ctx.Rectangle (x - r, y - r, Size, Size);
-					break;
-				case MarkerType.Triangle:
-					ctx.MoveTo (x, y - r);
-					ctx.LineTo (x + r, y + r);
-					ctx.LineTo (x - r, y + r);
-					ctx.ClosePath ();
-					break;
-				case MarkerType.Cross1:
-					ctx.MoveTo (x - r, y - r);
-					ctx.LineTo (x + r, y + r);
-					ctx.MoveTo (x + r, y - r);
-					ctx.LineTo (x - r, y + r);
-					break;
-			}
-			if (Filled && Type != MarkerType.Cross1) {
+			ctx.Arc (x, y, r, 0, 360);
+			if (Filled) {
 				ctx.SetColor (FillColor);
 				ctx.FillPreserve ();
 			}

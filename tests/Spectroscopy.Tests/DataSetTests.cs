@@ -15,11 +15,8 @@ namespace Spectroscopy.Tests
 
             Assert.Equal(new[] { 1.5, 2.5, 4.0, 6.0 }, (a + b).Y);
             Assert.Equal(new[] { 0.5, 1.5, 2.0, 2.0 }, (a - b).Y);
-            Assert.Equal(new[] { 0.5, 1.0, 3.0, 8.0 }, (a * b).Y);
-            Assert.Equal(new[] { 2.0, 4.0, 3.0, 2.0 }, (a / b).Y);
             Assert.Equal(new[] { 2.0, 4.0, 6.0, 8.0 }, (a * 2).Y);
             Assert.Equal(new[] { 0.25, 0.5, 0.75, 1.0 }, (a / 4).Y);
-            Assert.Equal(new[] { 0.0, 1.0, 2.0, 3.0 }, (a - 1).Y);
             Assert.Equal(new[] { 7.0, 7.0, 7.0, 7.0 }, (a * 0.0 + 7).Y);
             Assert.Equal(X, (a + b).X);
             Assert.Equal(new[] { 1.0, 2.0, 3.0, 4.0 }, a.Y);

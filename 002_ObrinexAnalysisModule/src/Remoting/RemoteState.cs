@@ -12,19 +12,13 @@ namespace Obrinex.AnalysisModule.Remoting
         public bool NoError => Exception == null;
 
         /// <summary>
-        /// Text for the log: the given message, else the exception's.
+        /// Text for the log: the exception's message, else empty.
         /// </summary>
-        public string Message
-        {
-            get { return message ?? Exception?.Message ?? string.Empty; }
-            set { message = value; }
-        }
-
-        private string message;
+        public string Message => Exception?.Message ?? string.Empty;
 
         public RemoteState Clone()
         {
-            return new RemoteState { Exception = Exception, message = message };
+            return new RemoteState { Exception = Exception };
         }
     }
 }

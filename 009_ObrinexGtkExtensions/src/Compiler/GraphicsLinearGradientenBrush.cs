@@ -15,19 +15,6 @@ namespace Obrinex.GtkExtensions.Compiler
     */
     public class GraphicsLinearGradientenBrush : GraphicsBrush
     {
-        /*! \brief Create a new brush
-            Start: (0, 0), End: (1, 1)
-            ColorStop1: offset 0, black; ColorStop2: offset 1, white
-        */
-        public GraphicsLinearGradientenBrush()
-        {
-            Start = new GraphicsPoint(0, 0);
-            End = new GraphicsPoint(1, 1);
-            ColorStop1 = new GraphicsColorStop(0, new GraphicsColor(GraphicsColors.Black));
-            ColorStop2 = new GraphicsColorStop(1, new GraphicsColor(GraphicsColors.White));
-        }
-
-
         /*! \brief Get/Set the start point of the gradient (fraction of the bounding box)
         */
         public GraphicsPoint Start { get; set; }

@@ -15,19 +15,6 @@ namespace Obrinex.GtkExtensions.Compiler
     */
     public class GraphicsRadialGradientenBrush : GraphicsBrush
     {
-        /*! \brief Create a new brush
-            Radius1: 0, Radius2: 1
-            ColorStop1: offset 0, black; ColorStop2: offset 1, white
-        */
-        public GraphicsRadialGradientenBrush()
-        {
-            Radius1 = 0;
-            Radius2 = 1;
-            ColorStop1 = new GraphicsColorStop(0, new GraphicsColor(GraphicsColors.Black));
-            ColorStop2 = new GraphicsColorStop(1, new GraphicsColor(GraphicsColors.White));
-        }
-
-
         /*! \brief Get/Set the inner radius (fraction of the bounding box)
         */
         public double Radius1 { get; set; }

@@ -19,16 +19,6 @@ namespace Obrinex.GtkExtensions.Compiler
 
         /*! \brief Create an instance of the GraphicsShapeRectangle class
 
-            Rectangle properties: Rectangle( (0, 0) -> 0 x 0 )
-            Pen: none
-        */
-        public GraphicsShapeRectangle() : this(0, 0, 0, 0)
-        {
-        }
-
-
-        /*! \brief Create an instance of the GraphicsShapeRectangle class
-
             \param x      x of the upper left corner
             \param y      y of the upper left corner
             \param width  width of the rectangle

@@ -14,7 +14,7 @@ namespace Obrinex.Common.IO
 			return string.Concat (name.Select (c => invalid.Contains (c) || char.IsControl (c) ? '_' : c));
 		}
 
-		public static void ToFile (byte [] data, string file_path)
+		public static void ToFile (this byte [] data, string file_path)
 		{
 			File.WriteAllBytes (file_path, data);
 		}

@@ -3,7 +3,6 @@ namespace Obrinex.Common.LogWriter
 	public enum LogType
 	{
 		INFO,
-		WARNING,
 		ERROR,
 	}
 }

@@ -22,10 +22,5 @@ namespace Obrinex.SGS
     /// Number of scans averaged into one acquisition.
     /// </summary>
     public ushort Average { get; set; }
-
-    public DeviceConfig Clone()
-    {
-      return (DeviceConfig)MemberwiseClone();
-    }
   }
 }

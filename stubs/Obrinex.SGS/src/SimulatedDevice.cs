@@ -20,7 +20,6 @@ namespace Obrinex.SGS
     private const int EEPROM_SIZE = 16;
 
     private readonly int[] eeprom = new int[EEPROM_SIZE];
-    private DeviceConfig written_config;
     private State state = State.NotConnected;
     private double temperature;
     private bool light_source_on;
@@ -31,8 +30,7 @@ namespace Obrinex.SGS
       var start = Environment.GetEnvironmentVariable(TEMPERATURE_VARIABLE);
       temperature = string.IsNullOrEmpty(start) ? DEFAULT_TEMPERATURE : double.Parse(start, CultureInfo.InvariantCulture);
       Info = new DeviceInfo { SerialNumber = "SIM00001", ProductId = 41 };
-      written_config = new DeviceConfig { Name = "Finder (simulated)", Average = 32 };
-      CurrentConfig = written_config.Clone();
+      CurrentConfig = new DeviceConfig { Name = "Finder (simulated)", Average = 32 };
     }
 
     public string SpectrumFilePath { get; }
@@ -45,8 +43,6 @@ namespace Obrinex.SGS
     public HardwareFeatures HardwareFeatures => HardwareFeatures.None;
     public double LastTemperature { get; private set; } = double.NaN;
     public bool DisableInternalExceptionHandling { get; set; }
-    public int FinderPosition { get; private set; } = 1;
-    public FinderStatusType FinderStatus { get; private set; } = FinderStatusType.Unknown;
 
     public event DeviceStateChangedHandler StateChanged;
 
@@ -74,7 +70,6 @@ namespace Obrinex.SGS
     public void WriteConfig()
     {
       CheckConnected();
-      written_config = CurrentConfig.Clone();
     }
 
     public ProbeType GetFinderProbeType()
@@ -114,7 +109,6 @@ namespace Obrinex.SGS
     public void SetFinderStatus(FinderStatusType status)
     {
       CheckConnected();
-      FinderStatus = status;
     }
 
     public void SwitchFinderStatusLED(bool on)
@@ -128,7 +122,6 @@ namespace Obrinex.SGS
       if (position < 1 || position > 4)
         throw new SgsException(string.Format("Invalid Finder position {0}.", position));
       task?.Invoke();
-      FinderPosition = position;
     }
 
     public void SetFinderLightSource(bool on, IdleTaskHandler task = null)

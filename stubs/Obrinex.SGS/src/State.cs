@@ -8,7 +8,6 @@ namespace Obrinex.SGS
     Initializing,
     WaitForHostProgramUpdateFinished,
     Idle,
-    Busy,
     Error
   }
 }
