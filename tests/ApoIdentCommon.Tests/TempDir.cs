@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 
+// The tests share process-wide state (environment variables, ProfileSettings.AutoConvertToBase64).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ApoIdentCommon.Tests
 {
   /// <summary>
