@@ -22,7 +22,11 @@ namespace SoftwareUpgrader.Tests
 				window = Xdotool ("search", "--pid", run.Process.Id.ToString (), "--name", TITLE);
 			}
 			Assert.False (string.IsNullOrEmpty (window), "No window: " + run.Output);
-			Xdotool ("windowclose", window.Split ('\n') [0]);
+			// a close sent while the window is still being mapped can get lost: send it again
+			for (int i = 0; i < 30 && !run.Process.HasExited; i++) {
+				Xdotool ("windowclose", window.Split ('\n') [0]);
+				run.Process.WaitForExit (2000);
+			}
 
 			Assert.Equal (0, run.WaitForExit ());
 			Assert.Contains ("System.PlatformNotSupportedException", run.Output);
