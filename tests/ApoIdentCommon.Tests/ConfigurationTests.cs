@@ -9,15 +9,7 @@ namespace ApoIdentCommon.Tests
 {
   public class ConfigurationTests
   {
-    private static ProfileSettings DemoProfile(string archive) => new ProfileSettings
-    {
-      Name = ProfileSettings.DEFAULT_NAME,
-      CustomerNumber = ProfileSettings.DEFAULT_CUSTOMER_NUMBER,
-      Company = ProfileSettings.DEFAULT_COMPANY,
-      Street = ProfileSettings.DEFAULT_STREET,
-      Town = ProfileSettings.DEFAULT_TOWN,
-      ArchiveDirPath = archive,
-    };
+    private static ProfileSettings DemoProfile(string archive) => ProfileTests.NewProfile(ProfileSettings.DEFAULT_NAME, archive);
 
     [Fact]
     public void NewConfigurationWithDemoProfileIsSavedAndLoadedBack()

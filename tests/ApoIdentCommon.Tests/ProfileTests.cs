@@ -7,7 +7,7 @@ namespace ApoIdentCommon.Tests
 {
   public class ProfileTests
   {
-    private static ProfileSettings NewProfile(string name, string archive) => new ProfileSettings
+    internal static ProfileSettings NewProfile(string name, string archive) => new ProfileSettings
     {
       Name = name,
       CustomerNumber = ProfileSettings.DEFAULT_CUSTOMER_NUMBER,
