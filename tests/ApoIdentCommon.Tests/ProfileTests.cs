@@ -15,6 +15,9 @@ namespace ApoIdentCommon.Tests
       Street = ProfileSettings.DEFAULT_STREET,
       Town = ProfileSettings.DEFAULT_TOWN,
       ArchiveDirPath = archive,
+      // As UserConfigViewModel sets it from the licence data; without it each save stamps the time
+      // anew, so HasPendingData could turn true again when a second passes.
+      Base64ConversionTimestamp = new DateTime(2026, 1, 1),
     };
 
     [Fact]
