@@ -23,7 +23,7 @@ using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.Remoting;
 using Obrinex.ApoIdentCore.SectionManager.Substance;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
-using Obrinex.ApoIdentCore.SectionManager.Substance.SubstancePdfs;
+using static Obrinex.ApoIdentCore.SectionManager.Substance.SubstancePdfs;
 using Obrinex.ApoIdentCore.GuiControl;
 
 namespace Obrinex.ApoIdentCore

@@ -7,7 +7,7 @@ using Obrinex.ApoIdentCommon.ApoConfig.IO;
 
 using Obrinex.ApoIdentCore.SectionManager.Substance;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
-using Obrinex.ApoIdentCore.SectionManager.Substance.SubstancePdfs;
+using static Obrinex.ApoIdentCore.SectionManager.Substance.SubstancePdfs;
 using Obrinex.ApoIdentCore.Misc;
 using Obrinex.ApoIdentCore.GuiControl;
 

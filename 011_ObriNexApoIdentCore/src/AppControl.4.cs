@@ -3,7 +3,7 @@ using Obrinex.Common.LogWriter;
 using Obrinex.Spectroscopy.Method;
 
 using Obrinex.SGS;
-using Obrinex.SGS.Benchtop.Finder;
+using Obrinex.SGS.Benchtop;
 
 using Obrinex.ApoIdentCommon.ApoConfig.Cache;
 using Obrinex.ApoIdentCommon.ApoConfig.Enums;

@@ -244,7 +244,7 @@ namespace Obrinex.ApoIdentCore
 
 	      Task.Run(() =>
 	      {
-		      var process = new Process
+		      var process = new System.Diagnostics.Process
 		      {
 			      StartInfo = new ProcessStartInfo(uri) { UseShellExecute = true }
 		      };

@@ -206,7 +206,7 @@ namespace Obrinex.ApoIdentCore
 
       if (ResultManager.AnalysisResultExists)
       {
-        arg.AnimationType     = ProtocolManager.IsComplete ? ProgramState.IdentificationComplete : ProgramState.IdentificationFailed;
+        arg.AnimationType     = ProtocolManager.IsComplete ? ProgramState.ReadyForProtocolCreation : ProgramState.ReadyForProtocolInput;
       }
 
       UpdateGuiNeeded?.Invoke(arg);

@@ -13,7 +13,7 @@ using Obrinex.AnalysisModule;
 using Obrinex.AnalysisModule.Remoting;
 
 using Obrinex.SGS;
-using Obrinex.SGS.Benchtop.Finder;
+using Obrinex.SGS.Benchtop;
 
 using Obrinex.Spectroscopy.Method;
 using Obrinex.Spectroscopy.Math.LevenbergMarquardt;
@@ -35,6 +35,7 @@ using Obrinex.ApoIdentCore.ComplexFinder;
 using Obrinex.ApoIdentCore.Reporting.LabelPrint;
 using Obrinex.ApoIdentCore.Reporting.ReportData;
 using Obrinex.ApoIdentCore.SectionManager.Measurement;
+using Obrinex.ApoIdentCore.SectionManager.Substance;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using Obrinex.ApoIdentCore.SoftwareUpgrade;
 using Obrinex.ApoIdentCore.SoftwareDevelopment;
@@ -2067,7 +2068,7 @@ namespace Obrinex.ApoIdentCore
     {
       // Upgrades exist only on Windows. The other upgrade methods guard the same way, since
       // WindowsUpgrader stays null elsewhere.
-      if (OperatingSystem.IsWindows())
+      if (System.OperatingSystem.IsWindows())
       {
         WindowsUpgrader = new SoftwareUpgradeWindows(Config.SoftwareUpgradeSettings);
 
@@ -2084,7 +2085,7 @@ namespace Obrinex.ApoIdentCore
     /// <param name="is_program_start">If set to <c>true</c> this is called on start of program, otherwise it is called from the menu.</param>
     public void CheckSoftwareUpgrades(bool is_program_start)
     {
-      if (OperatingSystem.IsWindows())
+      if (System.OperatingSystem.IsWindows())
       {
         WindowsUpgrader.ShowAndInstallUpgrades(is_program_start);
       }
@@ -2095,7 +2096,7 @@ namespace Obrinex.ApoIdentCore
     /// </summary>
     public void InstallSoftwareUpgrades()
     {
-      if (OperatingSystem.IsWindows())
+      if (System.OperatingSystem.IsWindows())
       {
         WindowsUpgrader.InstallUpgrades();
       }
@@ -2106,7 +2107,7 @@ namespace Obrinex.ApoIdentCore
     /// </summary>
     public static bool IsWindosOS
     {
-      get { return OperatingSystem.IsWindows(); }
+      get { return System.OperatingSystem.IsWindows(); }
     }
     
     private SoftwareUpgradeWindows WindowsUpgrader { get; set; }

@@ -7,7 +7,6 @@ using Obrinex.ApoIdentCore.Misc;
 using Obrinex.SGS;
 using Obrinex.SGS.Benchtop;
 using Obrinex.SGS.Benchtop.FinderButtonPolling;
-using Obrinex.SGS.Common.Spectrometer;
 using Obrinex.SGS.SerialInterface;
 using Catalog = Obrinex.Unix.Catalog;
 

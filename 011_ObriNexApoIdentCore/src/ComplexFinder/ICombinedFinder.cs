@@ -8,8 +8,6 @@ using Obrinex.SGS.Benchtop.FinderButtonPolling;
 using Obrinex.SGS.SerialInterface;
 using Obrinex.ApoIdentCommon;
 
-using Obrinex.ApoIdentCore.ComplexFinder.Local;
-using Obrinex.ApoIdentCore.ComplexFinder.Remote;
 using Obrinex.ApoIdentCommon.ApoConfig;
 
 namespace Obrinex.ApoIdentCore.ComplexFinder

@@ -37,7 +37,7 @@ namespace Obrinex.ApoIdentCore.Misc
     {
       return for_country switch
       {
-        ReportCountryType.Germany or ReportCountryType.GLOBAL or ReportCountryType.LATIN_AMERICA => OnlineHelp(referrer_id, mask_ampersand),
+        ReportCountryType.Germany => OnlineHelp(referrer_id, mask_ampersand),
 
         ReportCountryType.Usa => "https://www.distributor-us.example",
 

@@ -1,5 +1,4 @@
 using Obrinex.Spectroscopy;
-using Obrinex.Spectroscopy.Info;
 using Obrinex.Spectroscopy.IO;
 using System.Reflection;
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Obrinex.ApoIdentCommon.ApoConfig;
 using Obrinex.Common;
 using Obrinex.ApoIdentCore.Reporting.Protocol;

@@ -9,23 +9,14 @@ using Ute = Obrinex.Unix;
 using Cat = Obrinex.Unix.Catalog;
 
 using Obrinex.Common;
-using Obrinex.Common.DataAccess;
-using Obrinex.Common.Helpers;
-using Obrinex.Common.XML;
 using Obrinex.PdfLib;
 using Obrinex.GuiExtensions.GuiDescrptions;
 using Obrinex.ApoIdentCommon.ApoConfig.Enums;
-using Obrinex.ApoIdentCommon.ApoConfig.ConfigDetails;
 using Obrinex.Spectroscopy;
-using Obrinex.SGS.Messages.Jobs;
-using Obrinex.SGS.Messages.Jobs.Pdi.Result;
 using Obrinex.AnalysisModule;
 using Obrinex.AnalysisModule.Identification;
 using Obrinex.AnalysisModule.Quantification;
-using Obrinex.ApoIdentCore.SectionManager.PdfReportCommonSection;
 using APC=Obrinex.ApoIdentCommon.ApoConfig;
-using APJ=Obrinex.ApoIdentCommon.ApoJobs;
-using APCD=Obrinex.ApoIdentCore.SectionManager.PdfReportCommonSection.ConfigDetails;
 
 using Obrinex.ApoIdentCore.Reporting.Protocol.Header;
 using Obrinex.ApoIdentCore.Reporting.Protocol.Address;
@@ -47,7 +38,6 @@ using Obrinex.ApoIdentCore.Reporting.Protocol.Validation;
 
 using Obrinex.ApoIdentCore.Reporting.Protocol.Method;
 
-using Obrinex.ApoIdentCore.SectionManager.ValidationSection;
 
 using Obrinex.PdfPrint;
 using Obrinex.ApoIdentCore.SectionManager.Substance;
@@ -512,7 +502,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 		/// <returns>section</returns>
 		private IDraw GetSubstanceProperties()
 		{
-			CommonSubstanceProperties substanceProperties = null;
+			IDraw substanceProperties = null;
 
 			// Classification
 			if (Args.Info.IsCannabisMode)

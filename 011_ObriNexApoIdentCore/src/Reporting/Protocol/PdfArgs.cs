@@ -1,6 +1,5 @@
 using Obrinex.PdfLib;
 
-using Obrinex.ApoIdentCommon.ApoConfig.ConfigDetails;
 using Obrinex.ApoIdentCore.Reporting;
 
 namespace Obrinex.ApoIdentCore.Reporting.Protocol

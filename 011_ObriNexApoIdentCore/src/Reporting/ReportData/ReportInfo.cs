@@ -15,7 +15,6 @@ using static Obrinex.AnalysisModule.Identification.ValidationReportInfo;
 using Obrinex.ApoIdentCommon;
 using Obrinex.ApoIdentCommon.ApoConfig;
 using Obrinex.ApoIdentCore.Reporting.LabelPrint;
-using Obrinex.ApoIdentCore.Reporting.ReportData.ReportSections;
 using Obrinex.ApoIdentCore.SectionManager.Measurement;
 using Obrinex.ApoIdentCore.SectionManager.Pharmacy;
 using Obrinex.ApoIdentCore.SectionManager.Result;
@@ -98,9 +97,9 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
 
 
         [XmlSerialization]
-        public Enums.ReferenceQuantityTypes ReferenceQuantityUnit  { get; set; }
+        public ApoIdentCommon.ApoConfig.Enums.ReferenceQuantityTypes ReferenceQuantityUnit  { get; set; }
         [XmlSerialization]
-        public Enums.GracePeriodTypes GracePeriodUnit              { get; set; }
+        public ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes GracePeriodUnit              { get; set; }
         [XmlSerialization]
         public BAKMarkingState BAKMarking                          { get; set; }
         [XmlSerialization]
@@ -112,7 +111,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
         [XmlSerialization]
         public ClassificationType ClassificationType               { get; set; }
         [XmlSerialization]
-        public Enums.ReportCountryType ReportCountry               { get; set; }
+        public ApoIdentCommon.ApoConfig.Enums.ReportCountryType ReportCountry               { get; set; }
         [XmlSerialization]
         public bool CannabisResultIsTrustable                      { get; set; }
         [XmlSerialization]
@@ -144,11 +143,11 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                 {
                     switch (this.GracePeriodUnit)
                     {
-                        case Enums.GracePeriodTypes.Days: date = date.AddDays            (gracePeriod); break;
-                        case Enums.GracePeriodTypes.Weeks: date = date.AddDays           (7 * gracePeriod); break;
-                        case Enums.GracePeriodTypes.Months: date = date.AddMonths        (gracePeriod); break;
-                        case Enums.GracePeriodTypes.Years: date = date.AddYears          (gracePeriod); break;
-                        case Enums.GracePeriodTypes.None:
+                        case ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.Days: date = date.AddDays            (gracePeriod); break;
+                        case ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.Weeks: date = date.AddDays           (7 * gracePeriod); break;
+                        case ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.Months: date = date.AddMonths        (gracePeriod); break;
+                        case ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.Years: date = date.AddYears          (gracePeriod); break;
+                        case ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.None:
                         default:
                             // With no grace unit the calculated limit is unbounded, so the entered
                             // expiry date always wins.
@@ -174,7 +173,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             {
                 // Output appears only when both a unit other than NONE and a value are present.
                 // Otherwise the result is empty.
-                if (this.ReferenceQuantityUnit == Enums.ReferenceQuantityTypes.None)
+                if (this.ReferenceQuantityUnit == ApoIdentCommon.ApoConfig.Enums.ReferenceQuantityTypes.None)
                     return string.Empty;
 
                 if (string.IsNullOrEmpty(this.ReferenceQuantityValue))
@@ -193,7 +192,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
         {
             get
             {
-                if (this.GracePeriodUnit == Enums.GracePeriodTypes.None)
+                if (this.GracePeriodUnit == ApoIdentCommon.ApoConfig.Enums.GracePeriodTypes.None)
                     return string.Empty;
 
                 if (string.IsNullOrEmpty(this.GracePeriodValue))
@@ -825,7 +824,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             var name = this.DefaultName;
 
             if (!string.IsNullOrEmpty(this.LatinName)
-                && profile_manager.CurrentProfile.FileNameStart == Enums.FilenameStartTypes.LatinName)
+                && profile_manager.CurrentProfile.FileNameStart == ApoIdentCommon.ApoConfig.Enums.FilenameStartTypes.LatinName)
             {
                 name = this.LatinName;
             }
@@ -914,7 +913,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                 CasNumber = "88888888",
                 Producer = "Snake Oil Ltd.",
                 ReferenceQuantityValue = 80000.ToString(),
-                ReferenceQuantityUnit = Enums.ReferenceQuantityTypes.MilliLitre,
+                ReferenceQuantityUnit = ApoIdentCommon.ApoConfig.Enums.ReferenceQuantityTypes.MilliLitre,
                 CorrectionFactor = 0.999.ToString(),
                 Date = DateTime.Now,
                 HasCustomerResult = false,
@@ -1171,7 +1170,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
 
                 if (!containsCountry)
                 {
-                    info.ReportCountry = Enums.ReportCountryType.Germany;
+                    info.ReportCountry = ApoIdentCommon.ApoConfig.Enums.ReportCountryType.Germany;
                 }
 
                 if (!containsIsMeasurable)

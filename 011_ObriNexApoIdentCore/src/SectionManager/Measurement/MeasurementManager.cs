@@ -1,8 +1,5 @@
 using Obrinex.AnalysisModule;
-using Obrinex.ApoIdentCommon.ApoConfig.Config.ApoConfigValues;
 using Obrinex.ApoIdentCommon.ApoConfig.IO;
-using Obrinex.ApoIdentCommon.Misc;
-using Obrinex.ApoIdentCommon.Model;
 using Obrinex.ApoIdentCore.ComplexFinder;
 using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.Misc;
@@ -217,13 +214,13 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
     public bool MeasurceCycleIsRunning { get; set; }
     private ProcessControl MeasuringSync { get; set; }
 
-    private SubstanceSelection.SubstancesCatalog SubstanceCatalog { get; set; }
+    private Substance.SubstanceSelection.SubstancesCatalog SubstanceCatalog { get; set; }
 
     public DateTime NotMeasurableDate { get; private set; }
 
     public bool MeasurementProcessInterrupted { get; set; }
 
-    private void OnMeasurementStarted(object sender, FinderButtonPolling.MeasurementStartedEventArgs e)
+    private void OnMeasurementStarted(object sender, SGS.Benchtop.FinderButtonPolling.MeasurementStartedEventArgs e)
     {
       // Presses are ignored without a device or when the selected substance is not NIR measurable.
       if (!Finder.DeviceExists) return;
@@ -243,7 +240,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
       {
         case ProgramState.MeasuringBlackReference:
         case ProgramState.MeasuringWhiteReference:
-        case ProgramState.MeasuringInsertReference:
+        case ProgramState.MeasuringWhiteInsertReference:
           {
             // Reference presses always request the before-measuring step and release the pending
             // reference wait; other presses pass on the button's own request.
@@ -280,7 +277,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
     private void OnWaitForExternalWhiteReference()
     {
       // With the insert finder active the white reference is taken as an insert reference.
-      ProgramState action_white = Finder.IsInsertActive ?  ProgramState.MeasuringInsertReference : ProgramState.MeasuringWhiteReference;
+      ProgramState action_white = Finder.IsInsertActive ?  ProgramState.MeasuringWhiteInsertReference : ProgramState.MeasuringWhiteReference;
       ReferenceControl.SetState(action_white);
 
       var pm = new MeasurementInfo()

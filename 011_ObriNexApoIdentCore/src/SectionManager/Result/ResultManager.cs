@@ -13,7 +13,7 @@ using Obrinex.ApoIdentCore.SectionManager.Result.Fields;
 using Obrinex.ApoIdentCore.SectionManager.Substance;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using Obrinex.ApoIdentCore.SoftwareDevelopment;
-using Obrinex.Common.I18n.CatalogLocale;
+using static Obrinex.Common.I18n.CatalogLocale;
 using Obrinex.GuiExtensions.Dialog;
 using Obrinex.Spectroscopy;
 using Obrinex.Spectroscopy.Method;
@@ -377,7 +377,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Result {
             {
                 var dialogArgs = UpdateArgs.GetResetArg();
                 dialogArgs.AnimationType = this.SubstancesCatalog.ModelClass.SubstanceType == SubstanceType.Fluid ?
-                                           ProgramState.MismatchAcetoneEther : ProgramState.MismatchEthanol;
+                                           ProgramState.IdentificationFluidFailed : ProgramState.IdentificationSolidFailed;
                 // The full warning appears only for the first failure after a success, unless the
                 // user turned it off for the session; failures after that send only the animation
                 // arguments.

@@ -4,6 +4,7 @@ using Obrinex.AnalysisModule;
     
 using Obrinex.Common;
 using Obrinex.PdfLib;
+using Obrinex.Unix;
 
 
 public class CommonFooter : IDraw

@@ -1,6 +1,7 @@
 namespace Obrinex.ApoIdentCore.Reporting.Protocol.Header;
 
 using Obrinex.PdfLib;
+using Obrinex.Unix;
     
 /// <summary>
 /// Centred 13 pt quantification title, with 11.0 above it and 5.0 below.

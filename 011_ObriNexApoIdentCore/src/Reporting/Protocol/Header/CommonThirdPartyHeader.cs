@@ -1,6 +1,7 @@
 namespace Obrinex.ApoIdentCore.Reporting.Protocol.Header;
 
 using Obrinex.PdfLib;
+using Obrinex.Unix;
 
 /// <summary>
 /// Centred 14 pt title for measurement reports, with 11.0 above it and 13.0 below.

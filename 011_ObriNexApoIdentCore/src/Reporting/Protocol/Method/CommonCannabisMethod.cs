@@ -1,6 +1,7 @@
 namespace Obrinex.ApoIdentCore.Reporting.Protocol.Method;
 
 using Obrinex.PdfLib;
+using Obrinex.Unix;
     
 /// <summary>
 /// Variant of the method block that lists the THC and CBD model ids instead of model, sample and

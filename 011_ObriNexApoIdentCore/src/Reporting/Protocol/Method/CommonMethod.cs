@@ -4,6 +4,8 @@ using System.IO;
 
 using Obrinex.Spectroscopy;
 using Obrinex.PdfLib;
+using Obrinex.Unix;
+using Obrinex.ApoIdentCore.Reporting.ReportData;
 
 /// <summary>
 /// Draws the method block in a fixed order: device, then model, then protocol file. The first

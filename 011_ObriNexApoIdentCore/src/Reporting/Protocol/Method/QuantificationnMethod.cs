@@ -4,6 +4,8 @@ using System.IO;
 
 using Obrinex.Spectroscopy;
 using Obrinex.PdfLib;
+using Obrinex.Unix;
+using Obrinex.ApoIdentCore.Reporting.ReportData;
 
 /// <summary>
 /// Quantification counterpart of CommonMethod. It prints the quantification identifier as the model

@@ -4,6 +4,7 @@ using System.Linq;
 
 using Obrinex.AnalysisModule.PlsnStructure;
 using Obrinex.PdfLib;
+using Obrinex.Unix;
     
 /// <summary>
 /// Draws the THC and CBD quantification line followed by the footnote that the asterisk in the

@@ -1,6 +1,7 @@
 namespace Obrinex.ApoIdentCore.Reporting.Protocol.Rating;
 
 using Obrinex.PdfLib;
+using Obrinex.Unix;
     
 /// <summary>
 /// Draws the identity valuation as a percentage next to its lower bound.

@@ -2,6 +2,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.Result;
 
 using Obrinex.AnalysisModule.PlsnStructure;
 using Obrinex.PdfLib;
+using Obrinex.Unix;
 
 /// <summary>
 /// Draws the quantification result block: a bold heading, one indented line per report result, then

@@ -3,7 +3,6 @@ using Obrinex.ApoIdentCore.Misc;
 using Obrinex.ApoIdentCore.SectionManager.Specimen.Fields;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using Obrinex.GuiExtensions.GuiDescrptions;
-using Obrinex.SGS.Common;
 using Obrinex.Unix;
 using System;
 using System.Collections.Generic;

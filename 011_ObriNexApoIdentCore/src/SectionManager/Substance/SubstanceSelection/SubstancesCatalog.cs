@@ -4,15 +4,11 @@ using System.Linq;
 using Obrinex.AnalysisModule;
 using Obrinex.AnalysisModule.Authentication;
 using Obrinex.AnalysisModule.Identification;
-using Obrinex.ApoIdentCommon.ApoConfig.FileSystem;
+using Obrinex.ApoIdentCommon.ApoConfig.IO;
 using Obrinex.ApoIdentCommon.ApoConfig.ThirdPartyDataExchange;
-using Obrinex.ApoIdentCommon.FilterData.Directories;
-using Obrinex.ApoIdentCore.Commands;
-using Obrinex.ApoIdentCore.SectionManager.Fda;
-using Obrinex.ApoIdentCore.SectionManager.Sample;
+using Obrinex.ApoIdentCore.SectionManager.Specimen;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 
-using Obrinex.SGS.GuiExtensions.Widgets;
 using Obrinex.Unix;
 
 namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
