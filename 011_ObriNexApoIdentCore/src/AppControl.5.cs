@@ -240,7 +240,7 @@ namespace Obrinex.ApoIdentCore
 
       if (!GlobalStates.IsOnlyQuantifierModuleAvailable && uri_manager.IsOnlineHelpAvailable(country_code))
       {
-	      var uri = uri_manager.OnlineHelp(UriReferrerId.TeamViewer, online: true, country_code_iso2: country_code);
+	      var uri = uri_manager.OnlineHelp(UriReferrerId.TeamViewer, false, country_code);
 
 	      Task.Run(() =>
 	      {
