@@ -89,7 +89,7 @@ namespace Obrinex.Spectroscopy
             var index = 0;
             for (var i = 1; i < Count; i++)
             {
-                if (Math.Abs(X[i] - x) < Math.Abs(X[index] - x))
+                if (System.Math.Abs(X[i] - x) < System.Math.Abs(X[index] - x))
                     index = i;
             }
 

@@ -8,7 +8,7 @@ namespace Obrinex.Common.IO
 		/// <summary>
 		/// Replaces every character that is not allowed in a file name (on Windows or here) by '_'.
 		/// </summary>
-		public static string ConvertToValidFilename (string name)
+		public static string ConvertToValidFilename (this string name)
 		{
 			char [] invalid = Path.GetInvalidFileNameChars ().Concat ("<>:\"/\\|?*").ToArray ();
 			return string.Concat (name.Select (c => invalid.Contains (c) || char.IsControl (c) ? '_' : c));

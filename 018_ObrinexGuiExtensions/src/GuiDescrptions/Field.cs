@@ -49,5 +49,17 @@ namespace Obrinex.GuiExtensions.GuiDescrptions
         /// </summary>
         [DataMember(Order = 11)]
         public Unit Unit { get; set; }
+
+        /// <summary>
+        /// The field holds an expiry date of the sample; the earliest of these fields is used.
+        /// </summary>
+        [DataMember(Order = 12)]
+        public bool UseForExpiryDate { get; set; }
+
+        /// <summary>
+        /// The field holds the sample's manufacturer; the values of these fields are joined.
+        /// </summary>
+        [DataMember(Order = 13)]
+        public bool UseForManufacturer { get; set; }
     }
 }
