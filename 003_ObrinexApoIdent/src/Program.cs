@@ -1,15 +1,12 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Logging;
-using Obrinex.ApoIdentCommon.Scripting;
 using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.Legacy;
-using Obrinex.ApoIdentCore.Messaging;
 using Obrinex.ApoIdentCore.Reporting;
 using Obrinex.Common;
 using Obrinex.Common.I18n;
 using Obrinex.Common.IO;
-using Obrinex.Common.Messaging;
 using Obrinex.SGS;
 using Obrinex.Unix;
 using System;

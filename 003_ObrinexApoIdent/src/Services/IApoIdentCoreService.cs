@@ -12,6 +12,6 @@ namespace Obrinex.ApoIdent.Services
     {
         Task<AppControl> InitConfig(string config_dir);
         string GetArchive();
-        ApoConfig.ProfileManager GetProfiles();
+        ApoIdentCommon.ApoConfig.ProfileManager GetProfiles();
     }
 }

@@ -3,7 +3,6 @@ using Avalonia;
 using DynamicData;
 using Obrinex.ApoIdent.Models;
 using Obrinex.ApoIdentCommon.ApoConfig;
-using Obrinex.ApoIdentCommon.HapTools;
 using Obrinex.Spectroscopy;
 
 namespace Obrinex.ApoIdent.Services

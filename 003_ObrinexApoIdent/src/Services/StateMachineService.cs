@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Obrinex.ApoIdent.StateMachine;
-using Obrinex.Common.GUI;
 using Stateless;
 using System;
 

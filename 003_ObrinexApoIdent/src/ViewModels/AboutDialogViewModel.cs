@@ -125,7 +125,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
             public Modules(
                 AnalysisType analysis_type,
-                ApoConfig.RemoteSettings settings,
+                ApoIdentCommon.ApoConfig.RemoteSettings settings,
                 AppControl control,
                 NotificationLightManager sub_notification_manager)
             {

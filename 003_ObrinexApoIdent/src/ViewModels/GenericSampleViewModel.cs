@@ -14,7 +14,7 @@ using Section = Obrinex.ApoIdentCore.SectionManager.Specimen.Generic.SectionFiel
 
 namespace Obrinex.ApoIdent.ViewModels
 {
-   public class GenericSampleViewModel : ObservableValidator
+   public partial class GenericSampleViewModel : ObservableValidator
    {
       private const int MaxSlotsPerRow = 3;
 
@@ -67,7 +67,7 @@ namespace Obrinex.ApoIdent.ViewModels
       // GUI events
       // ------------------------------------------------------------------
 
-      public void Update(GuiControl.UpdateArgs args)
+      public void Update(ApoIdentCore.GuiControl.UpdateArgs args)
       {
          // NONE is checked first so an update with no specimen flags does no work.
          if (args.Specimen == GuiControl.UpdateCategory.NONE)

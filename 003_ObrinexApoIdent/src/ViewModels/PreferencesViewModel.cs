@@ -29,8 +29,7 @@ namespace Obrinex.ApoIdent.ViewModels
 
     using Obrinex.ApoIdentCore;
     using Obrinex.ApoIdentCore.Reporting.LabelPrint;
-    using Obrinex.ApoIdentCore.SoftwareUpgrades;
-    using Obrinex.ApoIdentCore.SoftwareUpgrades.Utils;
+    using Obrinex.ApoIdentCommon.SoftwareUpgrader;
 
     using Obrinex.ApoIdent.Services;
     using Obrinex.ApoIdent.ViewModels.MessageViewModels;

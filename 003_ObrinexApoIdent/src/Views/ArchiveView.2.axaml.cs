@@ -6,12 +6,9 @@ using Avalonia.Markup.Xaml.Styling;
 
 using CommunityToolkit.Mvvm.Messaging;
 
-using Obrinex.ApoIdent.MessageBoxElements;
 using Obrinex.ApoIdent.ViewModels;
 using Obrinex.ApoIdent.Services;
 
-using Obrinex.Common.Local;
-using Obrinex.Gui;
 
 namespace Obrinex.ApoIdent.Views;
 

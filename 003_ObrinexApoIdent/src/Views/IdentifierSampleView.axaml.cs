@@ -6,11 +6,8 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.Messaging;
 using Obrinex.ApoIdent.Helpers;
 using Obrinex.ApoIdent.MarkupExtensions;
-using Obrinex.ApoIdent.Messages;
 using Obrinex.ApoIdent.Models;
-using Obrinex.ApoIdent.Services.SummarizedSubstance;
 using Obrinex.ApoIdent.ViewModels;
-using Obrinex.ApoIdent.ViewModels.Pages;
 
 namespace Obrinex.ApoIdent.Views;
 public partial class IdentifierSampleView : UserControl

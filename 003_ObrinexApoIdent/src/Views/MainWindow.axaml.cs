@@ -14,13 +14,11 @@ using Avalonia.Markup.Xaml;
 
 using AvaloniaBitmap = Avalonia.Media.Imaging.Bitmap;
 
-using Obrinex.ApoIdent.Activity;
 using Obrinex.ApoIdent.Helpers;
 using Obrinex.ApoIdent.ViewModels;
 
 using Obrinex.Common;
 using Obrinex.Unix;
-using Obrinex.SGS.Soft.Spc;
 
 namespace Obrinex.ApoIdent.Views;
 

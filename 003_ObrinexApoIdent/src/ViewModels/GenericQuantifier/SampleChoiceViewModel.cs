@@ -12,7 +12,7 @@ public sealed class SampleChoiceViewModel
     /// With no label, the value is shown as is; otherwise the label goes through the translation
     /// catalog.
     /// </summary>
-    public SampleChoiceViewModel(GuiDescrptions.Choice choice)
+    public SampleChoiceViewModel(GuiExtensions.GuiDescrptions.Choice choice)
     {
         // A null value becomes empty, so comparisons with a default unit never see null.
         Value = choice.Value ?? string.Empty;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Obrinex.ApoIdentCore;
 using Obrinex.Pdf.MergedSubstances;
-using Obrinex.SGS.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Obrinex.ApoIdentCore;
-using Obrinex.SGS.Core;
 
 namespace Obrinex.ApoIdent.ViewModels.MessageViewModels;
 

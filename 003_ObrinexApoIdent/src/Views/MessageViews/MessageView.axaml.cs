@@ -1,4 +1,3 @@
-using Obrinex.ApoIdent.Extensions;
 
 
 using Avalonia.Controls;
