@@ -241,7 +241,7 @@ namespace Obrinex.ApoIdent.Models
         partial void OnDeliveryDateChanged(string? oldValue, string? newValue)
         {
             // The selection type is read before the delivery date is handed to the controller.
-            bool isDefault = this.control!.SubstanceManager.SubstancesCatalog.SelectionType == CchsEnums.SubstanceSelectionType.Default;
+            bool isDefault = this.control!.SubstanceManager.SubstancesCatalog.SelectionType == CchsEnums.SubstanceSelectionType.ThirdParty;
 
             this.control!.SetDeliveryDate(newValue!);
 

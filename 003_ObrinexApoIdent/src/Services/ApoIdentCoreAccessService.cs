@@ -72,13 +72,13 @@ namespace Obrinex.ApoIdent.Services
 
          switch (arg.Action)
          {
-            case ApoActionType.LockAppForHardware:
+            case ApoActionType.ContinueExit:
                // The core may raise actions from a worker thread; window changes are posted to the
                // UI thread.
                Dispatcher.UIThread.Post(() => desktop.MainWindow.IsEnabled = false);
                break;
 
-            case ApoActionType.CloseGui:
+            case ApoActionType.EndExit:
                Dispatcher.UIThread.Post(() => desktop.MainWindow.Close());
                break;
          }

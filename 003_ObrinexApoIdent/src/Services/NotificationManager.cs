@@ -148,7 +148,7 @@ namespace Obrinex.ApoIdent.Services
                     case StandardDialogType.QuestionReplaceFileOrCancel:
                         // The ApoDialogType is read here even though the standard-dialog branch
                         // below is skipped for these args.
-                        if (args.DialogArgs.ApoDialogType == ApoDialogType.AdditionalDocumentationView)
+                        if (args.DialogArgs.ApoDialogType == ApoDialogType.AdditionalDocumentation)
                         {
                             AddDialogViewModel(new AdditionalTestRecommendationViewModel(app_control, args.DialogArgs.Title, args.DialogArgs.Message, () =>
                             {
@@ -189,23 +189,23 @@ namespace Obrinex.ApoIdent.Services
                 // StandardDialogType is None, and unlisted types yield null and show nothing.
                 DialogViewModel dialog_vm = args.DialogArgs.ApoDialogType switch
                 {
-                    ApoDialogType.ArchiveView => new ArchiveViewModel(app_control),
-                    ApoDialogType.PreferencesView => new PreferencesViewModel(app_control, this),
-                    ApoDialogType.AdditionalSubstancesView => new AdditionalSubstancesViewModel(app_control),
-                    ApoDialogType.AdditionalTestView => new AdditionalTestViewModel(app_control),
-                    ApoDialogType.AdditionalDocumentationView => new AdditionalDocumentationViewModel(app_control, true, null),
-                    ApoDialogType.AdditionalCannabisDocumentationView => new AdditionalDocumentationViewModel(app_control, false, args.StarteCannabisMeasuring),
-                    ApoDialogType.AboutView => new AboutDialogViewModel(app_control),
-                    ApoDialogType.SelectModelClassView => new ModelClassSelectionViewModel(app_control),
+                    ApoDialogType.Query => new ArchiveViewModel(app_control),
+                    ApoDialogType.Preferences => new PreferencesViewModel(app_control, this),
+                    ApoDialogType.SubstanceExtension => new AdditionalSubstancesViewModel(app_control),
+                    ApoDialogType.AdditionalTest => new AdditionalTestViewModel(app_control),
+                    ApoDialogType.AdditionalDocumentation => new AdditionalDocumentationViewModel(app_control, true, null),
+                    ApoDialogType.AdditionalDocumentationMeasuring => new AdditionalDocumentationViewModel(app_control, false, args.StarteCannabisMeasuring),
+                    ApoDialogType.AboutDialog => new AboutDialogViewModel(app_control),
+                    ApoDialogType.SelectModelClass => new ModelClassSelectionViewModel(app_control),
                     ApoDialogType.PcaResultList => new PcaResultListViewModel(app_control),
                     ApoDialogType.RnnResultList => new RnnResultListViewModel(app_control),
                     ApoDialogType.ResultPlot => new ResultPlotViewModel(app_control),
                     ApoDialogType.SubstanceClassificationInfo => new SubstanceClassificationInfoViewModel(app_control),
-                    ApoDialogType.DataBackupView => new DataBackupViewModel(app_control),
+                    ApoDialogType.Backup => new DataBackupViewModel(app_control),
                     //used for the case of a new exchange request
-                    ApoDialogType.ExchangeData => new DataExchangeSelectionViewModel(app_control, app_control.CloseDataExchangeSelectionView),
+                    ApoDialogType.DataExchangeSelection => new DataExchangeSelectionViewModel(app_control, app_control.CloseDataExchangeSelectionView),
                     //used to ask a third party to select the current substance
-                    ApoDialogType.DataExchangeSubstanceSelection => new DataExchangeSubstanceSelectionViewModel(app_control, app_control.CloseDataExchangeSubstanceSelectionView),
+                    ApoDialogType.DataExchangeSelectSubstance => new DataExchangeSubstanceSelectionViewModel(app_control, app_control.CloseDataExchangeSubstanceSelectionView),
                     _ => null
                 };
 
@@ -241,15 +241,15 @@ namespace Obrinex.ApoIdent.Services
             {
                 switch (args.SplashScreenState)
                 {
-                    case SplashScreenState.Opening:
+                    case SplashScreenState.Start:
                         // Opening always replaces any earlier startup splash with a new open one.
                         // No temperatures are known yet, hence NaN.
                         splash_screen_view_model = new SplashScreenViewModel(app_control) { IsDialogOpen = true };
                         splash_screen_view_model.SetMessage(args.SplashScreenState, double.NaN, double.NaN);
                         AddSplashScreenViewModel();
                         break;
-                    case SplashScreenState.InitializingServices:
-                    case SplashScreenState.LoadingAppcontrol:
+                    case SplashScreenState.Abort:
+                    case SplashScreenState.Finished:
                         // These states end the startup splash. The current slot is cleared only if
                         // the splash is the view model shown, so a real dialog is left alone.
                         if (splash_screen_view_model != null)
@@ -262,7 +262,7 @@ namespace Obrinex.ApoIdent.Services
                         break;
                     case SplashScreenState.None:
                         break;
-                    case SplashScreenState.InitializingSpectrometers:
+                    case SplashScreenState.StartWarmup:
                     default:
                         // Progress states only update an existing startup splash. If none is open,
                         // the state is ignored.

@@ -72,12 +72,12 @@ public partial class GenericResultViewModel : ObservableValidator
    {
       // Status and Result are separate flags and can arrive together. Each block runs
       // independently.
-      if (update_arg.Result.HasFlag(UpdateCategory.Status))
+      if (update_arg.Result.HasFlag(UpdateCategory.Sensitives))
       {
          this.SetResultSensitives();
       }
 
-      if (update_arg.Result.HasFlag(UpdateCategory.Result))
+      if (update_arg.Result.HasFlag(UpdateCategory.SetValues))
       {
          this.SetResultClassificationOutputLabel();
          this.SetResultCommentEntry();

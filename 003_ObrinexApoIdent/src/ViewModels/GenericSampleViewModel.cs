@@ -11,6 +11,7 @@ using Obrinex.GuiExtensions.GuiDescrptions;
 using Obrinex.Unix;
 
 using Section = Obrinex.ApoIdentCore.SectionManager.Specimen.Generic.SectionFields;
+using GuiControl = Obrinex.ApoIdentCore.GuiControl;
 
 namespace Obrinex.ApoIdent.ViewModels
 {
@@ -70,21 +71,21 @@ namespace Obrinex.ApoIdent.ViewModels
       public void Update(ApoIdentCore.GuiControl.UpdateArgs args)
       {
          // NONE is checked first so an update with no specimen flags does no work.
-         if (args.Specimen == GuiControl.UpdateCategory.NONE)
+         if (args.Specimen == GuiControl.UpdateCategory.None)
          {
             return;
          }
 
-         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.SENSITIVES))
+         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.Sensitives))
          {
             this.UpdateSensitives();
          }
 
          // Any of these three flags refreshes every field; a sensitivity-only update leaves field
          // values untouched.
-         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_CONTAINER)
-          || args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_ALL)
-          || args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_SPECTRUM_AND_NUMBERS))
+         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.SetValues)
+          || args.Specimen.HasFlag(GuiControl.UpdateCategory.All)
+          || args.Specimen.HasFlag(GuiControl.UpdateCategory.ReloadValues))
          {
             foreach (ViewModels.GenericQuantifier.SampleRowFieldBase vm in this.allRowFields)
             {
@@ -106,7 +107,7 @@ namespace Obrinex.ApoIdent.ViewModels
          // A generic substance selection also disables the view, even when all other conditions
          // allow input.
          sensitive = sensitive
-                  && this.control.SubstanceManager.SubstancesCatalog.SelectionType != ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.GENERIC;
+                  && this.control.SubstanceManager.SubstancesCatalog.SelectionType != ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.ThirdParty;
          this.IsSampleViewEnabled = sensitive;
       }
 

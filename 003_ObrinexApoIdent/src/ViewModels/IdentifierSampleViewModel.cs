@@ -40,7 +40,7 @@ namespace Obrinex.ApoIdent.ViewModels
             ProducerEntries.AddRange(this.control.GuiSettings.ProducerCompletion);
             // Only a profile that does not support the Jp country type shows all sample fields.
             IsDachRegion = this.control.ProfileManager.IsGermanProtocolRegion;
-            AllSampleFieldsVisible = !this.control.ProfileManager.IsSupportedCountry(ApoIdentCommon.ApoConfig.Enums.ReportCountryType.Jp);
+            AllSampleFieldsVisible = !this.control.ProfileManager.IsSupportedCountry(ApoIdentCommon.ApoConfig.Enums.ReportCountryType.Switzerland);
 
             SetSpecimenValids();
             SetSpecimenValues();
@@ -62,17 +62,17 @@ namespace Obrinex.ApoIdent.ViewModels
         /// </summary>
         private void UpdateSpecimenSection(UpdateArgs update_arg)
         {
-            if (update_arg.Specimen.HasFlag(UpdateCategory.Sensitive))
+            if (update_arg.Specimen.HasFlag(UpdateCategory.Sensitives))
             {
                 SetSpecimenSensitives();
             }
 
-            if (update_arg.Specimen.HasFlag(UpdateCategory.Validity))
+            if (update_arg.Specimen.HasFlag(UpdateCategory.ValidStates))
             {
                 SetSpecimenValids();
             }
 
-            if (update_arg.Specimen.HasFlag(UpdateCategory.Value))
+            if (update_arg.Specimen.HasFlag(UpdateCategory.SetValues))
             {
                 SetSpecimenValues();
             }
@@ -92,7 +92,7 @@ namespace Obrinex.ApoIdent.ViewModels
         private void SetSpecimenValids()
         {
             var refer_substance = control.SubstanceManager.SubstancesCatalog.SelectionType ==
-                ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.OnlyReferenceSubstance;
+                ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.ThirdParty;
 
             Sample.CasNumberHasError = !(control.SpecimenManager.CasNumber.IsEntryValid || refer_substance);
             Sample.ManufacturerHasError = !(control.SpecimenManager.Producer.IsEntryValid || refer_substance);
@@ -124,7 +124,7 @@ namespace Obrinex.ApoIdent.ViewModels
         private void SetSpecimenSensitives()
         {
             var sensitive = !control.GlobalStates.QuitRequested && HasVisibleSubstances && control.SubstanceManager.IsComplete && !control.GlobalStates.Busy && !control.MeasurementManager.IsReferencing;
-            sensitive &= control.SubstanceManager.SubstancesCatalog.SelectionType != ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.OnlyReferenceSubstance;
+            sensitive &= control.SubstanceManager.SubstancesCatalog.SelectionType != ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.ThirdParty;
             IsSampleViewEnabled = sensitive;
         }
 

@@ -192,40 +192,40 @@ namespace Obrinex.ApoIdent.ViewModels
             {
                 // Init shows the measuring state, not the AnimationState.Init text. That text is
                 // used by ReadyForRecalibration.
-                case ProgramState.Init:
+                case ProgramState.Working:
                     Message = GetAnimationString(IconHelper.AnimationState.Working);
                     break;
-                case ProgramState.ErrorInitDevice:
+                case ProgramState.DeviceConnectionFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorInitPeak:
+                case ProgramState.ServerConnectionFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorNoSubstances:
+                case ProgramState.NoSubstances:
                     Message = GetAnimationString(IconHelper.AnimationState.NoSubstances);
                     break;
-                case ProgramState.ErrorInitialAD:
+                case ProgramState.MeasuringFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorDark:
+                case ProgramState.BlackFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorInitSpec:
+                case ProgramState.DeviceRegistrationFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorNonClosableCartridge:
+                case ProgramState.IdentificationSolidFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorClosableCartridge:
+                case ProgramState.IdentificationFluidFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
-                case ProgramState.ErrorCannabisCartridge:
+                case ProgramState.QuantificationFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.Failure);
                     break;
                 // A white reference error does not show Failure. It shows the cardboard
                 // measurement state while measuring and the upload state otherwise, so the step
                 // can be repeated.
-                case ProgramState.ErrorWhiteReference:
+                case ProgramState.MeasuringWhiteInsertReference:
                     // For program states that come in pairs, IsMeasuring chooses between the
                     // acquiring variant and the ready variant.
                     if (arg.IsMeasuring)
@@ -235,58 +235,58 @@ namespace Obrinex.ApoIdent.ViewModels
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteInsertReference);
 
                     break;
-                case ProgramState.ErrorSaveHistoryFailed:
+                case ProgramState.SavingFailed:
                     Message = GetAnimationString(IconHelper.AnimationState.SavingFailed);
                     break;
                 
-                case ProgramState.ReadyForRecalibration:
+                case ProgramState.ReadyForSubstanceInput:
                     Message = GetAnimationString(IconHelper.AnimationState.ReadyForSubstanceInput);
                     break;
-                case ProgramState.ReadyForTransfMeasurementFluid:
+                case ProgramState.MeasuringTransflectance:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringTransflectance);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransflectance);
                     break;
 
-                case ProgramState.ReadyForExtendedSearch:
+                case ProgramState.ReadyForProtocolCreation:
                     Message = GetAnimationString(IconHelper.AnimationState.ReadyForProtocolCreation);
                     break;
-                case ProgramState.ReadyForOK:
+                case ProgramState.Saved:
                     Message = GetAnimationString(IconHelper.AnimationState.Saved);
                     break;
-                case ProgramState.ReadyForSubstanceInput:
+                case ProgramState.ReadyForProtocolInput:
                     Message = GetAnimationString(IconHelper.AnimationState.ReadyForProtocolInput);
                     break;
-                case ProgramState.ReadyForRecalibrationAndExtendedSearch:
+                case ProgramState.MeasuringInternalRecalibration:
                     Message = GetAnimationString(IconHelper.AnimationState.InternalRecalibration);
                     break;
                 
-                case ProgramState.ReadyForUploadWhiteRef:
+                case ProgramState.MeasuringWhiteReference:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringWhiteReference);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForWhiteReference);
                     break;
-                case ProgramState.ReadyForUploadBlackRef:
+                case ProgramState.MeasuringBlackReference:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringBlackReference);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForBlackReference);
                     break;
-                case ProgramState.ReadyForInvasive:
+                case ProgramState.MeasuringInsert:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringSolidInsert);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasurementSolidInsert);
                     break;
-                case ProgramState.ReadyForCannabis:
+                case ProgramState.MeasuringCannabis:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringCannabis);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForMeasuringCannabis);
                     break;
-                case ProgramState.ReadyForSmear:
+                case ProgramState.MeasuringFluid:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringFluid);
                     else
@@ -294,14 +294,14 @@ namespace Obrinex.ApoIdent.ViewModels
                     break;
                 // Transflectance maps to the liquid animation states. They share text with the
                 // Transf states but have their own PNG files.
-                case ProgramState.ReadyForTransflectance:
+                case ProgramState.MeasuringTransflectanceAu:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringTransflectanceAu);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForTransflectanceAu);
                     break;
 
-                case ProgramState.ReadyForManualInputAutoClosing:
+                case ProgramState.MeasuringSolid:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringSolid);
                     else
@@ -310,14 +310,14 @@ namespace Obrinex.ApoIdent.ViewModels
                 
                 // PeakSelected uses the manual isolate states, whose text matches the solid
                 // substance text.
-                case ProgramState.PeakSelected:
+                case ProgramState.MeasuringQuantification:
                     if (arg.IsMeasuring)
                         Message = GetAnimationString(IconHelper.AnimationState.MeasuringManualIsolate);
                     else
                         Message = GetAnimationString(IconHelper.AnimationState.ReadyForManualIsolate);
                     break;
 
-                case ProgramState.Unknown:
+                case ProgramState.NotMeasurable:
                     Message = GetAnimationString(IconHelper.AnimationState.NotMeasurable);
                     break;
             }

@@ -10,7 +10,9 @@ using Obrinex.ApoIdentCommon.ApoConfig.ThirdPartyDataExchange;
 using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.GuiControl;
+using GuiControl = Obrinex.ApoIdentCore.GuiControl;
 using static Obrinex.ApoIdentCore.SectionManager.Result.ResultManager;
+using ResultManager = Obrinex.ApoIdentCore.SectionManager.Result.ResultManager;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -109,7 +111,7 @@ public partial class MainSessionViewModel : ObservableValidator
         Console.WriteLine(exception.Message);
         notification_manager.AddMessage(new()
         {
-            AnimationType = ProgramState.Unkown,
+            AnimationType = ProgramState.None,
             DialogArgs = new()
             {
                 Message = exception.Message,
@@ -167,7 +169,7 @@ public partial class MainSessionViewModel : ObservableValidator
     {
         // A lost device connection clears the substance and sample first. The section updates that
         // follow in the same call then see the cleared state.
-        if (args.AnimationType == ProgramState.Lost)
+        if (args.AnimationType == ProgramState.ConnectionLost)
         {
             ResetUiOnLostDeviceConnection();
         }
@@ -310,12 +312,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateProtocolSection(UpdateArgs update_args)
     {
-        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.CompleteProtocol))
+        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.Sensitives))
         {
             SetTestReportSectionState();
         }
 
-        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.LoadedProtocol))
+        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.SetValues))
         {
             SetTestId();
         }
@@ -380,12 +382,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateMeasuringSection(UpdateArgs update_arg)
     {
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.CompleteMeasuring))
+        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.Sensitives))
         {
             SetMeasuringSensitives();
         }
 
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.LoadedMeasuring))
+        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.SetValues))
         {
             SetMeasuringButton();
             SetMeasuringTimeLabel();
@@ -393,7 +395,7 @@ public partial class MainSessionViewModel : ObservableValidator
             SetMeasuringSampleInsertToggleButton();
         }
 
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.RecalibrationTimerSeconds))
+        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.SpecialCases))
         {
             SetMeasuringTimeOutputLabel(update_arg);
         }
@@ -429,43 +431,43 @@ public partial class MainSessionViewModel : ObservableValidator
         ProgramState measuring_state = control.MeasurementManager.GetMeasuringState();
         MeasuringMessage = string.Empty;
 
-        if (measuring_state == ProgramState.Unkown)
+        if (measuring_state == ProgramState.None)
         {
             MeasuringMode = MeasurementMode.Default;
             MeasuringMessage = string.Empty;
         }
-        else if (measuring_state == ProgramState.WrongReferenceFile)
+        else if (measuring_state == ProgramState.NotMeasurable)
         {
             MeasuringMode = MeasurementMode.Error;
             MeasuringMessage = Catalog.GetString("The substance cannot be measured by Apo-Ident.");
         }
-        else if (measuring_state == ProgramState.WhiteReference)
+        else if (measuring_state == ProgramState.MeasuringWhiteReference)
         {
             MeasuringMode = MeasurementMode.WhiteReference;
             MeasuringMessage = Catalog.GetString("Please apply the White Reference.");
             IsCancelMeasuringVisible = true;
         }
-        else if (measuring_state == ProgramState.SampleInsertWhiteReference)
+        else if (measuring_state == ProgramState.MeasuringWhiteInsertReference)
         {
             MeasuringMode = MeasurementMode.WhiteReferenceSi;
             MeasuringMessage = Catalog.GetString("Please apply the Sample Insert White Reference.");
             IsCancelMeasuringVisible = true;
         }
-        else if (measuring_state == ProgramState.BlackReference)
+        else if (measuring_state == ProgramState.MeasuringBlackReference)
         {
             MeasuringMode = MeasurementMode.BlackReference;
             MeasuringMessage = Catalog.GetString("Please apply the Black Reference.");
             IsCancelMeasuringVisible = true;
         }
-        else if (measuring_state == ProgramState.Transflectance || measuring_state == ProgramState.TransflectanceAu)
+        else if (measuring_state == ProgramState.MeasuringTransflectance || measuring_state == ProgramState.MeasuringTransflectanceAu)
         {
-            if (measuring_state == ProgramState.Transflectance)
+            if (measuring_state == ProgramState.MeasuringTransflectance)
                 MeasuringMode = MeasurementMode.Transflectance;
             else
                 MeasuringMode = MeasurementMode.TransflectanceAu;
             MeasuringMessage = Catalog.GetString("Place the Transflectance Insert feet facing down in an empty sample container and use them for the next measurement too.");
         }
-        else if (measuring_state == ProgramState.LiquidTransflectance)
+        else if (measuring_state == ProgramState.MeasuringFluid)
         {
             // Classification is dereferenced without a null check whenever TestSubstance is set.
             // Multi classifications choose the Multi variant of the mode.
@@ -475,7 +477,7 @@ public partial class MainSessionViewModel : ObservableValidator
                 MeasuringMode = MeasurementMode.Liquid;
             MeasuringMessage = Catalog.GetString("Please use the same Transflectance Insert and sample container for the Transflectance Reference measurement and your substance measurement.");
         }
-        else if (measuring_state == ProgramState.SolidMeasuring)
+        else if (measuring_state == ProgramState.MeasuringSolid)
         {
             if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                 MeasuringMode = MeasurementMode.SolidMulti;
@@ -483,17 +485,17 @@ public partial class MainSessionViewModel : ObservableValidator
                 MeasuringMode = MeasurementMode.Solid;
             MeasuringMessage = Catalog.GetString("Place the selected substance on the device.");
         }
-        else if (measuring_state == ProgramState.CannabisMeasuring)
+        else if (measuring_state == ProgramState.MeasuringCannabis)
         {
             MeasuringMode = MeasurementMode.Cannabis;
             MeasuringMessage = Catalog.GetString("Place the selected substance on the device.");
         }
-        else if (measuring_state == ProgramState.SampleMeasuringQuantifier)
+        else if (measuring_state == ProgramState.MeasuringQuantification)
         {
             MeasuringMode = MeasurementMode.Quantification;
             MeasuringMessage = Catalog.GetString("Place the selected substance on the device.");
         }
-        else if (measuring_state == ProgramState.SampleInsertMeasuring)
+        else if (measuring_state == ProgramState.MeasuringInsert)
         {
             if (TestSubstance != null && TestSubstance.Classification.ClassificationType == ClassificationType.DifferentRestrictedSimilarity)
                 MeasuringMode = MeasurementMode.SolidMultiSi;
@@ -606,12 +608,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateResultSection(UpdateArgs update_arg)
     {
-        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.CompleteResult))
+        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.Sensitives))
         {
             SetResultSensitives();
         }
 
-        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.LoadedResult))
+        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.SetValues))
         {
             SetResultClassificationOutputLabel();
             SetResultNirOutputLabel();
@@ -740,16 +742,16 @@ public partial class MainSessionViewModel : ObservableValidator
         // value throws here.
         switch (control.ResultManager.GetNirEvaluation())
         {
-            case ResultManager.NirEvaluation.Bad:
+            case ResultManager.NirEvaluation.Undefined:
                 IsResultVisible = false;
                 break;
 
-            case ResultManager.NirEvaluation.Good:
+            case ResultManager.NirEvaluation.PositiveIdentification:
                 IsResultVisible = true;
                 ImageSourceString = "avares://ApoIdent/Assets/Animation/PositiveIdentification.svg";
                 break;
 
-            case ResultManager.NirEvaluation.Uncertain:
+            case ResultManager.NirEvaluation.NegativeIdentification:
                 IsResultVisible = true;
                 ImageSourceString = "avares://ApoIdent/Assets/Animation/NegativeIdentification.svg";
                 break;
@@ -820,22 +822,22 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateSpecimenSection(UpdateArgs update_arg)
     {
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.CompleteSpecimen))
+        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.Sensitives))
         {
             UpdateSampleSectionControls();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.InputSpecimen))
+        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.ValidStates))
         {
             ValidateSampleSection();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.LoadedSpecimen))
+        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.SetValues))
         {
             UpdateSampleSectionValues();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.BoldFont))
+        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.SpecialCases))
         {
             ValidateSampleSection();
             UpdateSampleSectionControls();
@@ -1167,17 +1169,17 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateSubstanceSection(UpdateArgs update_arg)
     {
-        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.CompleteSubstance))
+        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.Sensitives))
         {
             SetSubstanceSensitives();
         }
 
-        if(update_arg.Substance.HasFlag(GuiControl.UpdateCategory.CatalogSubstance))
+        if(update_arg.Substance.HasFlag(GuiControl.UpdateCategory.ReloadValues))
         {
             ReloadSubstanceSearchEntry();
         }
 
-        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.LoadedSubstance))
+        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.SetValues))
         {
             SetSubstanceSearchEntry();
             SetSubstanceValidationLinkLabel();

@@ -365,14 +365,14 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
                     {
                         // this code will only run when the user clicks 'yes'/'save'
                         var query_update_args = UpdateArgs.GetResetArg();
-                        query_update_args.DialogArgs.ApoDialogType = ApoDialogType.QueryDialog;
+                        query_update_args.DialogArgs.ApoDialogType = ApoDialogType.Query;
                         NotificationManager.AddMessage(query_update_args);
                     }));
                 }
                 else
                 {
                     var query_update_args = UpdateArgs.GetResetArg();
-                    query_update_args.DialogArgs.ApoDialogType = ApoDialogType.QueryDialog;
+                    query_update_args.DialogArgs.ApoDialogType = ApoDialogType.Query;
                     NotificationManager.AddMessage(query_update_args);
                 }
             }
@@ -391,7 +391,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
 
         NotificationManager.AddMessage(new UpdateArgs()
         {
-            AnimationType = ProgramState.Undefined,
+            AnimationType = ProgramState.None,
             DialogArgs = new DialogArgs()
             {
                 Message = message,
@@ -449,7 +449,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         control.ResetSubstanceSelection();
 
         var update_arg = new UpdateArgs();
-        update_arg.DialogArgs.ApoDialogType = ApoDialogType.PreferencesDialog;
+        update_arg.DialogArgs.ApoDialogType = ApoDialogType.Preferences;
         NotificationManager.AddMessage(update_arg);
     }
 
@@ -497,7 +497,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         {
             DialogArgs = new DialogArgs
             {
-                ApoDialogType = ApoDialogType.AdditionalSubstanceDialog,
+                ApoDialogType = ApoDialogType.SubstanceExtension,
             },
         });
     }
@@ -652,14 +652,14 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         if (args.StatusBarInfo != null)
             UpdateStateSection(args);
 
-        if (args.AnimationType != ProgramState.Undefined)
+        if (args.AnimationType != ProgramState.None)
             InfoViewModel.SetState(args);
 
 
         // These visibility flags are recomputed on every update, not only on menu updates, so
         // profile or module changes show up with the next message of any kind.
         IsDachRegion = control.ProfileManager.IsGermanProtocolRegion;
-        AllSampleFieldsVisible = !control.ProfileManager.IsSupportedCountry(ReportCountryType.Undefined);
+        AllSampleFieldsVisible = !control.ProfileManager.IsSupportedCountry(ReportCountryType.Switzerland);
         IsSubstanceButtonVisible = IsDachRegion && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
         IsHelpButtonVisible = !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
         IsArchiveButtonVisible = !control.FileSystem.WindowsProfileChanged;
@@ -823,7 +823,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         try
         {
-            control.OpenSupportUrl(UriReferrerId.Einstufungsleiter);
+            control.OpenSupportUrl(UriReferrerId.HelpMenu);
         }
         catch (Exception ex)
         {
@@ -867,7 +867,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         try
         {
-            control.DocumentManager.ShowSubstancePdf(PdfListType.Subscribed);
+            control.DocumentManager.ShowSubstancePdf(PdfListType.Available);
         }
         catch (Exception ex)
         {
@@ -881,7 +881,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         try
         {
-            control.DocumentManager.ShowSubstancePdf(PdfListType.Optional);
+            control.DocumentManager.ShowSubstancePdf(PdfListType.Insert);
 
         }
         catch (Exception ex)
@@ -896,7 +896,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         try
         {
-            control.DocumentManager.ShowSubstancePdf(PdfListType.Revised);
+            control.DocumentManager.ShowSubstancePdf(PdfListType.Added);
         }
         catch (Exception ex)
         {

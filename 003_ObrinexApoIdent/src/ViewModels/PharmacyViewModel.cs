@@ -80,18 +80,18 @@ public partial class PharmacyViewModel : ObservableValidator
 
     public void Update(UpdateArgs update_arg)
     {
-        if(update_arg.Pharmacy.HasFlag(UpdateCategory.Validity))
+        if(update_arg.Pharmacy.HasFlag(UpdateCategory.ValidStates))
             SetPharmacyValids();
-        if(update_arg.Pharmacy.HasFlag(UpdateCategory.ViewState))
+        if(update_arg.Pharmacy.HasFlag(UpdateCategory.Sensitives))
             SetPharmacyViewState();
-        if(update_arg.Pharmacy.HasFlag(UpdateCategory.ProfileReset))
+        if(update_arg.Pharmacy.HasFlag(UpdateCategory.ReloadValues))
         {
             // A profile reset clears the flag so that a selection made after the list is rebuilt
             // goes through the normal switch path.
             is_pharmacy_manager_initializing = false;
             SetPharmacyProfileCombo();
         }
-        if(update_arg.Pharmacy.HasFlag(UpdateCategory.Profile))
+        if(update_arg.Pharmacy.HasFlag(UpdateCategory.SetValues))
         {
             SetPharmacyProfileComboIndex();
             SetPharmacyOperatorEntry();
@@ -102,7 +102,7 @@ public partial class PharmacyViewModel : ObservableValidator
     {
         // A missing or invalid operator is shown as an error only while a substance selection
         // exists.
-        OperatorNameHasError = !control.PharmacyManager.Operator.IsEntryValid && control.SubstanceManager.SubstancesCatalog.SelectionType != SubstanceSelectionType.NoSubstanceSelection;
+        OperatorNameHasError = !control.PharmacyManager.Operator.IsEntryValid && control.SubstanceManager.SubstancesCatalog.SelectionType != SubstanceSelectionType.None;
     }
 
     void SetPharmacyViewState()
@@ -111,7 +111,7 @@ public partial class PharmacyViewModel : ObservableValidator
         // connection nor non-measurable data.
         bool not_busy = !control.GlobalStates.QuitRequested && !control.GlobalStates.Busy && HasSubstances && !control.MeasurementManager.IsReferencing;
 
-        not_busy &= control.SubstanceManager.SubstancesCatalog.SelectionType != SubstanceSelectionType.NoSubstanceSelection;
+        not_busy &= control.SubstanceManager.SubstancesCatalog.SelectionType != SubstanceSelectionType.None;
 
         // The profile combo is enabled only when there are at least two profiles to choose
         // between.

@@ -560,7 +560,7 @@ namespace Obrinex.ApoIdent.ViewModels
         {
             InitUserProfilesCombobox();
             IsDachRegion = control.ProfileManager.IsGermanProtocolRegion;
-            AllSampleFieldsVisible = !control.ProfileManager.IsSupportedCountry(ReportCountryType.DEMO);
+            AllSampleFieldsVisible = !control.ProfileManager.IsSupportedCountry(ReportCountryType.Switzerland);
             InitFileStartNames();
             InitBakMarkingHelp();
             InitProtocolTypes();
@@ -718,7 +718,7 @@ namespace Obrinex.ApoIdent.ViewModels
         private void UpdateIsPrintValidationInProtocolCheckBox()
         {
             // Printing validation is disabled for the Sweden report country but stays visible.
-            IsPrintValidationInProtocolEnable = control.ProfileManager.CurrentProfile.ReportCountry != ReportCountryType.Sweden;
+            IsPrintValidationInProtocolEnable = control.ProfileManager.CurrentProfile.ReportCountry != ReportCountryType.GreatBritain;
             IsPrintValidationInProtocolVisible = control.Locale == LocaleType.DE_DE && !control.GlobalStates.IsOnlyQuantifierModuleAvailable;
             IsPrintValidationInProtocolChecked = control.ProfileManager.CurrentProfile.PrintValidationWhitinProtocol;
         }

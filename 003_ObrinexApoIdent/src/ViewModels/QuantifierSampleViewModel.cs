@@ -20,6 +20,7 @@ using Obrinex.Common.I18n;
 using Obrinex.ApoIdentCore.SectionManager.Measurement;
 using Obrinex.ApoIdentCore.SectionManager.Specimen;
 using Obrinex.ApoIdentCore.SectionManager.Substance;
+using SubstanceSelection = Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using Obrinex.Spectroscopy;
 using DynamicData.Binding;
 using Avalonia.Threading;
@@ -78,7 +79,7 @@ public partial class QuantifierSampleViewModel : ObservableValidator
         // Region and visibility are read once at construction and are not refreshed by later
         // updates.
         IsDachRegion = this.control.ProfileManager.IsGermanProtocolRegion;
-        AllSampleFieldsVisible = !this.control.ProfileManager.IsSupportedCountry(ReportCountryType.VR_2042a);
+        AllSampleFieldsVisible = !this.control.ProfileManager.IsSupportedCountry(ReportCountryType.Switzerland);
 
         // Validation runs a second time after subscribing and setting the region flags, so error
         // state matches the values just loaded.
@@ -94,17 +95,17 @@ public partial class QuantifierSampleViewModel : ObservableValidator
     {
         // The Specimen flags are tested independently, and any combination of them may be set at
         // once.
-        if(update_arg.Specimen.HasFlag(UpdateCategory.Controls))
+        if(update_arg.Specimen.HasFlag(UpdateCategory.Sensitives))
         {
             UpdateSampleSectionControls();
         }
 
-        if(update_arg.Specimen.HasFlag(UpdateCategory.Validate))
+        if(update_arg.Specimen.HasFlag(UpdateCategory.ValidStates))
         {
             ValidateSampleSection();
         }
 
-        if(update_arg.Specimen.HasFlag(UpdateCategory.Values))
+        if(update_arg.Specimen.HasFlag(UpdateCategory.SetValues))
         {
             UpdateSampleSectionValues();
         }
@@ -129,7 +130,7 @@ public partial class QuantifierSampleViewModel : ObservableValidator
         
         // Choosing from the catalog turns the manual sample fields off, so their validation
         // results are masked here and no error is flagged for fields the user cannot edit.
-        bool is_entry_substance_disabled = control.SubstanceManager.SubstancesCatalog.SelectionType == SubstanceSelection.SubstanceSelectionType.Catalog;
+        bool is_entry_substance_disabled = control.SubstanceManager.SubstancesCatalog.SelectionType == SubstanceSelection.SubstanceSelectionType.ThirdParty;
         Sample.CasNumberHasError = !(control.SpecimenManager.CasNumber.IsEntryValid || is_entry_substance_disabled);
         Sample.ManufacturerHasError = !(control.SpecimenManager.Producer.IsEntryValid || is_entry_substance_disabled);
         Sample.BatchHasError = !(control.SpecimenManager.Batch.IsEntryValid || is_entry_substance_disabled);
@@ -173,7 +174,7 @@ public partial class QuantifierSampleViewModel : ObservableValidator
         // three fields stay editable when a catalog substance is selected, while the rest of the
         // sample view is disabled.
         is_sample_view_enabled &= control.SubstanceManager.SubstancesCatalog.SelectionType !=
-                                  SubstanceSelection.SubstanceSelectionType.Catalog;
+                                  SubstanceSelection.SubstanceSelectionType.ThirdParty;
         IsSampleViewEnabled = is_sample_view_enabled;
     }
     private void UpdateSampleSectionValues()

@@ -30,11 +30,11 @@ namespace Obrinex.ApoIdent.ViewModels.MessageViewModels
             // both temperatures with one decimal: 36.27 and 40 give "36.3°C of 40.0°C".
             Message = state switch
             {
-                SplashScreenState.Standard => "Copyright © 2026 Obrinex GmbH",
-                SplashScreenState.Starting => Catalog.GetString("is starting and will be ready in a few seconds ..."),
-                SplashScreenState.WarmUp => string.Format(Catalog.GetString("start warming up. Please wait ..."), temperature, nominal_temperature),
-                SplashScreenState.CoolDown => string.Format(Catalog.GetString("warming up ({0:F1}°C of {1:F1}°C). Please wait ..."), temperature, nominal_temperature),
-                SplashScreenState.Cancelling => Catalog.GetString("is cancelling warm-up. Please wait ..."),
+                SplashScreenState.None => "Copyright © 2026 Obrinex GmbH",
+                SplashScreenState.Start => Catalog.GetString("is starting and will be ready in a few seconds ..."),
+                SplashScreenState.StartWarmup => string.Format(Catalog.GetString("start warming up. Please wait ..."), temperature, nominal_temperature),
+                SplashScreenState.WarmupProgress => string.Format(Catalog.GetString("warming up ({0:F1}°C of {1:F1}°C). Please wait ..."), temperature, nominal_temperature),
+                SplashScreenState.Abort => Catalog.GetString("is cancelling warm-up. Please wait ..."),
                 _ => Message,
             };
         }
