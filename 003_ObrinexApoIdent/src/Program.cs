@@ -89,7 +89,7 @@ namespace Obrinex.ApoIdent
             Catalog.Init ("Obrinex", "Messages");
             EmitStartupTrace ("'Catalog Init' done");
 
-            ReportData.ReportInfo.DetailPlot = new DetailsPlot (1);
+            ApoIdentCore.Reporting.ReportData.ReportInfo.DetailPlot = new DetailsPlot (1, null);
 
             AppControl.ConfigurationPathManager = new ConfigurationPathManager (
                 Obrinex.ApoIdentCore.ApoIdentInfo.NAME, "3.0.0.0");
@@ -196,7 +196,7 @@ namespace Obrinex.ApoIdent
                 if (Path.Exists (zenity))
                 {
                     // WaitForExit holds termination until the user closes the dialog.
-                    Process.Start (zenity, [
+                    System.Diagnostics.Process.Start (zenity, [
                         "--error",
                         "--text=An irrecoverable error occurred. Please check the logfile.",
                         "--title=" + Catalog.GetString ("Oops!"),

@@ -1,5 +1,7 @@
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
 using System.Reflection.Metadata;
 
 namespace Obrinex.ApoIdent.Services
@@ -20,6 +22,15 @@ namespace Obrinex.ApoIdent.Services
         private void OnMessageReceived(string message)
         {
             SendMessage(message);
+        }
+
+        /// <summary>
+        /// Sends value as ValueChangedMessage&lt;T&gt; on the default messenger, to every recipient
+        /// registered for that message type.
+        /// </summary>
+        public void SendMessage<T>(T value)
+        {
+            WeakReferenceMessenger.Default.Send(new ValueChangedMessage<T>(value));
         }
 
         public void Dispose()

@@ -91,13 +91,13 @@ namespace Obrinex.ApoIdent.ViewModels
             HasQuantifierModule = control.GlobalStates.IsQuantifierModuleAvailable;
             if (HasIdentModule)
             {
-                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Identification);
+                ApoIdentCommon.ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Identification);
                 ChemometricModules.Add(new Modules(AnalysisType.Identification, settings, control, SubNotificationManager));
             }
 
             if (HasQuantifierModule)
             {
-                ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Quantification);
+                ApoIdentCommon.ApoConfig.RemoteSettings settings = control.SubstanceManager.GetRemoteSettings(AnalysisType.Quantification);
                 ChemometricModules.Add(new Modules(AnalysisType.Quantification, settings, control, SubNotificationManager));
             }
         }

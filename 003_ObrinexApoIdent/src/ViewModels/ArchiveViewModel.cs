@@ -29,6 +29,7 @@ using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.IO;
 using Obrinex.ApoIdentCore.Misc;
 using Obrinex.ApoIdentCore.Reporting;
+using Obrinex.ApoIdentCore.Reporting.ExpiryListPrint;
 using Obrinex.ApoIdentCore.Reporting.LabelPrint;
 using Obrinex.ApoIdentCore.Reporting.ReportData;
 using Obrinex.ApoIdentCore.SectionManager.Pharmacy;
@@ -472,7 +473,7 @@ namespace Obrinex.ApoIdent.ViewModels
           Console.WriteLine(Catalog.GetString("At least one report (PDF file) is missing. Copied files will be incomplete."));
         }
 
-        if (OperatingSystem.IsWindows())
+        if (System.OperatingSystem.IsWindows())
         {
           WindowsShell.CopyFiles([.. files], destFolder, Catalog.GetString(@"Copying query results ..."));
         }

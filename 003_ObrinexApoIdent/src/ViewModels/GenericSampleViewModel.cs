@@ -70,21 +70,21 @@ namespace Obrinex.ApoIdent.ViewModels
       public void Update(ApoIdentCore.GuiControl.UpdateArgs args)
       {
          // NONE is checked first so an update with no specimen flags does no work.
-         if (args.Specimen == GuiControl.UpdateCategory.NONE)
+         if (args.Specimen == ApoIdentCore.GuiControl.UpdateCategory.NONE)
          {
             return;
          }
 
-         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.SENSITIVES))
+         if (args.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.SENSITIVES))
          {
             this.UpdateSensitives();
          }
 
          // Any of these three flags refreshes every field; a sensitivity-only update leaves field
          // values untouched.
-         if (args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_CONTAINER)
-          || args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_ALL)
-          || args.Specimen.HasFlag(GuiControl.UpdateCategory.UPDATE_SPECTRUM_AND_NUMBERS))
+         if (args.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.UPDATE_CONTAINER)
+          || args.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.UPDATE_ALL)
+          || args.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.UPDATE_SPECTRUM_AND_NUMBERS))
          {
             foreach (ViewModels.GenericQuantifier.SampleRowFieldBase vm in this.allRowFields)
             {

@@ -10,7 +10,7 @@ using Obrinex.ApoIdentCommon.ApoConfig.ThirdPartyDataExchange;
 using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.GuiControl;
-using static Obrinex.ApoIdentCore.SectionManager.Result.ResultManager;
+using Obrinex.ApoIdentCore.SectionManager.Result;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -174,27 +174,27 @@ public partial class MainSessionViewModel : ObservableValidator
 
         // Each section refreshes only for the categories flagged in args. Sections flagged None
         // are left alone.
-        if (args.Substance != GuiControl.UpdateCategory.None)
+        if (args.Substance != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateSubstanceSection(args);
         }
 
-        if (args.Specimen != GuiControl.UpdateCategory.None)
+        if (args.Specimen != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateSpecimenSection(args);
         }
 
-        if (args.Measuring != GuiControl.UpdateCategory.None)
+        if (args.Measuring != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateMeasuringSection(args);
         }
 
-        if (args.Result != GuiControl.UpdateCategory.None)
+        if (args.Result != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateResultSection(args);
         }
 
-        if (args.Protocol !=  GuiControl.UpdateCategory.None)
+        if (args.Protocol !=  ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateProtocolSection(args);
         }
@@ -310,12 +310,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateProtocolSection(UpdateArgs update_args)
     {
-        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.CompleteProtocol))
+        if (update_args.Protocol.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CompleteProtocol))
         {
             SetTestReportSectionState();
         }
 
-        if (update_args.Protocol.HasFlag(GuiControl.UpdateCategory.LoadedProtocol))
+        if (update_args.Protocol.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.LoadedProtocol))
         {
             SetTestId();
         }
@@ -380,12 +380,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateMeasuringSection(UpdateArgs update_arg)
     {
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.CompleteMeasuring))
+        if (update_arg.Measuring.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CompleteMeasuring))
         {
             SetMeasuringSensitives();
         }
 
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.LoadedMeasuring))
+        if (update_arg.Measuring.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.LoadedMeasuring))
         {
             SetMeasuringButton();
             SetMeasuringTimeLabel();
@@ -393,7 +393,7 @@ public partial class MainSessionViewModel : ObservableValidator
             SetMeasuringSampleInsertToggleButton();
         }
 
-        if (update_arg.Measuring.HasFlag(GuiControl.UpdateCategory.RecalibrationTimerSeconds))
+        if (update_arg.Measuring.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.RecalibrationTimerSeconds))
         {
             SetMeasuringTimeOutputLabel(update_arg);
         }
@@ -606,12 +606,12 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateResultSection(UpdateArgs update_arg)
     {
-        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.CompleteResult))
+        if (update_arg.Result.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CompleteResult))
         {
             SetResultSensitives();
         }
 
-        if (update_arg.Result.HasFlag(GuiControl.UpdateCategory.LoadedResult))
+        if (update_arg.Result.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.LoadedResult))
         {
             SetResultClassificationOutputLabel();
             SetResultNirOutputLabel();
@@ -820,22 +820,22 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateSpecimenSection(UpdateArgs update_arg)
     {
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.CompleteSpecimen))
+        if (update_arg.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CompleteSpecimen))
         {
             UpdateSampleSectionControls();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.InputSpecimen))
+        if (update_arg.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.InputSpecimen))
         {
             ValidateSampleSection();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.LoadedSpecimen))
+        if (update_arg.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.LoadedSpecimen))
         {
             UpdateSampleSectionValues();
         }
 
-        if (update_arg.Specimen.HasFlag(GuiControl.UpdateCategory.BoldFont))
+        if (update_arg.Specimen.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.BoldFont))
         {
             ValidateSampleSection();
             UpdateSampleSectionControls();
@@ -1167,17 +1167,17 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void UpdateSubstanceSection(UpdateArgs update_arg)
     {
-        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.CompleteSubstance))
+        if (update_arg.Substance.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CompleteSubstance))
         {
             SetSubstanceSensitives();
         }
 
-        if(update_arg.Substance.HasFlag(GuiControl.UpdateCategory.CatalogSubstance))
+        if(update_arg.Substance.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.CatalogSubstance))
         {
             ReloadSubstanceSearchEntry();
         }
 
-        if (update_arg.Substance.HasFlag(GuiControl.UpdateCategory.LoadedSubstance))
+        if (update_arg.Substance.HasFlag(ApoIdentCore.GuiControl.UpdateCategory.LoadedSubstance))
         {
             SetSubstanceSearchEntry();
             SetSubstanceValidationLinkLabel();
@@ -1464,7 +1464,7 @@ public partial class MainSessionViewModel : ObservableValidator
                             PrimaryDefaultName = substance.SubstanceName,
                             Classification = new() { ClassificationType = substance.ClassificationType },
                             AnalysisType = substance.AnalysisType,
-                            SynonymsList = new()
+                            SynonymsList = new List<string>()
                         });
                     }
                 }
@@ -1491,7 +1491,7 @@ public partial class MainSessionViewModel : ObservableValidator
                                 PrimaryDefaultName = substance.SubstanceName,
                                 Classification = new() { ClassificationType = substance.ClassificationType },
                                 AnalysisType = substance.AnalysisType,
-                                SynonymsList = new()
+                                SynonymsList = new List<string>()
                             });
                         }
                     }

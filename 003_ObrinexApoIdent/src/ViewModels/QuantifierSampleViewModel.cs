@@ -129,7 +129,7 @@ public partial class QuantifierSampleViewModel : ObservableValidator
         
         // Choosing from the catalog turns the manual sample fields off, so their validation
         // results are masked here and no error is flagged for fields the user cannot edit.
-        bool is_entry_substance_disabled = control.SubstanceManager.SubstancesCatalog.SelectionType == SubstanceSelection.SubstanceSelectionType.Catalog;
+        bool is_entry_substance_disabled = control.SubstanceManager.SubstancesCatalog.SelectionType == ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.Catalog;
         Sample.CasNumberHasError = !(control.SpecimenManager.CasNumber.IsEntryValid || is_entry_substance_disabled);
         Sample.ManufacturerHasError = !(control.SpecimenManager.Producer.IsEntryValid || is_entry_substance_disabled);
         Sample.BatchHasError = !(control.SpecimenManager.Batch.IsEntryValid || is_entry_substance_disabled);
@@ -173,7 +173,7 @@ public partial class QuantifierSampleViewModel : ObservableValidator
         // three fields stay editable when a catalog substance is selected, while the rest of the
         // sample view is disabled.
         is_sample_view_enabled &= control.SubstanceManager.SubstancesCatalog.SelectionType !=
-                                  SubstanceSelection.SubstanceSelectionType.Catalog;
+                                  ApoIdentCore.SectionManager.Substance.SubstanceSelection.SubstanceSelectionType.Catalog;
         IsSampleViewEnabled = is_sample_view_enabled;
     }
     private void UpdateSampleSectionValues()

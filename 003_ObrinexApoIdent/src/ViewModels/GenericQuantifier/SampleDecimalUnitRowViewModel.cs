@@ -23,7 +23,7 @@ public sealed partial class SampleDecimalUnitRowViewModel : SampleRowFieldBase
     {
         var unit = field.Descriptor.Unit;
         // With no unit descriptor the list is empty and SelectedUnit stays null.
-        var raw = unit?.Choices ?? new List<GuiDescrptions.Choice>();
+        var raw = unit?.Choices ?? new List<GuiExtensions.GuiDescrptions.Choice>();
         UnitChoices = raw.Select(c => new SampleChoiceViewModel(c)).ToList();
 
         var defaultValue = unit?.DefaultValue ?? string.Empty;

@@ -152,7 +152,7 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
                     ArchiveDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ApoIdentInfo.NAME, Catalog.GetString("Archive"), FileIOHelper.ConvertToValidFilename(UserName)),
                     Base64ConversionCreator = license_data[4],
                     Base64ConversionTimestamp = DateTime.Parse(license_data[5], CultureInfo.InvariantCulture),
-                    FileNameStart = Enums.FilenameStartTypes.SubstanceName
+                    FileNameStart = ApoIdentCommon.ApoConfig.Enums.FilenameStartTypes.SubstanceName
                 };
 
                 // The first real profile ends demo mode and drops every demo profile, so the
