@@ -176,27 +176,27 @@ public partial class MainSessionViewModel : ObservableValidator
 
         // Each section refreshes only for the categories flagged in args. Sections flagged None
         // are left alone.
-        if (args.Substance != GuiControl.UpdateCategory.None)
+        if (args.Substance != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateSubstanceSection(args);
         }
 
-        if (args.Specimen != GuiControl.UpdateCategory.None)
+        if (args.Specimen != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateSpecimenSection(args);
         }
 
-        if (args.Measuring != GuiControl.UpdateCategory.None)
+        if (args.Measuring != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateMeasuringSection(args);
         }
 
-        if (args.Result != GuiControl.UpdateCategory.None)
+        if (args.Result != ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateResultSection(args);
         }
 
-        if (args.Protocol !=  GuiControl.UpdateCategory.None)
+        if (args.Protocol !=  ApoIdentCore.GuiControl.UpdateCategory.None)
         {
             UpdateProtocolSection(args);
         }
@@ -1466,7 +1466,7 @@ public partial class MainSessionViewModel : ObservableValidator
                             PrimaryDefaultName = substance.SubstanceName,
                             Classification = new() { ClassificationType = substance.ClassificationType },
                             AnalysisType = substance.AnalysisType,
-                            SynonymsList = new()
+                            SynonymsList = new List<string>()
                         });
                     }
                 }
@@ -1493,7 +1493,7 @@ public partial class MainSessionViewModel : ObservableValidator
                                 PrimaryDefaultName = substance.SubstanceName,
                                 Classification = new() { ClassificationType = substance.ClassificationType },
                                 AnalysisType = substance.AnalysisType,
-                                SynonymsList = new()
+                                SynonymsList = new List<string>()
                             });
                         }
                     }
