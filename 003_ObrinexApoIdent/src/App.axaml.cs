@@ -8,6 +8,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Data.Core;
 using Avalonia.Data.Core.Plugins;
+using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.Styling;
 
 using Microsoft.Extensions.DependencyInjection;
@@ -65,6 +66,8 @@ public class App : Application
 
     public override void Initialize()
     {
+        AvaloniaXamlLoader.Load(this);
+
         var services = new ServiceCollection();
 
         ConfigureServices(services);

@@ -12,7 +12,7 @@ public class FlatButton : Button
     /// Defines the <see cref="IconSource"/> property.
     /// </summary>
     public static readonly StyledProperty<string> IconSourceProperty =
-        AvaloniaProperty.Register<FlatButton, string>(string.Empty);
+        AvaloniaProperty.Register<FlatButton, string>(nameof(IconSource), string.Empty);
 
     /// <summary>
     /// Gets or sets the icon shown in the button.
