@@ -7,6 +7,8 @@ using System.Text.RegularExpressions;
 namespace Obrinex.ApoIdent.Converter;
 public class HtmlToLightMarkupConverter : IValueConverter
 {
+  public static readonly HtmlToLightMarkupConverter Instance = new();
+
   public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
   {
     if (value is string s)
