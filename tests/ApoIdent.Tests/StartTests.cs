@@ -50,6 +50,19 @@ namespace ApoIdent.Tests
       Assert.False(first.HasExited);
     }
 
+    [Fact]
+    public void FirstStartTakesOverTheConfigurationOfTheOlderVersion()
+    {
+      string old_dir = Directory.CreateDirectory(Path.Combine(home, "config", "quickstep", "2.0.0.0")).FullName;
+      File.WriteAllText(Path.Combine(old_dir, "ApoIdent.config.xml"), "<ApoIdentConfig/>");
+
+      var (process, output) = Start();
+      for (int i = 0; i < 300 && !Text(output).Contains("Main window created"); i++)
+        Thread.Sleep(100);
+
+      Assert.True(File.Exists(Path.Combine(home, "config", "Apo-Ident", "3.0.0.0", "ApoIdent.config.xml")), Text(output));
+    }
+
     (Process, StringBuilder) Start()
     {
       var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
