@@ -7,9 +7,9 @@ namespace Obrinex.ApoIdentCommon
   /// </summary>
   public static class ApoIdentEnvs
   {
-    public const string NO_FINDER_PLAUSIBILITY_CHECK = "APOIDENT_NO_FINDER_PLAUSIBILITY_CHECK";
-    public const string AVERAGE_ON = "APOIDENT_AVERAGE_ON";
-    public const string AVERAGE = "APOIDENT_AVERAGE";
+    private const string NO_FINDER_PLAUSIBILITY_CHECK = "APOIDENT_NO_FINDER_PLAUSIBILITY_CHECK";
+    private const string AVERAGE_ON = "APOIDENT_AVERAGE_ON";
+    private const string AVERAGE = "APOIDENT_AVERAGE";
 
     /// <summary>
     /// True unless APOIDENT_NO_FINDER_PLAUSIBILITY_CHECK is "1", which turns the Finder's

@@ -1,10 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Obrinex.AnalysisModule;
 using Obrinex.Common.I18n;
 using Obrinex.UpdateCertificate;
+using Pdf.Tests;
 
 namespace UpdateCertificate.Tests
 {
@@ -12,34 +12,16 @@ namespace UpdateCertificate.Tests
 	{
 		static readonly DateTime date = new DateTime (2024, 3, 5);
 
-		static string TempPdf () => Path.Combine (Path.GetTempPath (), Path.GetRandomFileName () + ".pdf");
-
-		/// <summary>Text of the PDF through poppler-utils' pdftotext.</summary>
-		static string PdfText (string pdf)
-		{
-			var info = new ProcessStartInfo ("pdftotext", $"-layout \"{pdf}\" -") {
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				UseShellExecute = false,
-			};
-			using Process process = Process.Start (info);
-			var errors = process.StandardError.ReadToEndAsync ();
-			string output = process.StandardOutput.ReadToEnd ();
-			process.WaitForExit ();
-			Assert.True (process.ExitCode == 0 && errors.Result == string.Empty, errors.Result);
-			return output;
-		}
-
 		[Theory]
 		[InlineData (AnalysisType.Identification, CatalogLocale.LocaleType.EnglishUS, "IdentModule", "05/03/2024", "Certificate")]
 		[InlineData (AnalysisType.Quantification, CatalogLocale.LocaleType.DE_DE, "QuantifierModul", "05.03.2024", "Zertifikat")]
 		[InlineData (AnalysisType.Invalid, CatalogLocale.LocaleType.PT_BR, "QuantifierModule", "05/03/2024", "Certificado")]
 		public void RunWritesCertificate (AnalysisType type, CatalogLocale.LocaleType locale, string module, string shown_date, string certificate)
 		{
-			string pdf = TempPdf ();
+			string pdf = PdfTools.TempPdf ();
 			try {
 				UpdateCertificateDrawer.Run ("3.1.2-A-B", date, type, locale, pdf, false);
-				string text = PdfText (pdf);
+				string text = PdfTools.Text (pdf);
 				Assert.Contains (certificate, text);
 				Assert.Contains (module, text);
 				Assert.Contains ("3.1-A-B", text);
@@ -61,7 +43,7 @@ namespace UpdateCertificate.Tests
 			string folder = Directory.GetDirectories (Path.GetTempPath ()).Except (before)
 				.Single (d => Guid.TryParse (Path.GetFileName (d), out _) && File.Exists (Path.Combine (d, name)));
 			try {
-				Assert.Contains ("IdentModul", PdfText (Path.Combine (folder, name)));
+				Assert.Contains ("IdentModul", PdfTools.Text (Path.Combine (folder, name)));
 			} finally {
 				Directory.Delete (folder, true);
 			}
@@ -80,7 +62,7 @@ namespace UpdateCertificate.Tests
 		[InlineData ("")]
 		public void VersionInOtherFormThrowsBeforeWriting (string version)
 		{
-			string pdf = TempPdf ();
+			string pdf = PdfTools.TempPdf ();
 			Assert.Throws<IndexOutOfRangeException> (() => UpdateCertificateDrawer.Run (version, date, AnalysisType.Identification, CatalogLocale.LocaleType.EnglishUS, pdf, false));
 			Assert.False (File.Exists (pdf));
 		}

@@ -68,7 +68,7 @@ namespace Obrinex.ApoIdent.ViewModels
       // GUI events
       // ------------------------------------------------------------------
 
-      public void Update(ApoIdentCore.GuiControl.UpdateArgs args)
+      public void Update(GuiControl.UpdateArgs args)
       {
          // NONE is checked first so an update with no specimen flags does no work.
          if (args.Specimen == GuiControl.UpdateCategory.None)

@@ -11,8 +11,7 @@ using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.Enums;
 using Obrinex.ApoIdentCore.GuiControl;
 using GuiControl = Obrinex.ApoIdentCore.GuiControl;
-using static Obrinex.ApoIdentCore.SectionManager.Result.ResultManager;
-using ResultManager = Obrinex.ApoIdentCore.SectionManager.Result.ResultManager;
+using Obrinex.ApoIdentCore.SectionManager.Result;
 using Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -176,27 +175,27 @@ public partial class MainSessionViewModel : ObservableValidator
 
         // Each section refreshes only for the categories flagged in args. Sections flagged None
         // are left alone.
-        if (args.Substance != ApoIdentCore.GuiControl.UpdateCategory.None)
+        if (args.Substance != GuiControl.UpdateCategory.None)
         {
             UpdateSubstanceSection(args);
         }
 
-        if (args.Specimen != ApoIdentCore.GuiControl.UpdateCategory.None)
+        if (args.Specimen != GuiControl.UpdateCategory.None)
         {
             UpdateSpecimenSection(args);
         }
 
-        if (args.Measuring != ApoIdentCore.GuiControl.UpdateCategory.None)
+        if (args.Measuring != GuiControl.UpdateCategory.None)
         {
             UpdateMeasuringSection(args);
         }
 
-        if (args.Result != ApoIdentCore.GuiControl.UpdateCategory.None)
+        if (args.Result != GuiControl.UpdateCategory.None)
         {
             UpdateResultSection(args);
         }
 
-        if (args.Protocol !=  ApoIdentCore.GuiControl.UpdateCategory.None)
+        if (args.Protocol !=  GuiControl.UpdateCategory.None)
         {
             UpdateProtocolSection(args);
         }
