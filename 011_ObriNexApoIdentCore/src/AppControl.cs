@@ -1767,13 +1767,13 @@ namespace Obrinex.ApoIdentCore
         }
         
         // Outcomes are checked in this order: an abort or a declined continue wins, then success
-        // (the dialog type is still Ok), then an error. The error branches above are what change
-        // the dialog type away from Ok.
+        // (the dialog type is still unset), then an error. The error branches above are what set
+        // a dialog type.
         if (MeasurementManager.ReferenceControl.IsAborted || !MeasurementManager.ContinueAction)
 		    {
 			    HandleMeasuringAbort(arg);
         }
-        else if (arg.DialogArgs.StandardDialogType == StandardDialogType.InfoDialog)
+        else if (arg.DialogArgs.StandardDialogType == StandardDialogType.NoDialog)
         {
           HandleMeasuringSuccess(is_trans_measurement);
         }
