@@ -1850,7 +1850,7 @@ namespace Obrinex.ApoIdentCore
       GlobalStates.Busy		            = false;
       
 	    // When ContinueAction is false, the user declined in the additional-test dialog; that is
-	    // not an error, so the dialog is plain Ok.
+	    // not an error, so no dialog is shown.
 	    if (MeasurementManager.ContinueAction)
 	    {
 		    arg.DialogArgs.StandardDialogType	= StandardDialogType.ErrorDialog;
@@ -1858,7 +1858,7 @@ namespace Obrinex.ApoIdentCore
 	    }
 	    else
 	    {
-		    arg.DialogArgs.StandardDialogType	= StandardDialogType.InfoDialog;
+		    arg.DialogArgs.StandardDialogType	= StandardDialogType.NoDialog;
 	    }
 
       ResultManager.ResetAdditionalTests();
