@@ -72,8 +72,8 @@ namespace Obrinex.PdfLib
                 // argument early.
                 destination = "\"" + destination.Replace("\"", string.Empty) + "\"";
 
-                // Only evince and acroread are checked for named destination support; any other
-                // viewer opens the file at its first page.
+                // evince and acroread get the named destination as an argument; any other viewer
+                // gets it as the fragment of the file URI.
                 if (OperatingSystem.IsLinux())
                 {
                     if (File.Exists("/usr/bin/evince"))
@@ -86,7 +86,7 @@ namespace Obrinex.PdfLib
                     }
                     else
                     {
-                        Obrinex.Unix.Process.OpenUri(full_path);
+                        Obrinex.Unix.Process.OpenUri(new Uri(Path.GetFullPath(uri)).AbsoluteUri + "#" + destination.Trim('"'));
                     }
                 }
                 else if (OperatingSystem.IsWindows())

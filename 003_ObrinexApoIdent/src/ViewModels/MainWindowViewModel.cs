@@ -786,6 +786,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         IsAdditionalTestAvailable = ident && test;
         IsSubscribedSubstancesAvailable = ident;
         IsSubscribedSubstancesWithSampleInsertAvailable = ident && !is_es20;
+        IsUpdateChangesAvailable = ident;
         IsAdmissionFormForSubstancesAvailable = ident && test;
         IsCheckForUpgradesAvailable = is_windows;
     }

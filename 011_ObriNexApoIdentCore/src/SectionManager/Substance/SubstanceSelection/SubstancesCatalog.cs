@@ -162,10 +162,11 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
 
         public void AddModelClass(IdentModelClass model_class)
         {
-            // A not-measurable server model class is stored on its own and returns before it
-            // reaches the resolver.
+            // A not-measurable server model class is stored on its own, as the user database class
+            // that the profiles' extensions start from, and returns before it reaches the resolver.
             if (model_class.DatabaseInfo.DatabaseType == AccessDatabaseType.NotMeasurableModelServer)
             {
+                model_class.DatabaseInfo = IdentModelClass.GetUserDefinedDatabaseInfo();
                 NotMeasurableModelClassFromServer = model_class;
                 return;
             }
@@ -182,7 +183,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
             {
                 return;
             }
-            if (other_user_model.DatabaseInfo.DatabaseType != AccessDatabaseType.NotMeasurableModelServer)
+            if (other_user_model.DatabaseInfo.DatabaseType != AccessDatabaseType.UserDatabase)
             {
                 return;
             }
