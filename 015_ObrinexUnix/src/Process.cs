@@ -18,7 +18,7 @@ namespace Obrinex.Unix
 		{
 			ProcessStartInfo info = OperatingSystem.IsWindows ()
 				? new ProcessStartInfo (uri) { UseShellExecute = true }
-				: new ProcessStartInfo ("xdg-open", uri) { UseShellExecute = false };
+				: new ProcessStartInfo ("xdg-open") { ArgumentList = { uri }, UseShellExecute = false };
 			return System.Diagnostics.Process.Start (info);
 		}
 	}

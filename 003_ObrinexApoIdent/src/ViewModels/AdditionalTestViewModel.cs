@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using Obrinex.ApoIdentCore;
-using Obrinex.AnalysisModule;
 
 using static Obrinex.Unix.Catalog;
 
@@ -48,13 +47,8 @@ namespace Obrinex.ApoIdent.ViewModels
         {
             try
             {
-                // For macroscopic analysis nothing is saved, yet the dialog still confirms and
-                // closes.
-                if (control.ResultManager.AnalysisType != AnalysisType.Identification)
-                {
-                    control.CloseAdditionalTest(ProtocolText, ProtocolCustomerEvaluation);
-                }
-                
+                control.CloseAdditionalTest(ProtocolText, ProtocolCustomerEvaluation);
+
                 // Confirm runs only after saving succeeds; if CloseAdditionalTest throws, the
                 // dialog stays open and the error is shown.
                 Confirm();

@@ -547,7 +547,7 @@ namespace Obrinex.ApoIdent.ViewModels
                 Company = ProfileSettings.DEFAULT_COMPANY,
                 Street = ProfileSettings.DEFAULT_STREET,
                 Town = ProfileSettings.DEFAULT_TOWN,
-                ArchiveDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ApoIdentInfo.NAME, Catalog.GetString("Archive"),
+                ArchiveDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify), ApoIdentInfo.NAME, Catalog.GetString("Archive"),
                                               FileIOHelper.ConvertToValidFilename(ProfileSettings.DEFAULT_NAME)),
             };
 

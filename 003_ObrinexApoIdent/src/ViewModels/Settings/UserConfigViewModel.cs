@@ -149,7 +149,7 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
                     Company = license_data[1],
                     Street = license_data[2],
                     Town = license_data[3],
-                    ArchiveDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), ApoIdentInfo.NAME, Catalog.GetString("Archive"), FileIOHelper.ConvertToValidFilename(UserName)),
+                    ArchiveDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify), ApoIdentInfo.NAME, Catalog.GetString("Archive"), FileIOHelper.ConvertToValidFilename(UserName)),
                     Base64ConversionCreator = license_data[4],
                     Base64ConversionTimestamp = DateTime.Parse(license_data[5], CultureInfo.InvariantCulture),
                     FileNameStart = ApoIdentCommon.ApoConfig.Enums.FilenameStartTypes.SubstanceName
