@@ -379,8 +379,8 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
 
     /// <summary>
     /// Order decides the result: a running reference overrides the substance mode, fluid and insert
-    /// substance types come before the insert finder switch, and PLS comes before quantification.
-    /// Anything left is cannabis.
+    /// substance types come before the insert finder switch, and identification (solid) comes before
+    /// quantification with a sample form. Anything left is cannabis.
     /// </summary>
     public ProgramState GetMeasuringState()
     {
@@ -413,7 +413,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
       if (Finder.IsInsertActive)
         return ProgramState.MeasuringInsert;
 
-      if (SubstanceCatalog.AnalysisType == AnalysisType.Quantification)
+      if (SubstanceCatalog.AnalysisType == AnalysisType.Identification)
         return ProgramState.MeasuringSolid;
 
       if (SubstanceCatalog.ModelClass.PlsnApplication?.SampleForm != null)
