@@ -1,9 +1,7 @@
 // Part of the analysis servers' stand-in (see Program.cs): what both modules answer alike, the
 // blocks of the protocol and the log of the requests served.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using Obrinex.AnalysisModule.Identification;
