@@ -70,6 +70,7 @@ namespace ApoIdent.Tests
       info.Environment["HOME"] = home;
       info.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
       info.Environment["XDG_CACHE_HOME"] = Path.Combine(home, "cache");
+      info.Environment["TMPDIR"] = home;
       var process = Process.Start(info);
       var output = new StringBuilder();
       process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
