@@ -20,7 +20,7 @@ namespace ApoIdentCore.Tests
   /// ApoIdent's core against the analysis servers' stand-in: connect, identify and quantify a
   /// spectrum of the simulated Finder, as the program does.
   /// </summary>
-  public sealed class AnalysisServerTests : IDisposable
+  public sealed partial class AnalysisServerTests : IDisposable
   {
     static readonly string REFERENCES = Path.Combine(AppContext.BaseDirectory, "data", "ident", "references");
 
