@@ -125,7 +125,7 @@ namespace ApoIdentCore.Tests
     static IdentModelClass LoadIdentModelClass(RemoteManager manager)
     {
       IdentModelClass model_class = null;
-      manager.LoadingProgressed += (s, e) => model_class = (IdentModelClass)((Obrinex.AnalysisModule.Remoting.ModuleConnector)s).CurrentModelClass;
+      manager.LoadingProgressed += (s, e) => model_class ??= (IdentModelClass)((Obrinex.AnalysisModule.Remoting.ModuleConnector)s).CurrentModelClass;
       manager.LoadModelData(Obrinex.AnalysisModule.AnalysisType.Identification);
       return model_class;
     }

@@ -1,6 +1,7 @@
 // Part of the analysis servers' stand-in (see Program.cs): the ident module. Its model class
 // (data/ident/model_class.xml) has one reference spectrum per substance (references/<id>.csv) and
-// a lowest rating that still identifies it (min_ratings.csv).
+// a lowest rating that still identifies it (min_ratings.csv). Beside it, the module lists the
+// substances it cannot measure (not_measurable.xml).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +23,7 @@ namespace AnalysisServer
         {
             ModelClass = DataSerializer.Read<IdentModelClass>(Path.Combine(data_dir, "model_class.xml"));
             ModelClass.InitResolver();
+            not_measurable = DataSerializer.Read<IdentModelClass>(Path.Combine(data_dir, "not_measurable.xml"));
             foreach (IdentSubstance substance in ModelClass.GetAllSubstances())
             {
                 references[substance.Id] = CSV.Read(Path.Combine(data_dir, "references", substance.Id + ".csv")).Absorbance;
@@ -40,9 +42,11 @@ namespace AnalysisServer
             switch (method)
             {
                 case "LoadModelData":
-                    writer.Write(1);
+                    writer.Write(2);
                     WriteText(writer, AccessDatabaseType.FactoryDatabase.ToString());
                     WriteXml(writer, ModelClass);
+                    WriteText(writer, AccessDatabaseType.NotMeasurableModelServer.ToString());
+                    WriteXml(writer, not_measurable);
                     break;
                 case "UpdateAuthentificationSet":
                     string model_class_id = ReadText(reader);
@@ -159,6 +163,7 @@ namespace AnalysisServer
 
         private readonly Dictionary<string, DataSet> references = new Dictionary<string, DataSet>();
         private readonly Dictionary<string, double> min_ratings = new Dictionary<string, double>();
+        private readonly IdentModelClass not_measurable;
         private IdentSubstance selected_substance;
         private ApoIdentResultSet last_result;
     }
