@@ -276,16 +276,7 @@ public partial class MainSessionViewModel : ObservableValidator
     {
         try
         {
-            // Label printing runs only on Windows. Other systems get an error dialog from the
-            // NotSupportedException thrown below.
-            if (OperatingSystem.IsWindows())
-            {
-                control.LabelPrintProtocol();
-            }
-            else
-            {
-                throw new NotSupportedException("Label printing is not supported for this OS");
-            }
+            control.LabelPrintProtocol();
         }
         catch (Exception exception)
         {

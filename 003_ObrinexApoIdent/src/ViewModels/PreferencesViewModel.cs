@@ -236,7 +236,7 @@ namespace Obrinex.ApoIdent.ViewModels
         private string compactModeInfoMessage = null!;
 
         [ObservableProperty]
-        private bool isPrinterSettingsVisible = AppControl.IsWindosOS;
+        private bool isPrinterSettingsVisible = true;
 
         private List<PrinterOrientation> PrinterOrientationItems = null!;
 

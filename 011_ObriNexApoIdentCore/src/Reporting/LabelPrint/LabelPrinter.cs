@@ -79,7 +79,7 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
       }
       else 
       {
-        if (info.AnalysisType == AnalysisModule.AnalysisType.Identification)
+        if (info.AnalysisType == AnalysisModule.AnalysisType.Quantification)
         {
           switch (info.ReportCountry)
           {
@@ -160,7 +160,14 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
         var names = new List<string>();
         try
         {
-          names.AddRange(PrinterSettings.InstalledPrinters);
+          if (EnvironmentInfo.OS == Misc.OperatingSystem.Linux)
+          {
+            Gtk.Printer.EnumeratePrinters(printer => { names.Add(printer.Name); return false; }, true);
+          }
+          else
+          {
+            names.AddRange(PrinterSettings.InstalledPrinters);
+          }
         }
         catch (Exception)
         {

@@ -47,8 +47,8 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
         }
 
         /// <summary>
-        /// Draws one circle when the state is None, otherwise one circle for each set flag, side by
-        /// side. Returns true without drawing when the marking is off.
+        /// Draws one circle when the state is Nonconformant, otherwise one circle for each set flag,
+        /// side by side. Returns true without drawing when the marking is off.
         /// </summary>
         private bool DrawBakMarking(double x_pos_ref, double y_pos_ref, double ref_font_size)
         {
@@ -71,7 +71,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
             double circle_offset_y = y_pos_ref + offset_y;
             double circle_x = x_pos_ref + offset_x;
 
-            if (Info.BAKMarking == BAKMarkingState.NONE)
+            if (Info.BAKMarking == BAKMarkingState.NONCONFORMANT)
             {
                 circle_pos = new PdfPoint(circle_x, circle_offset_y);
                 circle_brush = 0xF20000;
