@@ -158,7 +158,8 @@ namespace ApoIdentCore.Tests
     static ApoIdentResultSet Measure(AppControl control, string substance)
     {
       control.SelectNewSubstance(substance, false);
-      WaitFor(() => control.SubstanceManager.SubstancesCatalog.Substance?.PrimaryDefaultName == substance);
+      // The measuring part takes the selection after the catalogue; a start before is ignored.
+      WaitFor(() => control.SubstanceManager.SubstancesCatalog.Substance?.PrimaryDefaultName == substance && control.MeasurementManager.IsNirMeasurable);
       control.ResultManager.DiscardResult();
       for (int i = 0; i < 3 && control.ResultManager.IdentificationResult == null; i++)
       {

@@ -147,13 +147,13 @@ namespace ApoIdentCore.Tests
     }
 
     /// <summary>
-    /// Puts a script first on PATH that writes its arguments to the file returned.
+    /// Puts a script first on PATH that writes its arguments, one a line, to the file returned.
     /// </summary>
     string LogXdgOpen()
     {
       string bin = Directory.CreateDirectory(Path.Combine(dir, "bin")).FullName;
       string log = Path.Combine(dir, "xdg-open.log");
-      File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$@\" > " + log + ".tmp && mv " + log + ".tmp " + log + "\n");
+      File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > " + log + ".tmp && mv " + log + ".tmp " + log + "\n");
       File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
       Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
       return log;
