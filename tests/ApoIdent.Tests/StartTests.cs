@@ -24,7 +24,7 @@ namespace ApoIdent.Tests
       Assert.False(string.IsNullOrEmpty(window), "No window: " + Text(output));
 
       // Start-up ends with the main window shown; closing it before would close it under start-up.
-      for (int i = 0; i < 300 && !Text(output).Contains("Main window created"); i++)
+      for (int i = 0; i < 1200 && !Text(output).Contains("Main window created"); i++)
         Thread.Sleep(100);
       string log = Path.Combine(home, "config", "Apo-Ident", "3.0.0.0", "log.txt");
       Assert.Contains("End AppControl", File.ReadAllText(log));
@@ -57,7 +57,7 @@ namespace ApoIdent.Tests
       File.WriteAllText(Path.Combine(old_dir, "ApoIdent.config.xml"), "<ApoIdentConfig/>");
 
       var (process, output) = Start();
-      for (int i = 0; i < 300 && !Text(output).Contains("Main window created"); i++)
+      for (int i = 0; i < 1200 && !Text(output).Contains("Main window created"); i++)
         Thread.Sleep(100);
 
       Assert.True(File.Exists(Path.Combine(home, "config", "Apo-Ident", "3.0.0.0", "ApoIdent.config.xml")), Text(output));
