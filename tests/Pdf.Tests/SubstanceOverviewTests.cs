@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using Obrinex.Pdf.SubstanceOverview;
 
+// PDFsharp's font resolver and font caches are global, so these tests run one at a time.
+[assembly: Xunit.CollectionBehavior (DisableTestParallelization = true)]
+
 namespace Pdf.Tests
 {
 	public class SubstanceOverviewTests
