@@ -55,11 +55,8 @@ namespace AnalysisServer
                     break;
                 case "Classify":
                     ApoIdentResultSet result = Classify(ReadSpectrum(reader));
-                    last_result = result;
+                    LastResult = result;
                     WriteXml(writer, result);
-                    break;
-                case "DiscardResults":
-                    last_result = null;
                     break;
                 case "GetValidationDocument":
                     CheckModelClass(ReadText(reader));
@@ -165,6 +162,5 @@ namespace AnalysisServer
         private readonly Dictionary<string, double> min_ratings = new Dictionary<string, double>();
         private readonly IdentModelClass not_measurable;
         private IdentSubstance selected_substance;
-        private ApoIdentResultSet last_result;
     }
 }

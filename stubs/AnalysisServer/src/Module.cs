@@ -30,6 +30,11 @@ namespace AnalysisServer
 
         protected string DataDir { get; }
 
+        /// <summary>
+        /// The result of the last analysis, until the client discards it.
+        /// </summary>
+        protected object LastResult { get; set; }
+
         public void Handle(string method, BinaryReader reader, BinaryWriter writer)
         {
             switch (method)
@@ -43,6 +48,9 @@ namespace AnalysisServer
                     break;
                 case "GetLicense":
                     WriteBlock(writer, File.ReadAllBytes(Path.Combine(DataDir, "license.txt")));
+                    break;
+                case "DiscardResults":
+                    LastResult = null;
                     break;
                 case "GetLogFiles":
                     writer.Write(1);

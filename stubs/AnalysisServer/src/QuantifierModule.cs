@@ -67,11 +67,8 @@ namespace AnalysisServer
                     break;
                 case "Quantify":
                     PlsnResultSet result = Quantify(ReadSpectrum(reader));
-                    last_result = result;
+                    LastResult = result;
                     WriteXml(writer, result);
-                    break;
-                case "DiscardResults":
-                    last_result = null;
                     break;
                 case "GetValidationDocument":
                     WriteBlock(writer, File.ReadAllBytes(GetApplication(ReadText(reader)).ValidationFilePath));
@@ -133,6 +130,5 @@ namespace AnalysisServer
 
         private readonly Dictionary<string, Calibration> calibrations = new Dictionary<string, Calibration>();
         private PlsnApplication selected_application;
-        private PlsnResultSet last_result;
     }
 }
