@@ -111,6 +111,8 @@ public partial class PharmacyViewModel : ObservableValidator
         // connection nor non-measurable data.
         bool not_busy = !control.GlobalStates.QuitRequested && !control.GlobalStates.Busy && HasSubstances && !control.MeasurementManager.IsReferencing;
 
+        not_busy &= control.SubstanceManager.SubstancesCatalog.SelectionType != SubstanceSelectionType.None;
+
         // The profile combo is enabled only when there are at least two profiles to choose
         // between.
         IsPharmacyProfileComboBoxEnabled = control.ProfileManager.AllProfiles.Count > 1 && not_busy;

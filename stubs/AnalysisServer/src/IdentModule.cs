@@ -114,7 +114,7 @@ namespace AnalysisServer
                     EvaluationClassificationName = reference.Classification.Name,
                     ClassificationName = reference.Classification.Name,
                     SampleId = reference.Id,
-                    Significance = comparison.correlation * comparison.correlation,
+                    Significance = Math.Max(0, comparison.correlation),
                     Correlation = comparison.correlation,
                     Confidence = Math.Max(0, 1 - comparison.distance / comparison.spread),
                     Distance = comparison.distance

@@ -1,6 +1,7 @@
 // Stand-in for PDFjet.NET's CoreFont and Font: the 14 standard PDF fonts, drawn and measured with
 // PDFsharp using Debian's metric-compatible Liberation fonts (see LiberationFontResolver).
 using PdfSharp.Drawing;
+using PdfSharp.Pdf.Internal;
 
 namespace PDFjet.NET
 {
@@ -50,14 +51,16 @@ namespace PDFjet.NET
 			XFont = new XFont (family, size, style, XPdfFontOptions.WinAnsiDefault);
 		}
 
-		/// <summary>Width in points of the text in this font and size.</summary>
+		/// <summary>Width in points of the text in this font and size, as drawn: a character that
+		/// WinAnsi lacks is drawn as '?'.</summary>
 		public double StringWidth (string text)
 		{
 			if (string.IsNullOrEmpty (text))
 				return 0;
+			string drawn = PdfEncoders.WinAnsiEncoding.GetString (PdfEncoders.WinAnsiEncoding.GetBytes (text));
 			lock (measure_lock) {
 				measure_context ??= XGraphics.CreateMeasureContext (new XSize (1000, 1000), XGraphicsUnit.Point, XPageDirection.Downwards);
-				return measure_context.MeasureString (text, XFont).Width;
+				return measure_context.MeasureString (drawn, XFont).Width;
 			}
 		}
 	}

@@ -86,7 +86,7 @@ namespace Obrinex.ApoIdent.ViewModels.MessageViewModels
         [RelayCommand]
         private void CloseWithoutSave()
         {
-            CheckProtocolSave(Obrinex.GuiExtensions.Dialog.DialogRespnseType.ResponseClose);
+            CheckProtocolSave(Obrinex.GuiExtensions.Dialog.DialogRespnseType.No);
             Confirm();
         }
 
