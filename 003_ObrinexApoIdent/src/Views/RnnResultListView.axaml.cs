@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Obrinex.Common;
 
 namespace Obrinex.ApoIdent.Views;
@@ -35,12 +37,13 @@ public partial class RnnResultListView : UserControl
 
         foreach (var name in column_names)
         {
-            // Each column binds by indexer path "[name]", so every row must expose an indexer
-            // keyed by column name; a name missing from a row leaves that cell empty.
+            // Each column reads its cell from the row's entry keyed by the column name (an indexer
+            // path "[name]" cannot hold the spaces of "Sample ID"); a name missing from a row
+            // leaves that cell empty.
             data_grid.Columns.Add(new DataGridTextColumn()
             {
                 Header = name,
-                Binding = new Binding("[" + name + "]"),
+                Binding = new Binding { Converter = new FuncValueConverter<Dictionary<string, string>, string>(row => row?.GetValueOrDefault(name)) },
             });
         }
     }
