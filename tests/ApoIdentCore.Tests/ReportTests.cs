@@ -8,6 +8,7 @@ using Obrinex.ApoIdent.Helpers;
 using Obrinex.ApoIdent.Models;
 using Obrinex.ApoIdent.Services;
 using Obrinex.ApoIdent.ViewModels;
+using Obrinex.ApoIdent.ViewModels.MessageViewModels;
 using Obrinex.ApoIdentCommon.ApoConfig.Enums;
 using Obrinex.ApoIdentCore;
 using Obrinex.ApoIdentCore.IO;
@@ -48,6 +49,41 @@ namespace ApoIdentCore.Tests
 
       control.PrintProtocol();
       Assert.Contains("Pages:           1", Run("pdfinfo", Printout(batch)));
+    }
+
+    [Fact]
+    public void StartAfterAChangedSavedReportGoesOnWithDoNotSaveAndStopsWithCancel()
+    {
+      var control = ConnectWithArchive(Path.Combine(REFERENCES, "SUB_001.csv"));
+      Assert.True(Measure(control, "Lactose monohydrate").TruePositive);
+      FillIn(control, Batch(), null, null);
+      control.SaveProtocol();
+      Assert.True(control.ProtocolManager.IsProtocolSaved);
+      // The core's updates go to the notifications of ApoIdent's main window, which open the note.
+      var notifications = new NotificationManager(control);
+      control.UpdateGuiNeeded += notifications.AddMessage;
+      foreach (bool do_not_save in new[] { true, false })
+      {
+        control.SetOperatorName(do_not_save ? "Max Muster" : "Eva Muster");
+        var result = control.ResultManager.IdentificationResult;
+        int classified = Classified();
+        control.StartMeasuringCycleByGuiButton(true);
+        WaitFor(() => notifications.CurrentDialogViewModel is RemindSavingViewModel);
+        var note = (RemindSavingViewModel)notifications.CurrentDialogViewModel;
+        Assert.Equal("Note about saving", note.Title);
+        (do_not_save ? note.CloseWithoutSaveCommand : note.CancelActionCommand).Execute(null);
+        Thread.Sleep(1500);
+        WaitFor(() => !control.GlobalStates.Busy && control.ResultManager.IdentificationResult != null);
+        Assert.Equal(do_not_save, control.ResultManager.IdentificationResult != result);
+        Assert.Equal(classified + (do_not_save ? 1 : 0), Classified());
+      }
+
+      // The stand-in's log of the Classify requests.
+      int Classified()
+      {
+        lock (server.Output)
+          return server.Output.ToString().Split("Classify for").Length - 1;
+      }
     }
 
     [Fact]
