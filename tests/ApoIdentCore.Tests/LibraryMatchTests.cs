@@ -7,7 +7,6 @@ using Obrinex.AnalysisModule.NeighborResults;
 using Obrinex.ApoIdent.Services;
 using Obrinex.ApoIdent.ViewModels;
 using Obrinex.ApoIdentCore;
-using Obrinex.ApoIdentCore.GuiControl;
 using Obrinex.Spectroscopy;
 using Obrinex.Spectroscopy.IO;
 
