@@ -172,6 +172,10 @@ namespace XwPlot
 			double title_top = top;
 			if (!string.IsNullOrEmpty (Title)) {
 				title = new TextLayout { Font = TitleFont, Text = Title };
+				// A title wider than the room inside the bounds is drawn smaller, so it stands whole.
+				double title_width = title.GetSize ().Width;
+				if (title_width > right - left)
+					title.Font = TitleFont.WithSize (TitleFont.Size * (right - left) / title_width);
 				top += title.GetSize ().Height + Padding / 2;
 			}
 
@@ -221,7 +225,9 @@ namespace XwPlot
 			if (title != null) {
 				Size size = title.GetSize ();
 				ctx.SetColor (TitleColor);
-				ctx.DrawTextLayout (title, area.Left + (area.Width - size.Width) / 2, title_top + size.Height);
+				// Centred over the plot area, moved in where that would run past the bounds.
+				double x = Math.Min (area.Left + (area.Width - size.Width) / 2, bounds.Right - Padding - size.Width);
+				ctx.DrawTextLayout (title, Math.Max (x, bounds.Left + Padding), title_top + size.Height);
 			}
 			ctx.Restore ();
 

@@ -22,6 +22,11 @@ namespace Xwt.Drawing
 			return new Font (description);
 		}
 
+		/// <summary>
+		/// Size in points.
+		/// </summary>
+		public double Size => Description.Size / Pango.Scale.PangoScale;
+
 		public Font WithSize (double size)
 		{
 			var description = Description.Copy ();
