@@ -237,11 +237,7 @@ namespace ApoIdentCore.Tests
 
       // The result section's Additional Tests button and its dialog's OK, as the notifications
       // of ApoIdent's main window open it.
-      var notifications = new NotificationManager(control);
-      control.UpdateGuiNeeded += notifications.AddMessage;
-      control.EditAdditionalTest();
-      control.UpdateGuiNeeded -= notifications.AddMessage;
-      var dialog = Assert.IsType<AdditionalTestViewModel>(notifications.CurrentDialogViewModel);
+      var dialog = Assert.IsType<AdditionalTestViewModel>(Dialog(control, control.EditAdditionalTest));
       dialog.ProtocolText = additional_test;
       dialog.SaveAdditionalTestCommand.Execute(null);
       Assert.False(dialog.IsDialogOpen);

@@ -55,9 +55,7 @@ namespace AnalysisServer
                     selected_substance = selected_class?.ModelClass.GetSubstanceBySubstanceId(substance_id);
                     break;
                 case "Classify":
-                    ApoIdentResultSet result = Classify(ReadSpectrum(reader));
-                    LastResult = result;
-                    WriteXml(writer, result);
+                    WriteXml(writer, Classify(ReadSpectrum(reader)));
                     break;
                 case "GetValidationDocument":
                     CheckModelClass(ReadText(reader));

@@ -30,11 +30,6 @@ namespace AnalysisServer
 
         protected string DataDir { get; }
 
-        /// <summary>
-        /// The result of the last analysis, until the client discards it.
-        /// </summary>
-        protected object LastResult { get; set; }
-
         public void Handle(string method, BinaryReader reader, BinaryWriter writer)
         {
             switch (method)
@@ -50,7 +45,7 @@ namespace AnalysisServer
                     WriteBlock(writer, File.ReadAllBytes(Path.Combine(DataDir, "license.txt")));
                     break;
                 case "DiscardResults":
-                    LastResult = null;
+                    // No result is kept between requests.
                     break;
                 case "GetLogFiles":
                     writer.Write(1);

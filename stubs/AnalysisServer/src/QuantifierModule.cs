@@ -66,9 +66,7 @@ namespace AnalysisServer
                     selected_application = Structure.Applications.FirstOrDefault(a => a.Description.ApplicationId == application_id)?.Description;
                     break;
                 case "Quantify":
-                    PlsnResultSet result = Quantify(ReadSpectrum(reader));
-                    LastResult = result;
-                    WriteXml(writer, result);
+                    WriteXml(writer, Quantify(ReadSpectrum(reader)));
                     break;
                 case "GetValidationDocument":
                     WriteBlock(writer, File.ReadAllBytes(GetApplication(ReadText(reader)).ValidationFilePath));
