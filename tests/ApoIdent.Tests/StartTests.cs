@@ -93,7 +93,9 @@ namespace ApoIdent.Tests
       for (int i = 0; i < 600 && string.IsNullOrEmpty(window) && !process.HasExited; i++)
       {
         Thread.Sleep(100);
-        window = Xdotool("search", "--pid", process.Id.ToString(), "--name", TITLE);
+        // By its name alone: the main window has no _NET_WM_PID, and xdotool joins --pid and
+        // --name with "or", which also finds the hidden GTK client leader window of the process.
+        window = Xdotool("search", "--name", "^" + TITLE + "$");
       }
       return window;
     }
