@@ -125,7 +125,14 @@ namespace Obrinex.ApoIdentCommon.ApoConfig.Cache
                 {
                     ModelClass = GetLegacyModelClass(file_name);
                     // A readable legacy file is rewritten at once in the current versioned format.
-                    WriteSafe(file_name);
+                    try
+                    {
+                        WriteSafe(file_name);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("Cannot rewrite model extensions: {0}", e);
+                    }
                 }
                 catch (Exception)
                 {
