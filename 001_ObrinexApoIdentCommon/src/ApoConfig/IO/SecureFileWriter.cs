@@ -191,7 +191,7 @@ public abstract class SecureFileWriter
 
 
 		string old_name_file = file + "_back_up";
-		old_name_file = Path.ChangeExtension(old_name_file, ext);
+		old_name_file = old_name_file + ext;
 		old_name_file = Path.Combine(Path.GetDirectoryName(original_file_path)!, old_name_file);
 
 		if (File.Exists(old_name_file))
