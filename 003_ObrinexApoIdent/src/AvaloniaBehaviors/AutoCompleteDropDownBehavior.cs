@@ -30,7 +30,7 @@ namespace Obrinex.ApoIdent.AvaloniaBehaviors
               typeof(AutoCompleteDropDownBehavior),
               false,
               false,
-              BindingMode.OneWay);
+              BindingMode.OneWayToSource);
 
       public static void SetIsEnabled(AutoCompleteBox element, bool value)
       {
