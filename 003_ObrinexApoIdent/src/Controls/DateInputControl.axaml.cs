@@ -95,7 +95,7 @@ namespace Obrinex.ApoIdent.Controls
             string[] formats =
             {
                 "dd.MM.yyyy",
-                "dd/MM/yyyy"
+                "dd'/'MM'/'yyyy"
             };
 
             if (DateTime.TryParseExact(
