@@ -211,6 +211,14 @@ public partial class RichTextBlockViewModel : ObservableObject
       {
         this.Data.Add(new ValueTuple<string, object>(match.Groups[7].Value, FontStyle.Italic));
       }
+      else if (match.Groups[8].Success)
+      {
+        this.Data.Add(new ValueTuple<string, object>(match.Groups[9].Value, FontWeight.Regular));
+      }
+      else if (match.Groups[10].Success)
+      {
+        this.Data.Add(new ValueTuple<string, object>(match.Groups[11].Value, FontWeight.Regular));
+      }
       else if (match.Groups[12].Success)
       {
         // The "newline" string is the marker that Render in the control turns into a LineBreak.
