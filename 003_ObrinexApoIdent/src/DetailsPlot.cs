@@ -35,10 +35,9 @@ public class DetailsPlot : IDetailPlot, IDisposable
     }
 
     /// <summary>
-    /// async void: callers cannot await it and exceptions from the UI-thread call are not observed
-    /// by them.
+    /// Returns once the plots are built; an off-thread caller waits for the UI thread.
     /// </summary>
-    public async void Init(ReportInfo report_info)
+    public void Init(ReportInfo report_info)
     {
         ReportInfo = report_info;
 
@@ -52,7 +51,7 @@ public class DetailsPlot : IDetailPlot, IDisposable
         else
         {
             // Running on a background thread
-            await Dispatcher.UIThread.InvokeAsync(() => { Init(this, EventArgs.Empty);});
+            Dispatcher.UIThread.InvokeAsync(() => { Init(this, EventArgs.Empty);}).Wait();
         }
     }
 
@@ -95,6 +94,13 @@ public class DetailsPlot : IDetailPlot, IDisposable
 
             MatchBackProjection = _control.ResultManager.IdentificationResult.MatchBackProjection;
             Difference = BackProjection - MatchBackProjection;
+        }
+        else
+        {
+            BackProjection = null;
+            MatchBackProjection = null;
+            Difference = null;
+            Plot2 = null;
         }
 
         InitPlotsForResultPlotViewModel();
