@@ -88,7 +88,7 @@ namespace Obrinex.ApoIdent.Models
             {
                 // The entered value is pushed to the controller before its unit validity is read.
                 sample.control.SetGracePeriodValue(value!);
-                if (sample.control.SpecimenManager.GracePeriod.IsQuantityUnitValid)
+                if (!sample.control.SpecimenManager.GracePeriod.IsQuantityUnitValid)
                 {
                     return new ValidationResult("FOO");
                 }
