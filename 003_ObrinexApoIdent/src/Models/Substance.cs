@@ -47,7 +47,7 @@ public partial class Substance : ObservableObject, IIdentSubstance
     {
         // Reference analyses of a measurable substance get white instead of green. Any
         // classification not listed falls to red.
-        return Classification.ClassificationType switch
+        return Classification?.ClassificationType switch
         {
             ClassificationType.Identified => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "008000",   // weiß - grün
             ClassificationType.DifferentRestrictedSimilarity => "FFFF00",                                                         // gelb
@@ -59,7 +59,7 @@ public partial class Substance : ObservableObject, IIdentSubstance
     {
         // Background colours mirror the foreground mapping with lighter or muted shades, and
         // unknown types fall to red here as well.
-        return Classification.ClassificationType switch
+        return Classification?.ClassificationType switch
         {
             ClassificationType.Identified => AnalysisType == AnalysisType.Identification ? "FFFFFF" : "77dd77", // Hintergrund: Grün
             ClassificationType.DifferentRestrictedSimilarity => "FFD700",             // Hintergrund: Gold
