@@ -240,7 +240,7 @@ namespace Obrinex.ApoIdent
             Console.WriteLine ("Setting language with CultureInfo.CurrentCulture.");
             // This is reached only when neither LANGUAGE nor LANG is set. Any culture other than
             // German or Portuguese falls back to English.
-            switch (System.Globalization.CultureInfo.CurrentCulture.ToString ().ToLower ().Substring (0, 2))
+            switch (System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower ())
             {
                 case "de": SetLanguageEnvironment ("de"); break;
                 case "pt": SetLanguageEnvironment ("pt"); break;

@@ -63,7 +63,15 @@ namespace ApoIdent.Tests
       Assert.True(File.Exists(Path.Combine(home, "config", "Apo-Ident", "3.0.0.0", "ApoIdent.config.xml")), Text(output));
     }
 
-    (Process, StringBuilder) Start()
+    [Fact]
+    public void StartWithoutLanguageSettingsOpensTheMainWindow()
+    {
+      // Without LANGUAGE and LANG the language comes from the current culture, here the invariant one.
+      var (process, output) = Start("LANGUAGE", "LANG", "LC_ALL");
+      Assert.False(string.IsNullOrEmpty(WaitForWindow(process)), "No window: " + Text(output));
+    }
+
+    (Process, StringBuilder) Start(params string[] unset)
     {
       var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
       info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ApoIdent.dll"));
@@ -71,6 +79,8 @@ namespace ApoIdent.Tests
       info.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
       info.Environment["XDG_CACHE_HOME"] = Path.Combine(home, "cache");
       info.Environment["TMPDIR"] = home;
+      foreach (string name in unset)
+        info.Environment.Remove(name);
       var process = Process.Start(info);
       var output = new StringBuilder();
       process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
