@@ -29,7 +29,10 @@ namespace Obrinex.ApoIdent.Services
       public void AddPendingAction(string waiting_for_action, string caller, string callerFunction)
       {
          Guid guid = Guid.NewGuid();
-         actions.Add(guid.ToString(), new() { Action = waiting_for_action, Caller = caller, CallerFunction = callerFunction });
+         lock (gate)
+         {
+            actions.Add(guid.ToString(), new() { Action = waiting_for_action, Caller = caller, CallerFunction = callerFunction });
+         }
       }
 
       public bool DeletePending(PendingAction action)
