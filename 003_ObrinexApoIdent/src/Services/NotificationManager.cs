@@ -225,15 +225,21 @@ namespace Obrinex.ApoIdent.Services
                     if (splash_screen_view_model is null && splash_screen_common_view_model is null)
                     {
                         splash_screen_common_view_model = new SplashScreenCommonViewModel(app_control) { IsDialogOpen = true };
+                        AddSplashScreenViewModel();
                     }
                 }
                 else if (args.CursorState == CursorState.Default)
                 {
-                    // Default cursor only closes the busy splash. The subscription set up when it
-                    // was shown then clears the fields.
+                    // Default cursor only closes the busy splash. Its field, subscription and
+                    // current slot are then cleared.
                     if (splash_screen_common_view_model is not null)
                     {
                         splash_screen_common_view_model.IsDialogOpen = false;
+                        splash_screen_common_view_model = null;
+                        current_splash_screen_common_view_model_subscription?.Dispose();
+                        current_splash_screen_common_view_model_subscription = null;
+                        if (CurrentDialogViewModel is SplashScreenCommonViewModel)
+                            CurrentDialogViewModel = null;
                     }
                 }
             }
