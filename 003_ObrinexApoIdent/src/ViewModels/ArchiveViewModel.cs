@@ -234,12 +234,12 @@ namespace Obrinex.ApoIdent.ViewModels
       // from that thread. The flag is reset in finally so a failure cannot leave printing blocked.
       await Task.Run(() =>
       {
-        // Throws a NullReferenceException here, outside the try, when no profile is current; the
-        // finally below would then not run.
-        var expiryList = new ExpiryList(control.ProfileManager.CurrentProfile.Company, string.Empty);
+        ExpiryList expiryList = null;
 
         try
         {
+          // Throws a NullReferenceException here when no profile is current; the catch reports it.
+          expiryList = new ExpiryList(control.ProfileManager.CurrentProfile.Company, string.Empty);
           int i = 0;
 
           // The index passed to Add counts up from 0 in ReportInfos order.
@@ -260,7 +260,7 @@ namespace Obrinex.ApoIdent.ViewModels
         catch (Exception ex)
         {
           string msg = string.Format(Catalog.GetString("Cannot print report '{0}': {1}"),
-            expiryList.FileName ?? string.Empty, ex.Message);
+            expiryList?.FileName ?? string.Empty, ex.Message);
 
           ShowErrorMessage(msg, ex);
         }
