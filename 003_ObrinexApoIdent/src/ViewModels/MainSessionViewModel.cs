@@ -94,6 +94,7 @@ public partial class MainSessionViewModel : ObservableValidator
                     // This needs SetAppControl to have run first, because control is null until
                     // then.
                     control.ClearSubstanceSelection();
+                    DetachCurrentSampleViewModel();
                     SampleViewModel = null;
                     action_management.DeletePending(m.Value);
                     break;
@@ -203,6 +204,7 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void ResetUiOnLostDeviceConnection()
     {
+        DetachCurrentSampleViewModel();
         SampleViewModel = null;
         TestSubstance = null;     
         SearchPhrase = string.Empty;
@@ -1014,6 +1016,7 @@ public partial class MainSessionViewModel : ObservableValidator
                         {
                             TestSubstance = test_substance;
                             control.SelectNewSubstance(TestSubstance.PrimaryDefaultName, true);
+                            DetachCurrentSampleViewModel();
                             SampleViewModel = null;
                         }
                         is_substance_clear_activ = false;
@@ -1022,6 +1025,7 @@ public partial class MainSessionViewModel : ObservableValidator
                     {
                         TestSubstance = test_substance;
                         control.SelectNewSubstance(TestSubstance.PrimaryDefaultName, true);
+                        DetachCurrentSampleViewModel();
                         SampleViewModel = null;
                     }
                 }
@@ -1090,10 +1094,9 @@ public partial class MainSessionViewModel : ObservableValidator
     {
         if (newValue == false)
         {
-            // This blocks synchronously on an async method that can await a dialog. If the
-            // unsaved-report dialog appears while it runs on the UI thread, this Wait can deadlock
-            // the UI.
-            ValidateSelectedText(SearchPhrase).Wait();
+            // The validation can await a dialog, so it is started without blocking the UI thread,
+            // which must stay free to answer the unsaved-report dialog.
+            _ = ValidateSelectedText(SearchPhrase);
         }
     }
 
@@ -1208,8 +1211,8 @@ public partial class MainSessionViewModel : ObservableValidator
 
     private void SetSubstanceSearchEntry()
     {
-        // This is the same synchronous wait as on drop-down close. It selects the catalog's
-        // current substance name in the search box, or clears the box when no name is set.
+        // This waits synchronously for the validation. It selects the catalog's current
+        // substance name in the search box, or clears the box when no name is set.
         ValidateSelectedText(control.SubstanceManager.SubstancesCatalog.SelectedSubstanceName ?? string.Empty).Wait();
 
         if (control.SubstanceManager.IsComplete)
@@ -1261,9 +1264,10 @@ public partial class MainSessionViewModel : ObservableValidator
             {
                 latinName = IdentSubstance.NOT_AVAILABLE;
             }
-            // This writes to TestSubstance without a null check, so it relies on the substance
-            // already being set by the earlier search entry step.
-            TestSubstance.PrimaryLatinName = latinName;
+            // TestSubstance can still be null when the earlier search entry step returned early,
+            // and then no name is stored.
+            if (TestSubstance != null)
+                TestSubstance.PrimaryLatinName = latinName;
         }
     }
 
@@ -1318,7 +1322,8 @@ public partial class MainSessionViewModel : ObservableValidator
             {
                 synonyms = IdentSubstance.NOT_AVAILABLE;
             }
-            TestSubstance.Synonyms = synonyms;
+            if (TestSubstance != null)
+                TestSubstance.Synonyms = synonyms;
         }
     }
 
@@ -1429,6 +1434,7 @@ public partial class MainSessionViewModel : ObservableValidator
         control.ClearSubstanceSelection();
         TestSubstance = null;
         SearchPhrase = string.Empty;
+        DetachCurrentSampleViewModel();
         SampleViewModel = null;
 
         is_substance_clear_activ = false;
@@ -1545,6 +1551,7 @@ public partial class MainSessionViewModel : ObservableValidator
                                                                 control.ClearSubstanceSelection();
                                                                 TestSubstance = null;
                                                                 SearchPhrase = string.Empty;
+                                                                DetachCurrentSampleViewModel();
                                                                 SampleViewModel = null;
 
                                                                 is_substance_clear_activ = false;
@@ -1559,6 +1566,7 @@ public partial class MainSessionViewModel : ObservableValidator
                 control.ClearSubstanceSelection();
                 TestSubstance = null;
                 SearchPhrase = string.Empty;
+                DetachCurrentSampleViewModel();
                 SampleViewModel = null;
 
                 is_substance_clear_activ = false;
