@@ -122,12 +122,12 @@ namespace Obrinex.ApoIdent.ViewModels.MessageViewModels
             // The evaluation checkbox is offered only once some non-whitespace protocol text
             // exists in an editable dialog.
             IsCustomerEvaluationIdentifiedEnabled = !string.IsNullOrWhiteSpace(ProtocolText) && ShowOnly == false;
+            IsOkEnable = !string.IsNullOrWhiteSpace(ProtocolText) && ShowOnly == false && ProtocolCustomerEvaluation == true;
         }
         partial void OnProtocolCustomerEvaluationChanged(bool oldValue, bool newValue)
         {
             // OK needs all three: non-whitespace text, an editable dialog and a ticked evaluation.
-            // This only reruns when the evaluation changes, so clearing the text afterwards leaves
-            // OK enabled.
+            // This reruns when the evaluation or the protocol text changes.
             IsOkEnable = !string.IsNullOrWhiteSpace(ProtocolText) && ShowOnly == false && ProtocolCustomerEvaluation == true;
         }
 
