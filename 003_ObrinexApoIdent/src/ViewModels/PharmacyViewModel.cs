@@ -148,7 +148,7 @@ public partial class PharmacyViewModel : ObservableValidator
         List<ProfileSettings> source = control.ProfileManager.AllProfiles.Values.ToList();
 
         // no updateings necessary ?
-        if(source.All(profile => Profiles.Any(p => p == profile.Name)))
+        if(source.Count == Profiles.Count && source.All(profile => Profiles.Any(p => p == profile.Name)))
             return;
         Profiles = new ObservableCollection<string>(source.Select(profile => profile.Name));
     }
