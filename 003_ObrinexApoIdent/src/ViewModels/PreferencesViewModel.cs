@@ -519,8 +519,10 @@ namespace Obrinex.ApoIdent.ViewModels
         [RelayCommand]
         private void CancelAddProfile()
         {
-            // Releases the add-profile view model when the overlay is cancelled.
-            UserConfigViewModel = null!;
+            // Replaces the add-profile view model with a fresh one when the overlay is cancelled.
+            UserConfigViewModel.NeedReloadUser -= NeedUpdate;
+            UserConfigViewModel = new UserConfigViewModel(this.control, SubNotificationManager);
+            UserConfigViewModel.NeedReloadUser += NeedUpdate;
             IsProfileAddOpen = false;
         }
 
