@@ -220,13 +220,16 @@ public partial class QuantifierSampleViewModel : ObservableValidator
 			error_message = control.SpecimenManager.CBD.ErrorMessage;
 		}
 
-        // A message is built and shown on every value refresh, including the one run from the
-        // constructor, even when both error messages are empty.
-        var message = new MessageViewModel(control
-                                          ,Catalog.GetString("Information")
-                                          ,error_message
-                                          );
-        message.Show();
+        // A message is built and shown on a value refresh, including the one run from the
+        // constructor, only when one of the error messages is not empty.
+        if(!string.IsNullOrEmpty(error_message))
+        {
+            var message = new MessageViewModel(control
+                                              ,Catalog.GetString("Information")
+                                              ,error_message
+                                              );
+            message.Show();
+        }
         
         Sample.IsInit = false;
     }
