@@ -140,9 +140,8 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
                     return;
                 }
 
-                // CurrentProfile is assigned before the duplicate-name check, so a rejected name
-                // still leaves this new profile as current without adding it to AllProfiles.
-                this.control.ProfileManager.CurrentProfile = new ProfileSettings()
+                // The new profile becomes current only after it has been stored in AllProfiles.
+                ProfileSettings new_profile = new ProfileSettings()
                 {
                     Name = UserName.Trim(),
                     CustomerNumber = license_data[0],
@@ -163,9 +162,9 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
                     this.control.ProfileManager.AllProfiles.Clear();
                 }
 
-                // Names are compared ignoring case, while the dictionary key below is the
-                // untrimmed UserName and the stored Name is trimmed.
-                if (this.control.ProfileManager.AllProfiles.Values.Any(profile => profile.Name != null && profile.Name.Equals(UserName, StringComparison.OrdinalIgnoreCase)))
+                // Names are compared ignoring case; the dictionary key below and the stored Name
+                // are both trimmed.
+                if (this.control.ProfileManager.AllProfiles.Values.Any(profile => profile.Name != null && profile.Name.Equals(new_profile.Name, StringComparison.OrdinalIgnoreCase)))
                 {
                     ErrorMessage = string.Format(Catalog.GetString("A configuration profile with name \"{0}\" already exists."), UserName);
                     return;
@@ -173,7 +172,8 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
 
                 // Add throws if the exact key already exists; the outer handler reports that as a
                 // general add failure.
-                this.control.ProfileManager.AllProfiles.Add(UserName, this.control.ProfileManager.CurrentProfile);
+                this.control.ProfileManager.AllProfiles.Add(UserName.Trim(), new_profile);
+                this.control.ProfileManager.CurrentProfile = new_profile;
 
                 IsProfileAddOpen = false;
                 NeedReloadUser?.Invoke(this, new EventArgs());
@@ -195,8 +195,7 @@ namespace Obrinex.ApoIdent.ViewModels.Settings
         [RelayCommand]
         private void RemoveProfile()
         {
-            // Removal is by the current profile's Name, which is the trimmed name, so a profile
-            // added with surrounding spaces is keyed differently.
+            // Removal is by the current profile's Name, which is the trimmed name used as key.
             control.ProfileManager.AllProfiles.Remove(control.ProfileManager.CurrentProfile.Name);
 
             if (control.ProfileManager.AllProfiles.Count > 0)
