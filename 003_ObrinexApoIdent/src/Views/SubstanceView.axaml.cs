@@ -46,7 +46,8 @@ public partial class SubstanceView : UserControl
         if (e.Key == Key.Enter)
         {
             if (DataContext is MainSessionViewModel mainSessionViewModel)
-                mainSessionViewModel.HandleEnterCommand.CanExecute(null);
+                if (mainSessionViewModel.HandleEnterCommand.CanExecute(null))
+                    mainSessionViewModel.HandleEnterCommand.Execute(null);
 
             e.Handled = true;
         }
