@@ -92,9 +92,12 @@ public partial class MainViewModel : ObservableObject
         }
         catch (Exception)
         {
+            // Exit code 5 means the selected profile could not be stored.
+            Environment.Exit(5);
+            return;
         }
         
-        // Exits with 0 even when the write threw, because the exception is swallowed above.
+        // Reached only when the write succeeded.
         Environment.Exit(0);
     }
 
