@@ -112,6 +112,7 @@ public class Layout
 		// overloads wrote into png_file just before calling this method.
 		FileStream png_stream = new FileStream (png_file, FileMode.Open, FileAccess.Read);
 		PDFjet.NET.Image image = new PDFjet.NET.Image (PDF, png_stream, PDFjet.NET.ImageType.PNG);
+		png_stream.Close ();
 		
 		try {
 			// The file is deleted once the image has been created from it. A failed delete is
@@ -794,14 +795,14 @@ public class Layout
 		double line_width,
 		int line_color)
 	{
-		AddRectangle (rect, line_width, line_color, NO_COLOR);
+		AddRectangle (rect, line_width, line_color, NO_COLOR, true);
 	}
 	
 	public void AddHeaderRectangle (
 		PdfRect rect,
 		int fill_color)
 	{
-		AddRectangle (rect, NO_COLOR, NO_COLOR, fill_color);
+		AddRectangle (rect, NO_COLOR, NO_COLOR, fill_color, true);
 	}
 	
 	private void AddHeaderRectangle (
@@ -819,14 +820,14 @@ public class Layout
 		double line_width,
 		int line_color)
 	{
-		AddRectangle (rect, line_width, line_color, NO_COLOR);
+		AddRectangle (rect, line_width, line_color, NO_COLOR, true);
 	}
 	
 	public void AddFooterRectangle (
 		PdfRect rect,
 		int fill_color)
 	{
-		AddRectangle (rect, NO_COLOR, NO_COLOR, fill_color);
+		AddRectangle (rect, NO_COLOR, NO_COLOR, fill_color, true);
 	}
 	
 	private void AddFooterRectangle (
@@ -1356,6 +1357,9 @@ public class Layout
 				
 				YPosition = content_line.Draw (0, YPosition, PdfColors.Black);
 			} catch (PdfLayoutException) {
+				// A row that does not fit even at the top of a fresh continuation page never will.
+				if (page_break && i == index)
+					throw;
 				temp_index = i;
 				break;
 			}
@@ -1378,14 +1382,9 @@ public class Layout
 	/// <param name="table_column_wrap">Array with wrap types.</param>
 	double[] CreateColumnWidths (ColumnWidthWrap[] table_column_wrap)
 	{
-		// Columns marked None get no slot in the result. The loop below still indexes the wrap
-		// array by the same position, so the result is only aligned to the wraps when no None
-		// comes before a sized column.
-		var no_zero_elements = from x in table_column_wrap
-			where x != ColumnWidthWrap.None
-			select x;
-		
-		double[] temp_column_widths = new double[no_zero_elements.Count ()];
+		// Columns marked None keep their slot in the result with a width of 0, so the result
+		// stays aligned to the wraps by position.
+		double[] temp_column_widths = new double[table_column_wrap.Length];
 		
 		// Count how many normals are there
 		int count_normal = table_column_wrap.Count (x => x == ColumnWidthWrap.Normal);
@@ -2215,14 +2214,14 @@ public class Layout
 		double y_feed_y = Math.Cos ((invert_angle / 180.0) * Math.PI) * FontSize;
 		
 		// just for evaluation, which edges the text the most
-		double x_right = Math.Cos ((angle / 180.0) * Math.PI) * text_width + XPosition + LeftMargin;
-		double y_right = Math.Sin ((-angle / 180.0) * Math.PI) * text_width + YPosition + UpperMargin;
+		double x_right = Math.Cos ((angle / 180.0) * Math.PI) * text_width + XPosition;
+		double y_right = Math.Sin ((-angle / 180.0) * Math.PI) * text_width + YPosition;
 		
 		double x_left_under = x_right - x_feed_y;
 		double y_left_under = y_right - y_feed_y;
 		
-		double x_left_up = XPosition + RightMargin - x_feed_y;
-		double y_left_up = YPosition + UpperMargin - y_feed_y;
+		double x_left_up = XPosition - x_feed_y;
+		double y_left_up = YPosition - y_feed_y;
 		
 		// calculation done :)
 		
