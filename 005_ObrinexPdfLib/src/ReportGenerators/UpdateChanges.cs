@@ -200,7 +200,7 @@ namespace Obrinex.PdfLib.ReportGenerators
         string current_state = Issues.First().State;
         IEnumerable<string[]> current_state_issues = Issues
           .Where(x => x.State == current_state)
-          .Select(x => x.GetArray().Where<string>(y => y != current_state).ToArray());
+          .Select(x => x.GetArray().Where<string>((y, idx) => idx != 6).ToArray());
         // The query is lazy but still holds the old list, because Issues is reassigned to a new
         // list rather than changed.
         SortedIssues.Add(current_state, current_state_issues);
