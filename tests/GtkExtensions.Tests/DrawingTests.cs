@@ -62,6 +62,22 @@ namespace GtkExtensions.Tests
 			Assert.True(dark > 30, $"{dark} dark text pixels");
 		}
 
+		[Fact]
+		public void TextWithAmpersandAndAngleBracketsIsDrawn()
+		{
+			// label fields hold names such as "Smith & Sons"; the text is laid out as Pango markup
+			var root = new GraphicsGroup();
+			root.Children.Add(new GraphicsText { Text = "A & <B>", Position = new GraphicsPoint(10, 20), Font = new GraphicsFont { FontSize = 20 } });
+			using var surface = Render(root);
+
+			int dark = 0;
+			for (int x = 10; x < 120; x++)
+				for (int y = 20; y < 50; y++)
+					if (Pixel(surface, x, y).r < 100)
+						dark++;
+			Assert.True(dark > 30, $"{dark} dark text pixels");
+		}
+
 		[Theory]
 		[InlineData(true, 50)]   // translate, then scale: the offset is not scaled
 		[InlineData(false, 100)] // scale, then translate: the offset is scaled

@@ -212,16 +212,17 @@ namespace Obrinex.GtkExtensions.Compiler
 
       // Truncation runs after the font is set because MeasureText needs the final font.
       this.CutText(text);
-      string s = text.Text;
+      string s = System.Security.SecurityElement.Escape(text.Text);
       if (text.UnderLine)
       {
-        // The text is parsed as markup, so '<' or '&' in the text can break parsing, whether it is
-        // underlined or not.
+        // The text is parsed as markup, so it is escaped first, whether it is underlined or not.
         s = "<u>" + s + "</u>";
       }
 
       this.PangoLayout.SetMarkup(s);
+      Cairo.Matrix matrix = this.Context.Matrix;
       this.SetFill(text.Brush);
+      this.Context.Matrix = matrix;
       // Position is the top-left corner of the layout, not the baseline.
       this.Context.MoveTo(text.Position.X, text.Position.Y);
       Pango.CairoHelper.ShowLayout(this.Context, this.PangoLayout);
@@ -259,8 +260,8 @@ namespace Obrinex.GtkExtensions.Compiler
             _ => pango_layout.FontDescription.Weight
           };
 
-          // SetText is plain text while DrawText uses markup, so sizes can differ for text
-          // containing markup.
+          // SetText takes plain text; DrawText escapes the text before parsing it as markup, so
+          // both measure the same text.
           pango_layout.SetText(text.Text);
           pango_layout.GetSize(out int width, out int height);
 
