@@ -607,17 +607,35 @@ namespace Obrinex.GtkExtensions.Compiler
         */
         public override GraphicsRectangle GetBoundingBox()
         {
-            // Only the two end points of the arc are used, so any bulge between them falls outside
-            // the box. For example, radius 10 about (0, 0) from 0° to 180° gives x=-10, y=0,
-            // width=20, height≈0, which misses the top of the arc.
+            // The two end points of the arc and every multiple of 90° passed on the way from start
+            // to end (counter clockwise) are used. For example, radius 10 about (0, 0) from 0° to
+            // 180° gives x=-10, y=0, width=20, height=10.
+            double start = StartArcInDegree;
+            double end = EndArcInDegree;
+            if (end < start)
+            {
+                end += Math.Ceiling((start - end) / 360) * 360;
+            }
             double startX = Radius * Math.Cos(((double)StartArcInDegree / 180) * Math.PI) + Position.X;
             double startY = Radius * Math.Sin(((double)StartArcInDegree / 180) * Math.PI) + Position.Y;
             double endX   = Radius * Math.Cos(((double)EndArcInDegree / 180) * Math.PI) + Position.X;
             double endY   = Radius * Math.Sin(((double)EndArcInDegree / 180) * Math.PI) + Position.Y;
             double minX   = startX < endX ? startX : endX;
             double minY   = startY < endY ? startY : endY;
-            double width  = startX < endX ? (endX - startX) : (startX - endX);
-            double height = startY < endY ? (endY - startY) : (startY - endY);
+            double maxX   = startX < endX ? endX : startX;
+            double maxY   = startY < endY ? endY : startY;
+            double firstQuarter = Math.Ceiling(start / 90);
+            for (double k = firstQuarter; k * 90 <= end && k < firstQuarter + 4; k++)
+            {
+                double px = Radius * Math.Cos(k / 2 * Math.PI) + Position.X;
+                double py = Radius * Math.Sin(k / 2 * Math.PI) + Position.Y;
+                minX = Math.Min(minX, px);
+                maxX = Math.Max(maxX, px);
+                minY = Math.Min(minY, py);
+                maxY = Math.Max(maxY, py);
+            }
+            double width  = maxX - minX;
+            double height = maxY - minY;
 
             return new GraphicsRectangle(minX, minY, width, height);
         }
