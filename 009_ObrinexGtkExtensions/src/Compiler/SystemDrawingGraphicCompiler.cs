@@ -173,7 +173,7 @@ namespace Obrinex.GtkExtensions.Compiler
 				double ratio = size / raduis;
 
 				double center_x = br.BoundingBox.X +
-								  br.BoundingBox.Width / 2.065;
+								  br.BoundingBox.Width / 2;
 				double center_y = br.BoundingBox.Y +
 								  br.BoundingBox.Height / 2;
 
