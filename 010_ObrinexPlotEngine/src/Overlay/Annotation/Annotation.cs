@@ -132,6 +132,7 @@ namespace Obrinex.PlotEngine.Overlay.Annotation
       this.Text = a.Text;
       this.FontFamily = a.FontFamily;
       this.FontSize = a.FontSize;
+      this.FontStyle = a.FontStyle;
       this.ColorArgb = a.ColorArgb;
       this.LineWidth = a.LineWidth;
       this.LineStyle = a.LineStyle;
