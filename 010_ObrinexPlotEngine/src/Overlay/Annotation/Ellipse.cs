@@ -42,6 +42,7 @@ namespace Obrinex.PlotEngine.Overlay.Annotation
       double height = Math.Abs (ye - ys);
       double x = (xs + xe) / 2.0;
       double y = (ys + ye) / 2.0;
+      if (width == 0 || height == 0) { ctx.Restore(); return; }
 
       ctx.Save();
       ctx.Translate (x, y);
