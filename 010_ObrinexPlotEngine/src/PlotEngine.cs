@@ -2044,8 +2044,9 @@ namespace Obrinex.PlotEngine
 						ctx.LineTo(p1);
 						ctx.Stroke();
 
-						// The clip is not reset between markers, inside the Save/Restore pair, so
-						// each label is also clipped by the previous markers' areas.
+						// Each label is clipped to its own area; the inner Save/Restore pair resets
+						// the clip between markers.
+						ctx.Save();
 						ctx.Rectangle(marker.X + 5, marker.Y - 35, 200, 35);
 						ctx.Clip();
 
@@ -2061,6 +2062,7 @@ namespace Obrinex.PlotEngine
 						};
 
 						ctx.DrawTextLayout(tl, new Xwt.Point(marker.X + 5, marker.Y));
+						ctx.Restore();
 					}
 
 					ctx.Restore();
