@@ -143,6 +143,7 @@ namespace Obrinex.PlotEngine
             {
               ctx.Save();
               ctx.SetColor (background_color.ToXwtColor());
+              ctx.Rectangle (bounds);
               ctx.Fill();
               ctx.Restore();
             }
