@@ -26,6 +26,8 @@ namespace Obrinex.ApoIdentCore
     {
       try
       {
+        if (selection_accepted)
+        {
         var current_exchange_data = ProfileManager.CurrentProfile.ExchangeData;
 		    var current_profile = ProfileManager.CurrentProfile;
 		    var selected_exchange_data = current_exchange_data.Where(x => x.Value == data_exchange_selection);
@@ -37,6 +39,7 @@ namespace Obrinex.ApoIdentCore
 		    }
 		    
 		    current_profile.ExchangeData.CurrentDataSetKey = selected_exchange_data.First().Key;
+        }
         
         if (selection_accepted)
         {
