@@ -50,6 +50,8 @@ public class CombinedFinder : ICombinedFinder
 
     public bool InitDevice(IdleTaskHandler? task = null)
     {
+        Task = task!;
+
         // Clears any earlier device and finders so a failed attempt never leaves a
         // half-initialized state behind.
         Reset();
