@@ -39,7 +39,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 				{
 					if (lineheight < firstColumnheight)
 					{
-						Layout.Feed(firstColumnheight - firstColumnheight);
+						Layout.Feed(firstColumnheight - lineheight);
 					}
 
 					Layout.Feed(Args.ReferenceParagraphFeed * 1.5);
@@ -79,12 +79,11 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol
 						{
 							maxHeight = height;
 						}
-
-						lineheight += height;
 					}
 				}
 
 				Layout.Feed(maxHeight + Args.ReferenceLineDistance);
+				lineheight += maxHeight + Args.ReferenceLineDistance;
 			}
 
 			return true;
