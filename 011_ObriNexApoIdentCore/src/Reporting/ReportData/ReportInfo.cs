@@ -1154,7 +1154,7 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
                             switch (pi.Name)
                             {
                                 case "CustomerResult":  containsCustomerResult = true; break;
-                                case "Country":         containsCountry        = true; break;
+                                case "ReportCountry":   containsCountry        = true; break;
                                 case "IsMeasurable":    containsIsMeasurable   = true; break;
                             }
                         }
