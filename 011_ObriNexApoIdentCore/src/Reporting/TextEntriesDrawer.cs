@@ -117,7 +117,7 @@ namespace Obrinex.ApoIdentCore.Reporting
                         // of measured ones.
                         case PrintableEntryType.Spacer:
                             ColumnWidths[col] = SpacerWidth;
-                            return;
+                            break;
                         case PrintableEntryType.LeftSideText:
                             ColumnWidths[col] = LeftSideWidth;
                             return;
