@@ -52,14 +52,14 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
 
       Finder.DeviceList.DeviceAdded += OnDeviceAdded;
       Finder.DeviceList.DeviceRemoved += OnDeviceRemoved;
-      Finder.DeviceRemoved += DeviceRemoved;
+      Finder.DeviceRemoved += OnDeviceRemoved;
     }
 
     public void RemoveDeviceListEvents()
     {
       Finder.DeviceList.DeviceAdded -= OnDeviceAdded;
       Finder.DeviceList.DeviceRemoved -= OnDeviceRemoved;
-      Finder.DeviceRemoved -= DeviceRemoved;
+      Finder.DeviceRemoved -= OnDeviceRemoved;
     }
 
     private void OnDeviceAdded(DeviceList list, string serial)
@@ -192,22 +192,22 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
       get { return this.processed_spectrum; }
 
       // Every assignment, including SetTestSpectrum, passes through this check; the field is
-      // already set when the exception is thrown, so a rejected spectrum stays stored.
+      // set only after the check passes, so a rejected spectrum is not stored.
       private set
       {
-        this.processed_spectrum = value;
-
-        if (processed_spectrum != null)
+        if (value != null)
         {
           // A spectrum counts as empty only when both limits fail together: absolute peak
           // absorbance below 0.02 and absolute mean below 0.01. A peak of 0.015 with a mean of
           // 0.03 is still accepted.
-          if (System.Math.Abs(processed_spectrum.Absorbance.YMax()) < 0.02 &&
-              System.Math.Abs(processed_spectrum.Absorbance.YMean()) < 0.01)
+          if (System.Math.Abs(value.Absorbance.YMax()) < 0.02 &&
+              System.Math.Abs(value.Absorbance.YMean()) < 0.01)
           {
             throw new Exception(Catalog.GetString("Invalid sample spectrum."));
           }
         }
+
+        this.processed_spectrum = value;
       }
     }
 
@@ -332,21 +332,25 @@ namespace Obrinex.ApoIdentCore.SectionManager.Measurement
         return;
 
       // The finder's averaging count applies only to this acquisition; the device's previous value
-      // is written back afterwards. If acquiring or processing throws, the old value is not
-      // restored.
+      // is written back afterwards, also when acquiring or processing throws.
       var old_average = Finder.Device.CurrentConfig.Average;
       Finder.Device.CurrentConfig.Average = Finder.GetAverage();
       Finder.Device.WriteConfig();
 
-      Finder.Current.Acquire(fluid);
-      // The raw sample spectrum is stored before processing, so it is kept even when
-      // ProcessedSpectrum rejects the result.
-      Finder.Current.SaveReferenceSpectrum(Finder.Current.CurrentSampleSpectrum, fluid ? Spectroscopy.SpectrumType.Fluid : Spectroscopy.SpectrumType.Normal);
+      try
+      {
+        Finder.Current.Acquire(fluid);
+        // The raw sample spectrum is stored before processing, so it is kept even when
+        // ProcessedSpectrum rejects the result.
+        Finder.Current.SaveReferenceSpectrum(Finder.Current.CurrentSampleSpectrum, fluid ? Spectroscopy.SpectrumType.Fluid : Spectroscopy.SpectrumType.Normal);
 
-      ProcessedSpectrum = Finder.Current.Process(fluid, false);
-
-      Finder.Device.CurrentConfig.Average = old_average;
-      Finder.Device.WriteConfig();
+        ProcessedSpectrum = Finder.Current.Process(fluid, false);
+      }
+      finally
+      {
+        Finder.Device.CurrentConfig.Average = old_average;
+        Finder.Device.WriteConfig();
+      }
     }
 
     public void AcquireTransflectance()
