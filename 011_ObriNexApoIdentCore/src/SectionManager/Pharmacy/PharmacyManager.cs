@@ -59,8 +59,8 @@ namespace Obrinex.ApoIdentCore.SectionManager.Pharmacy
         }
 
         /// <summary>
-        /// The flag is cleared before the create attempt, so a failed creation only logs to the
-        /// console and still leaves the archive marked present.
+        /// The flag is cleared before the create attempt; a failed creation logs to the console
+        /// and marks the archive missing again.
         /// </summary>
         public void CreateArchive(ProfileSettings profile)
         {
@@ -76,6 +76,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Pharmacy
             }
             catch (Exception exception)
             {
+                profile.ArchiveMissing = true;
                 Console.WriteLine("Cannot create archive '{0}': {1}",
                                   ProfileManager.CurrentProfile.ArchiveDirPath, exception);
             }
