@@ -12,11 +12,11 @@ namespace Obrinex.ApoIdentCore.SectionManager.Specimen.Fields
         private readonly ProfileManager profile_manager;
 
         /// <summary>
-        /// Unanchored patterns: IsMatch succeeds when any substring matches. "1234567-89-0" matches
-        /// the CAS pattern, and any input containing one digit matches the PZN pattern.
+        /// Anchored patterns: IsMatch succeeds only when the whole entry matches. "1234567-89-0" matches
+        /// the CAS pattern, and one to eight digits match the PZN pattern.
         /// </summary>
-        private readonly Regex pattern_cas_number = new Regex(@"\d{2,7}-\d{2}-\d", RegexOptions.Compiled);
-        private readonly Regex pattern_pzn = new Regex(@"\d{1,8}", RegexOptions.Compiled);
+        private readonly Regex pattern_cas_number = new Regex(@"^\d{2,7}-\d{2}-\d\z", RegexOptions.Compiled);
+        private readonly Regex pattern_pzn = new Regex(@"^\d{1,8}\z", RegexOptions.Compiled);
 
         public CasNumberField(ProfileManager profile_manager)
         {
