@@ -321,12 +321,12 @@ namespace Obrinex.ApoIdentCore.SectionManager.Specimen.Generic
                 return DateTime.MinValue;
             }
 
-            // Unparseable entries are skipped. If none parse, Min over an empty sequence throws
-            // InvalidOperationException.
+            // Unparseable entries are skipped. If none parse, DateTime.MinValue is returned.
             return AllFields.Where(f => ids.Contains(f.Id))
                 .Select(f => f.GetEntryValueAsString())
                 .Where(d => DateTime.TryParse(d, out _))
                 .Select(d => DateTime.Parse(d))
+                .DefaultIfEmpty(DateTime.MinValue)
                 .Min();
         }
 
