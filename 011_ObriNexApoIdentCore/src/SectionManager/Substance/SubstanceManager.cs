@@ -131,9 +131,9 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         }
 
         /// <summary>
-        /// Maps each model class name to the matching substance's primary name; Dictionary.Add
-        /// throws if a model class name is added twice, for example when two catalog names clean to
-        /// the same value.
+        /// Maps each model class name to the matching substance's primary name; if a model class
+        /// name matches twice, for example when two catalog names clean to the same value, the last
+        /// match is kept.
         /// </summary>
         public Dictionary<string, string> CheckUniqueSubstanceName(string cleaned_substance_name)
         {
@@ -149,7 +149,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
                         var substance = model_class.GetSubstanceBySubstanceName(name);
                         if (substance != null)
                         {
-                            found_list.Add(model_class.Name, substance.PrimaryDefaultName);
+                            found_list[model_class.Name] = substance.PrimaryDefaultName;
                         }
                     }
                 }
@@ -226,8 +226,8 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
         }
 
         /// <summary>
-        /// Returns true when the available module's identification settings list at least one
-        /// validated classifier.
+        /// Returns true when an available module's settings list at least one validated
+        /// classifier.
         /// </summary>
         public bool HasValidationData
         {
@@ -244,7 +244,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
                 if (GlobalStates.IsQuantifierModuleAvailable)
                 {
-                    var settings = GetRemoteSettings(AnalysisType.Identification);
+                    var settings = GetRemoteSettings(AnalysisType.Quantification);
                     if (settings.ValidatedClassifiers.Count > 0)
                     {
                         return true;
@@ -270,7 +270,7 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance
 
                 if (GlobalStates.IsQuantifierModuleAvailable)
                 {
-                    var settings = GetRemoteSettings(AnalysisType.Identification);
+                    var settings = GetRemoteSettings(AnalysisType.Quantification);
                     if (settings.AdditionalTestedClassifiers.Count > 0)
                     {
                         return true;
