@@ -588,13 +588,19 @@ namespace Obrinex.Pdf.SubstanceOverview
                   , width: NamesEntryColumnWidth
                   , height: row_height);
                 // The first cell's rectangle is the page-full test: if it does not fit, this
-                // substance is returned and drawn on the next page.
+                // substance is returned and drawn on the next page; a substance too tall for a
+                // whole page throws.
                 if (!Document.AddRectangle(
                     rect: rect
                   , line_width: LineWidth
                   , line_color: TableLineColor
                   , fill_color: color))
                 {
+                    if (j == start_index)
+                    {
+                        // A row that does not fit even on a fresh page never will.
+                        throw new PdfLayoutException(Catalog.GetString("Table exceeds page size."));
+                    }
                     return j;
                 }
 
