@@ -106,7 +106,7 @@ public class Layout
 
 	/// <param name="rect">The bounding box of the bitmap that will be added</param>
 	/// <param name="scale_type">Choose to adjust the size according the height or width</param>
-	bool AddBitmap (PdfRect rect, PdfBitmapScales scale_type, double reference_length, bool ignore_coordiantes)
+	bool AddBitmap (PdfRect rect, PdfBitmapScales scale_type, double reference_length, bool ignore_coordinates)
 	{
 		// The image reads from this stream, which is opened on the temp PNG that the public
 		// overloads wrote into png_file just before calling this method.
@@ -145,7 +145,7 @@ public class Layout
 		
 		// Header and footer images pass true here because they sit outside the inner area, for
 		// example at Y = -20.
-		if (!ignore_coordiantes) {
+		if (!ignore_coordinates) {
 			if (!CheckCoordinates (rect.X, rect.Y))
 				return false;
 			
@@ -2081,12 +2081,12 @@ public class Layout
 	/// <param name="text">The text of the paragraph.</param>
 	/// <param name="alignment">The alignment of the paragraph.</param>
 	/// <param name="paragraph_width">The width of the paragraph.</param>
-	/// <param name="ignore_coordiantes">This is used inside the API. It is not possible to draw text outside boundaries. Therefore defined boundaries.</param>
+	/// <param name="ignore_coordinates">This is used inside the API. It is not possible to draw text outside boundaries. Therefore defined boundaries.</param>
 	bool AddParagraph (
 			string text,
 			double paragraph_width,
 			PdfTextAlignments alignment,
-			bool ignore_coordiantes)
+			bool ignore_coordinates)
 	{
 		// A width narrower than one "W" is refused before layout. This keeps per-character
 		// splitting from producing many near-empty lines.
@@ -2107,7 +2107,7 @@ public class Layout
 		// paragraph is then refused.
 		ParagraphBoundingBox = new PdfRect (XPosition, YPosition, paragraph_width, paragraph_height);
 		
-		if (!ignore_coordiantes) {
+		if (!ignore_coordinates) {
 			if (!CheckCoordinates (XPosition, YPosition))
 				return false;
 			

@@ -59,9 +59,9 @@ namespace Obrinex.ApoIdentCore
     /// This method is a kind of proxy to avoid that the GTK2 mainloop is executed by several threads.
     /// Important: Do not call directly the measure method from within the gui. First call ...
     /// </summary>
-    public void StartMeasuringCycleByGuiButton(bool before_measuring_started_neede)
+    public void StartMeasuringCycleByGuiButton(bool before_measuring_started_needed)
     {
-      MeasurementManager.Finder.FinderButton.StartMeasuringFromExtern(before_measuring_started_neede);
+      MeasurementManager.Finder.FinderButton.StartMeasuringFromExtern(before_measuring_started_needed);
     }
 
     /// <summary>

@@ -96,10 +96,10 @@ namespace Obrinex.ApoIdentCore
 					    GlobalStates.Busy		= false;
 
               // ... update gui
-              var resuult_update_arg         = UpdateArgs.GetResetArg();
-              resuult_update_arg.CursorState = CursorState.Default;
+              var result_update_arg         = UpdateArgs.GetResetArg();
+              result_update_arg.CursorState = CursorState.Default;
 
-              UpdateGuiNeeded?.Invoke(resuult_update_arg);
+              UpdateGuiNeeded?.Invoke(result_update_arg);
 
               PharmacyManager.CheckArchive();
 
@@ -158,10 +158,10 @@ namespace Obrinex.ApoIdentCore
 					  GlobalStates.Busy		= false;
 
             // ... update gui
-            var resuult_update_arg         = UpdateArgs.GetResetArg();
-            resuult_update_arg.CursorState = CursorState.Default;
+            var result_update_arg         = UpdateArgs.GetResetArg();
+            result_update_arg.CursorState = CursorState.Default;
 
-            UpdateGuiNeeded?.Invoke(resuult_update_arg);
+            UpdateGuiNeeded?.Invoke(result_update_arg);
 
             PharmacyManager.CheckArchive();
 

@@ -166,7 +166,7 @@ namespace Obrinex.ApoIdent.Services
                         // checkbox result is written back through the callback.
                         if (!args.DialogArgs.DontShowAgain)
                         {
-                            var vewmodel = new DontShowAgainInfoViewModel(
+                            var view_model = new DontShowAgainInfoViewModel(
                                 args.DialogArgs.Title,
                                 args.DialogArgs.Message,
                                 args.DialogArgs.DontShowAgainMesssage,
@@ -176,7 +176,7 @@ namespace Obrinex.ApoIdent.Services
                                     app_control.ProfileManager.CurrentProfile.DontShowNotMeasurableDialogAgain = dontShowAgain;
                                 });
 
-                            AddDialogViewModel(vewmodel,"" );
+                            AddDialogViewModel(view_model,"" );
                         }
                         break;
                     default:
