@@ -382,8 +382,8 @@ namespace Obrinex.ApoIdentCore.Reporting.LabelPrint
         {
             if (info.LabelPrintForm == null)
             {
-                // When the form is only read from file, this returns before AllFields is built, so
-                // no field is filled and AllFields stays null.
+                // A form read from file (an archived report's label) was filled when the report
+                // was made, so it is printed as stored and AllFields stays null.
                 this.Form = DataSerializer.Read<PrintForm>(info.LabelPrintFileFullName);
                 return;
             }

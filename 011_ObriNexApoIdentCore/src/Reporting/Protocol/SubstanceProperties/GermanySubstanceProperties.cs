@@ -110,7 +110,7 @@ namespace Obrinex.ApoIdentCore.Reporting.Protocol.SubstanceProperties
                     }
                 }
 
-                // Red is always the last circle, so x is not advanced after it.
+                // Orange is always the last circle, so x is not advanced after it.
                 if (Info.BAKMarking.HasFlag(BAKMarkingState.IRREGULARITY))
                 {
                     circle_pos = new PdfPoint(circle_x, circle_offset_y);
