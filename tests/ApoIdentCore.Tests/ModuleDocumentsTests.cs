@@ -128,6 +128,23 @@ namespace ApoIdentCore.Tests
     }
 
     [Fact]
+    public void CancellingTheChoiceBetweenExchangeRequestsKeepsTheCurrentOne()
+    {
+      var control = Connect(Path.Combine(REFERENCES, "SUB_002.csv"));
+      var profile = control.ProfileManager.CurrentProfile;
+      profile.ExchangeData = DataExchange.Create(ProtocolType.Lennartz);
+      profile.ExchangeData.WorkingDirPath = Directory.CreateDirectory(Path.Combine(dir, "exchange")).FullName;
+      File.WriteAllText(Path.Combine(dir, "exchange", "4711-Out.txt"), "4711;Paracetamol;SUB_002;Fagron;B-1;Verfall;31.12.2027;1234567;Meier\n");
+      File.WriteAllText(Path.Combine(dir, "exchange", "4712-Out.txt"), "4712;Lactose monohydrate;SUB_001;Fagron;B-2;Verfall;31.12.2027;7654321;Meier\n");
+
+      control.ImportExchangeData();
+      var keys = profile.ExchangeData.Select(x => x.Key).ToList();
+      profile.ExchangeData.CurrentDataSetKey = keys[0];
+      control.CloseDataExchangeSelectionView(false, profile.ExchangeData[keys[1]]);
+      Assert.Equal(keys[0], profile.ExchangeData.CurrentDataSetKey);
+    }
+
+    [Fact]
     public void DataBackupHoldsTheConfigurationTheLogAndTheServersLogs()
     {
       var control = Connect(Path.Combine(REFERENCES, "SUB_001.csv"));
