@@ -52,6 +52,25 @@ namespace ApoIdentCore.Tests
     }
 
     [Fact]
+    public void ReportWhoseArchiveEntryCannotBeWrittenIsNotSaved()
+    {
+      var control = ConnectWithArchive(Path.Combine(REFERENCES, "SUB_001.csv"));
+      Assert.True(Measure(control, "Lactose monohydrate").TruePositive);
+      FillIn(control, Batch(), null, null);
+      // A file stands where the archive's folder of report entries goes.
+      string entries = control.ProfileManager.CurrentProfile.ArchiveQueryDirPath;
+      if (Directory.Exists(entries))
+        Directory.Delete(entries, true);
+      Directory.CreateDirectory(Path.GetDirectoryName(entries));
+      File.WriteAllText(entries, "");
+
+      control.SaveProtocol();
+      Assert.False(control.ProtocolManager.SaveSuccess);
+      Assert.False(control.ProtocolManager.IsProtocolSaved);
+      Assert.Equal("Cannot save test report", control.ProtocolManager.ErrorTitle);
+    }
+
+    [Fact]
     public void StartAfterAChangedSavedReportGoesOnWithDoNotSaveAndStopsWithCancel()
     {
       var control = ConnectWithArchive(Path.Combine(REFERENCES, "SUB_001.csv"));

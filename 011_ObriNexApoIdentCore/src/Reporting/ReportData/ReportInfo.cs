@@ -959,9 +959,10 @@ namespace Obrinex.ApoIdentCore.Reporting.ReportData
             }
             catch (Exception ex)
             {
-                // Write never throws. Any failure, including in the label print file, is only
-                // logged to the console, so callers cannot tell whether the files were saved.
+                // Any failure, including in the label print file, is logged and passed on, so
+                // callers know that the files were not saved.
                 Console.WriteLine("Error while writing QueryMetadata; {0}", ex);
+                throw;
             }
         }
 
