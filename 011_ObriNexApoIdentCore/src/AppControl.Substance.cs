@@ -35,8 +35,8 @@ namespace Obrinex.ApoIdentCore
     {   
       Console.WriteLine($"Start: {nameof(AppControl)}.{nameof (InitSubstanceManagement)}");
 
-      // Created only once. A failure is only logged and leaves SubstanceManager null, and later
-      // accesses then throw.
+      // Created only once. A failure is logged and passed on, so no AppControl is built without
+      // a SubstanceManager.
       if (SubstanceManager == null)
       {
         Console.WriteLine("Start: Init Remotemanager");
@@ -79,6 +79,7 @@ namespace Obrinex.ApoIdentCore
 		    catch (Exception ex)
 		    {
 			    Console.WriteLine(ex.Message);
+			    throw;
 		    }
       }
 

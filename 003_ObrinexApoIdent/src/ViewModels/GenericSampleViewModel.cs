@@ -161,7 +161,7 @@ namespace Obrinex.ApoIdent.ViewModels
             int maxRow = section.Fields.Count == 0 ? 0 : section.Fields.Max(f => f.Descriptor.Row);
 
             // Fields without row grouping carry Row=0; collapse them into
-            // one visual row so they are not filtered out.
+            // the first visual row so they are not filtered out.
             if (maxRow < 1 && section.Fields.Count > 0)
             {
                maxRow = 1;
@@ -170,7 +170,7 @@ namespace Obrinex.ApoIdent.ViewModels
             var rows = new List<ViewModels.GenericQuantifier.SampleRowViewModel>(capacity: maxRow);
             for (int rowIdx = 1; rowIdx <= maxRow; rowIdx++)
             {
-               List<IGenericField> fieldsInRow = section.Fields.Where(f => f.Descriptor.Row == rowIdx).ToList();
+               List<IGenericField> fieldsInRow = section.Fields.Where(f => (f.Descriptor.Row == 0 ? 1 : f.Descriptor.Row) == rowIdx).ToList();
                ViewModels.GenericQuantifier.SampleSlotViewModel[] slots = this.PlaceSlotsInRow(fieldsInRow, ref tabOrder);
 
                bool showHeaderInRow = titleInHeader && rowIdx == 1 && !string.IsNullOrEmpty(title);

@@ -454,11 +454,11 @@ namespace Obrinex.ApoIdentCore.Reporting
             }
             catch (Exception e)
             {
-                // A failure while building the grid is written to the console and the X/O
-                // occupancy map is forced on. The constructor does not rethrow.
+                // A failure while building the grid is written to the console and passed on, so
+                // no drawer with an incomplete grid is handed to the caller.
                 Console.WriteLine(e);
 
-                is_debug = true;
+                throw;
             }
 
             if (is_debug)
