@@ -200,7 +200,7 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
 
     /// <summary>
     /// Init must run before anything that uses control or NotificationManager. If Init fails,
-    /// control stays null and the calls after it will throw.
+    /// the start ends with its error message.
     /// </summary>
     public MainWindowViewModel(ActionManagement action_management)
     {
@@ -311,9 +311,8 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
             Console.WriteLine("Cannot start control windows");
 
             var msg = string.Format(Obrinex.Unix.Catalog.GetString("Cannot start control window: {0}"), ex.Message);
+            // NotificationManager is not made yet, so the message ends the start.
             ShowErrorMessage(msg, ex);
-            // Returns early, so NotificationManager, PharmacyViewModel and the session's control
-            // link stay unset after a failed start.
             return;
         }
 
@@ -388,6 +387,13 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
     {
         Console.WriteLine(message);
         Console.WriteLine(ex.ToString());
+
+        // Before Init has made the NotificationManager there is no window for the message: the
+        // start ends with it, and the fatal error message shows it.
+        if (NotificationManager is null)
+        {
+            throw new InvalidOperationException(message, ex);
+        }
 
         NotificationManager.AddMessage(new UpdateArgs()
         {
@@ -940,19 +946,19 @@ public partial class MainWindowViewModel : ObservableRecipient, IDialogProvider
         ValidationMenuItems.Clear();
 
         var trl_loaded = control.SubstanceManager.IsUpdatingDocuments;
-        // Keyed by classifier name. Add throws if the ident and quantifier lists share a name, and
-        // that exception reaches the caller.
+        // Keyed by classifier name. A name that the ident and quantifier lists share keeps the
+        // ident module's entry.
         var classifierTuples = new Dictionary<string, AnalysisType>();
 
         if (control.GlobalStates.IsIdentModuleAvailable)
         {
             foreach (var toAdd in control.IdentModuleSettings.ValidatedClassifiers)
-                classifierTuples.Add(toAdd, AnalysisType.Identification);
+                classifierTuples.TryAdd(toAdd, AnalysisType.Identification);
         }
         if (control.GlobalStates.IsQuantifierModuleAvailable)
         {
             foreach (var toAdd in control.QuantifierModuleSettings.ValidatedClassifiers)
-                classifierTuples.Add(toAdd, AnalysisType.Quantification);
+                classifierTuples.TryAdd(toAdd, AnalysisType.Quantification);
         }
         // Sorted by name so the menu order is stable; the later lookups rely on keys that come
         // only from this dictionary.
