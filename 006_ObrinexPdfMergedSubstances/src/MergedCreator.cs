@@ -262,6 +262,13 @@ namespace Obrinex.Pdf.MergedSubstances
             double rowHeight = nameWidth > latinWidth ? nameWidth : latinWidth;
             rowHeight += 5; // space at top and bottom
 
+            // A row that does not fit below the rows before it starts the next page.
+            if (yPos + rowHeight > Document.InnerPageHeight)
+            {
+               AddNextPage(10);
+               yPos = 0;
+            }
+
             rect = new PdfRect(0, yPos, NamesEntryColumnWidth, rowHeight);
             Document.AddRectangle(rect, LineWidth, TableLineColor, fillColor);
             Document.XPosition = CellSpace;
@@ -280,10 +287,36 @@ namespace Obrinex.Pdf.MergedSubstances
 
          yPos += 30;
          Document.SetFont(PdfFontTypes.HELVETICA, 12, PdfColors.Black);
+         // The closing text goes onto the next page where it does not fit below the table.
+         if (yPos + Document.MeasureParagraph(Table.Text2, Document.InnerPageWidth).Height > Document.InnerPageHeight)
+         {
+            AddNextPage(12);
+            yPos = 0;
+         }
          Document.YPosition = yPos;
          Document.XPosition = 0;
          Document.AddParagraph(Table.Text2);
       } // CreateOnePageForEnumerations
+
+      /// <summary>
+      /// Adds the next page with its page number in the footer, then sets the font of the text
+      /// that goes on.
+      /// </summary>
+      static void AddNextPage(double font_size)
+      {
+         Document.AddNewPage();
+         CurrentPageNumber++;
+
+         if (!Document.SimulateDrawing)
+         {
+            Document.SetFont(PdfFontTypes.HELVETICA, 8, PdfColors.Black);
+            Document.YPosition = Document.InnerPageHeight + 20;
+            string text = string.Format(Catalog.GetString("Page {0} of {1}"), CurrentPageNumber, TotalPageNumber);
+            Document.AddFooter(text, PdfTextAlignments.Right);
+         }
+
+         Document.SetFont(PdfFontTypes.HELVETICA, font_size, PdfColors.Black);
+      }
       #endregion
    } // MergedCreator
 } 

@@ -32,5 +32,23 @@ namespace Pdf.Tests
 			Assert.Contains ("End of the list.", text);
 			Assert.Matches (@"Version 2024-05\s+Page 1 of 1", text);
 		}
+
+		[Fact]
+		public void Create_GoesOnOnTheNextPageWithTheRowsThatDoNotFit ()
+		{
+			var list = new MergedList { Text1 = "Combined.", Text2 = "End of the list.", Version = "Version 2024-05", ClassName = "Phytotherapy" };
+			for (int i = 1; i <= 60; i++)
+				list.Entries.Add (new SummarizedEntry { DefaultNames = new List<string> { $"Herb {i:00}" }, LatinNames = new List<string> { $"Herba {i:00}" } });
+			string pdf = PdfTools.TempPdf ();
+
+			MergedCreator.Create (list, pdf);
+
+			Assert.Equal (2, PdfTools.PageCount (pdf));
+			Assert.Matches (@"Version 2024-05\s+Page 1 of 2", PdfTools.Text (pdf, 1));
+			string second = PdfTools.Text (pdf, 2);
+			Assert.Contains ("Page 2 of 2", second);
+			Assert.Matches (@"Herb 60\s+Herba 60", second);
+			Assert.Contains ("End of the list.", second);
+		}
 	}
 }
