@@ -114,6 +114,21 @@ namespace GtkExtensions.Tests
 		}
 
 		[Fact]
+		public void OutlineIsDrawnOverTheFill()
+		{
+			// a red frame 10 wide on the edge of a blue rectangle: its inner half lies on the fill
+			var frame = new GraphicsShapeRectangle(20, 20, 60, 40)
+			{
+				Brush = new GraphicsSolidColorBrush(GraphicsColors.Blue),
+				Pen = new GraphicsPen(GraphicsColors.Red, 10),
+			};
+			using var surface = Render(frame);
+			Assert.True(IsRed(Pixel(surface, 23, 40)));
+			Assert.True(IsRed(Pixel(surface, 17, 40)));
+			Assert.True(Pixel(surface, 50, 40).b > 200);
+		}
+
+		[Fact]
 		public void GroupOpacityMultipliesNestedGroupsAndBrush()
 		{
 			var inner = new GraphicsGroup { Opacity = 0.5 };

@@ -41,6 +41,7 @@ namespace GtkExtensions.Tests
 			public override void Stroke() { }
 			public override void StrokePreserve() { }
 			public override void Fill() { }
+			public override void FillPreserve() { }
 		}
 
 		[Theory]
@@ -56,7 +57,7 @@ namespace GtkExtensions.Tests
 		}
 
 		[Fact]
-		public void ParagraphWrapsWordsAndDropsLastLineBeyondHeight()
+		public void ParagraphWrapsWordsAndDropsLinesBeyondHeight()
 		{
 			var compiler = new FixedWidthCompiler();
 			// line space 1.2 * 10 = 12; height 40 holds 3 lines
@@ -73,6 +74,11 @@ namespace GtkExtensions.Tests
 			paragraph.Coordinates.Height = 46; // 3 lines of 12 and a text height of 10
 			compiler.DrawTextParagraph(paragraph);
 			Assert.Equal(("ee ", 5.0, 39.0), compiler.Drawn[3]);
+
+			compiler.Drawn.Clear();
+			paragraph.Coordinates.Height = 20; // one line: no line is drawn below the box
+			compiler.DrawTextParagraph(paragraph);
+			Assert.Equal(new[] { ("aaa bbb ", 5.0, 3.0) }, compiler.Drawn);
 		}
 	}
 }

@@ -360,6 +360,12 @@ namespace Obrinex.GtkExtensions.Compiler
     {
       this.Context.Fill();
     }
+
+    /// <inheritdoc/>
+    public override void FillPreserve()
+    {
+      this.Context.FillPreserve();
+    }
     #endregion methods
   }
 }

@@ -148,6 +148,11 @@ namespace Obrinex.GtkExtensions.Compiler
     /// </summary>
     public abstract void Fill();
 
+    /// <summary>
+    /// Fills the preserve.
+    /// </summary>
+    public abstract void FillPreserve();
+
     #endregion abstract methods
 
     #region basic methodss
@@ -344,6 +349,12 @@ namespace Obrinex.GtkExtensions.Compiler
 
       for (int i = 0; i < words.Length; i++)
       {
+        // No line is drawn below the box: the words that would need one are dropped.
+        if (line_number >= max_lines)
+        {
+          break;
+        }
+
         unit_value.Text = words[i];
 
         //if the word does not fit in our coordinates range, we end the loop
@@ -390,8 +401,7 @@ namespace Obrinex.GtkExtensions.Compiler
         }
       }
 
-      // max_lines applies only to the last line; the earlier lines are drawn even when they pass
-      // the limit.
+      // The last line is drawn only if it still fits, as every line before it.
       if (line_number < max_lines && target.Text != string.Empty)
       {
         target.Position.Y = paragraph.Coordinates.Y + line_number * line_space;

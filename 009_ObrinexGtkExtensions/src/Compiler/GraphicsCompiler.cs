@@ -160,12 +160,12 @@ namespace Obrinex.GtkExtensions.Compiler
                 else if (shape.Brush != null &&
                          shape.Pen   != null)
                 {
-                    Translator.SetStroke(shape.Pen);
-                    // The stroke keeps the path so that the fill below can reuse it; as a result
-                    // the fill is painted over the stroke.
-                    Translator.StrokePreserve();
+                    // The fill keeps the path so that the stroke below can reuse it; so the
+                    // outline is painted over the fill.
                     Translator.SetFill(shape.Brush);
-                    Translator.Fill();
+                    Translator.FillPreserve();
+                    Translator.SetStroke(shape.Pen);
+                    Translator.Stroke();
                 }
                 else
                 {

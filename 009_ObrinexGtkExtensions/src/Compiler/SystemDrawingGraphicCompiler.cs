@@ -299,9 +299,8 @@ namespace Obrinex.GtkExtensions.Compiler
 		public override void DrawArc(GraphicsShapeArc arc)
 		{
 			RectangleF rect = new RectangleF((float) (arc.Position.X - arc.Radius), (float) (arc.Position.Y - arc.Radius), (float) (2 * arc.Radius), (float) (2 * arc.Radius));
-			// The second AddArc argument is a sweep angle, so EndArcInDegree is passed to it as
-			// the sweep.
-			Path.AddArc(rect, (float) arc.StartArcInDegree, (float) arc.EndArcInDegree);
+			// The second AddArc argument is a sweep angle: the way from the start to the end angle.
+			Path.AddArc(rect, (float) arc.StartArcInDegree, (float) (arc.EndArcInDegree - arc.StartArcInDegree));
 		}
 
 
@@ -335,6 +334,11 @@ namespace Obrinex.GtkExtensions.Compiler
 		{
 			Context.FillPath(Brush, Path);
 
+		}
+
+		public override void FillPreserve()
+		{
+			Context.FillPath(Brush, Path);
 		}
 
 	}
