@@ -64,7 +64,7 @@ namespace SoftwareUpgrader
 			}
 
 			ApoIdentLinks[LocaleType.DE_DE] = "https://downloads.example/software/apo-ident/nextstep_apoident_de.php";
-			IdentModuleLinks[LocaleType.DE_DE] = "http://download-link.example/uwzoqy1j-8b1we807-xfqj1eva-h86";
+			IdentModuleLinks[LocaleType.DE_DE] = "https://download-link.example/uwzoqy1j-8b1we807-xfqj1eva-h86";
 			QuantifierModuleLinks[LocaleType.DE_DE] = "https://downloads.example/software/apo-ident/quantifiermodul.php";
 
 			ApoIdentLinks[LocaleType.EnglishUS] = "https://downloads.example/software/apo-ident/nextstep_apoident_en.php";

@@ -548,9 +548,9 @@ namespace SoftwareUpgrader
 
             _ = process.Start();
 
-            process.WaitForExit();
-
             string output = process.StandardOutput.ReadToEnd();
+
+            process.WaitForExit();
 
             if (process.ExitCode != 0)
                throw new Exception(string.Format("Process exited with {0}\n{1}", process.ExitCode, output));

@@ -67,10 +67,12 @@ namespace SoftwareUpgrader.Tests
 		public void TestLinksVariable_ChoosesTheTestServer ()
 		{
 			string download_link = new LinkManager (CatalogLocale.LocaleType.DE_DE).GetLink (InstallationProjectType.NextStepApoIdent);
+			string module_link = new LinkManager (CatalogLocale.LocaleType.DE_DE).GetLink (InstallationProjectType.IdentModule);
 			Environment.SetEnvironmentVariable ("APOIDENT_SOFTWARE_UPGRADE_TEST_LINKS", "1");
 			var test_links = new LinkManager (CatalogLocale.LocaleType.DE_DE);
 
 			Assert.StartsWith ("https://downloads.example/", download_link);
+			Assert.StartsWith ("https://", module_link);
 			Assert.StartsWith ("https://cid-testing.example/", test_links.GetLink (InstallationProjectType.NextStepApoIdent));
 			Assert.Equal ("NO_LINK", new LinkManager (CatalogLocale.LocaleType.EnglishUS).GetLink (InstallationProjectType.QuantifierModule));
 		}
