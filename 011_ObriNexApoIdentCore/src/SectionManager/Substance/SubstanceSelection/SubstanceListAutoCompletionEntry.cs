@@ -17,8 +17,8 @@ namespace Obrinex.ApoIdentCore.SectionManager.Substance.SubstanceSelection
         {
             this.SubstanceName = substance_name;
 
-            // The analysis type is kept only for App03; for any other type the property keeps its
-            // default value.
+            // The analysis type is kept only for quantification; for any other type the property
+            // keeps its default value.
             if (analysis_type == AnalysisType.Quantification)
                 this.AnalysisType = analysis_type;
 
